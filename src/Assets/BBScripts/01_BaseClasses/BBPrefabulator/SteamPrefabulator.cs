@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class SteamPrefabulator : MonoBehaviour
+{
+	public GameObject steamPrefab;
+	public GameObject nosteamPrefab;
+
+	public SteamPrefabulator() {
+	}
+	public void bootstrap() {
+		GameObject prefab = this.nosteamPrefab;
+		if (BBConfigManager.instance.boolForKey("steamworksIsAvailable")) {
+			prefab = steamPrefab;
+		}
+		//create the instance.
+		GameObject theInstance = GameObject.Instantiate(prefab) as GameObject;
+		theInstance.transform.parent = this.transform.parent;//parent it to whatever you set - could be null;
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BBDontDestroyRecursively : MonoBehaviour {
+
+	void Start () {
+	
+		DontDestroyOnLoad (this.gameObject);
+
+	}
+
+}

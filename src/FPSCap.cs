@@ -1,0 +1,28 @@
+using UnityEngine;
+
+using System.Security.Cryptography;
+
+
+using SimpleJSON;
+
+using App42;
+
+public class FPSCap : MonoBehaviour {
+	private float oldTime;
+	private float theDeltaTime;
+	private float curTime;
+	private float timeTaken;
+	
+	public int frameRate = 30; // Target fps
+
+	void Awake() {
+		Application.targetFrameRate = frameRate;
+	}
+
+	void Start() {
+
+	}
+
+	void LateUpdate() {
+	}
+}

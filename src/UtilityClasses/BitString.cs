@@ -1,0 +1,5 @@
+internal class BitString
+{
+	public int len;
+	public int val;
+}

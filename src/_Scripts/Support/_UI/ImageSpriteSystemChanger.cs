@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class ImageSpriteSystemChanger : MonoBehaviour {
+
+	void Start ()
+	{	
+	}
+	
+	void Update()
+	{
+	}
+}

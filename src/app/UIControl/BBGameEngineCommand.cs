@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BBGameEngineCommand : MonoBehaviour {
+  public static void handleCommand(string raw) {
+  }
+}
