@@ -3,6 +3,7 @@ using System.Collections;
 using System;
 using SimpleJSON;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 
 public class CloudController : MonoBehaviour {
 

@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+
+// The host's part of Program, as Unity's player would do it: load the scene, run frames, show the screen, pass
+// on the player's input. Options: --data DIR (persistentDataPath; default example/data), --offline.
+// Input lines: empty or "tap" = a tap on the screen; "key NAME" = a key (Space, Escape, Return, UpArrow...);
+// "quit"; anything else = a click on the active button whose label or name contains it.
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		string repo = RepoFolder();
+		string data = Path.Combine(repo, "example", "data");
+		for (int i = 0; i < args.Length; i++)
+		{
+			if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+			if (args[i] == "--offline") EngineHost.internetReachability = NetworkReachability.NotReachable;
+		}
+		EngineHost.SetPaths(data, Path.Combine(repo, "src"));
+
+		using BookServer server = new BookServer(Path.Combine(repo, "src", "books"));
+		EngineHost.hostMap["www.google.com"] = server.address;
+		Scene.Build(server.bookURL);
+
+		ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
+		bool inputEnded = false;
+		new Thread(() =>
+		{
+			string line;
+			while ((line = Console.ReadLine()) != null) lines.Enqueue(line.Trim());
+			inputEnded = true;
+		}) { IsBackground = true }.Start();
+
+		List<string> shown = new List<string>();
+		float quietTime = 0;
+		while (!EngineHost.quitRequested)
+		{
+			EngineHost.Step();
+			Thread.Sleep((int)(EngineHost.frameTime * 1000));
+			List<string> screen = EngineHost.VisibleTexts();
+			if (string.Join("\n", screen) != string.Join("\n", shown))
+			{
+				Console.WriteLine("--- screen ---");
+				foreach (string text in screen) Console.WriteLine("  " + text.Replace("\n", "\n  "));
+				shown = screen;
+			}
+			quietTime += EngineHost.frameTime;
+			if (lines.TryDequeue(out string input))
+			{
+				quietTime = 0;
+				Console.WriteLine("> " + input);
+				Perform(input);
+			}
+			else if (inputEnded && quietTime > 3f)
+			{
+				Perform("quit");
+			}
+		}
+		return 0;
+	}
+
+	static void Perform(string input)
+	{
+		if (input == "" || input == "tap")
+		{
+			EngineHost.MouseTap(new Vector2(Screen.width / 2, Screen.height / 2));
+		}
+		else if (input == "quit")
+		{
+			EngineHost.Quit();
+		}
+		else if (input.StartsWith("key "))
+		{
+			KeyCode key;
+			if (Enum.TryParse(input.Substring(4), true, out key)) EngineHost.PressKey(key);
+			else Console.WriteLine("no such key: " + input.Substring(4));
+		}
+		else
+		{
+			foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>())
+			{
+				Text label = button.GetComponentInChildren<Text>();
+				if (button.name.IndexOf(input, StringComparison.OrdinalIgnoreCase) >= 0
+					|| (label != null && label.text.IndexOf(input, StringComparison.OrdinalIgnoreCase) >= 0))
+				{
+					if (!EngineHost.Click(button.gameObject)) Console.WriteLine("(that button does not respond now)");
+					return;
+				}
+			}
+			Console.WriteLine("no button like: " + input);
+		}
+	}
+
+	// The checkout: the folder that holds src/Assembly-CSharp.csproj, above this program.
+	public static string RepoFolder()
+	{
+		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+		{
+			if (File.Exists(Path.Combine(dir.FullName, "src", "Assembly-CSharp.csproj"))) return dir.FullName;
+		}
+		return Directory.GetCurrentDirectory();
+	}
+}

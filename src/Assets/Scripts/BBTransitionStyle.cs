@@ -1,0 +1,6 @@
+public enum BBTransitionStyle {
+	moveIn,
+	moveInMoveOut,
+	moveInMoveOutOnTap,
+	moveInMoveOutTapOverride
+}

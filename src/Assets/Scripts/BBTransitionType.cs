@@ -1,0 +1,9 @@
+public enum BBTransitionType {
+	fromBottom,
+	fromLeft,
+	fromTop,
+	fromRight,
+	fadeIn,
+	pop,
+	none
+}
