@@ -20,6 +20,15 @@ public static class Scene
 		control.AddComponent<BBConfigManager>();
 		control.AddComponent<IdleWorkQueue>();
 		control.AddComponent<CloudSave>();
+		BBAnimationHelper animation = control.AddComponent<BBAnimationHelper>();
+		animation.linear = AnimationCurve.Linear(0, 0, 1, 1);
+		animation.easeInEaseOut = AnimationCurve.EaseInOut(0, 0, 1, 1);
+		animation.easeIn = Curve(0, 0, 0.5f, 0.25f, 1, 1);
+		animation.easeOut = Curve(0, 0, 0.5f, 0.75f, 1, 1);
+		animation.overshoot = Curve(0, 0, 0.7f, 1.1f, 1, 1);
+		animation.massiveOvershoot = Curve(0, 0, 0.6f, 1.4f, 1, 1);
+		animation.ring = Curve(0, 0, 0.5f, 1, 1, 0);
+		animation.flash = Curve(0, 0, 0.1f, 1, 1, 0);
 		BBBootstrapper bootstrapper = control.AddComponent<BBBootstrapper>();
 		bootstrapper.buildTimeConfig = buildTimeConfig;
 
@@ -36,6 +45,11 @@ public static class Scene
 		sound.musicSourceResults = Fader(sound, "MusicResults");
 		sound.musicSourceOverplay = Fader(sound, "MusicOverplay");
 		sound.musicSourceAmbience = Fader(sound, "MusicAmbience");
+		sound.musicPlayer = sound.musicSourceOverplay.source;
+		sound.ambiencePlayer = sound.musicSourceAmbience.source;
+		sound.clickPlayer = Child(sound.gameObject, "Click").AddComponent<AudioSource>();
+		sound.swooshInPlayer = Child(sound.gameObject, "SwooshIn").AddComponent<AudioSource>();
+		sound.swooshOutPlayer = Child(sound.gameObject, "SwooshOut").AddComponent<AudioSource>();
 		for (int i = 1; i <= 3; i++)
 		{
 			sound.effectPlayers.Add(Child(sound.gameObject, "Effect" + i).AddComponent<AudioSource>());
@@ -103,6 +117,14 @@ public static class Scene
 		Button okay = Child(popup, "OkayButton").AddComponent<Button>();
 		UnityEventTools.AddVoidPersistentListener(okay.onClick, hub.hideGenericPopup);
 		hub.popupButton = Label(okay.gameObject, "Label", "");
+	}
+
+	// a curve through the points (time, value, time, value, ...)
+	static AnimationCurve Curve(params float[] points)
+	{
+		Keyframe[] keys = new Keyframe[points.Length / 2];
+		for (int i = 0; i < keys.Length; i++) keys[i] = new Keyframe(points[2 * i], points[2 * i + 1]);
+		return new AnimationCurve(keys);
 	}
 
 	static GameObject Child(GameObject parent, string name)
