@@ -8,7 +8,7 @@ using System.Threading;
 // page (GET /). The engine stand-in's hostMap sends the probe's host here.
 public sealed class BookServer : IDisposable
 {
-	readonly HttpListener listener = new HttpListener();
+	readonly HttpListener listener;
 	readonly string booksFolder;
 	public readonly int port;
 
@@ -17,14 +17,14 @@ public sealed class BookServer : IDisposable
 		this.booksFolder = Path.GetFullPath(booksFolder);
 		for (port = 18470; ; port++)
 		{
+			listener = new HttpListener();
 			try
 			{
-				listener.Prefixes.Clear();
 				listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 				listener.Start();
 				break;
 			}
-			catch (HttpListenerException) when (port < 18570) { }
+			catch (HttpListenerException) when (port < 18570) { listener.Close(); }
 		}
 		new Thread(Serve) { IsBackground = true }.Start();
 	}

@@ -162,6 +162,9 @@ public class BBCharacter {
 				string configValue = entry["configValue"] as string;
 				savedPickupConfigs[configKey] = configValue;
 			}
+			if(entry != null && entry.ContainsKey("type") && entry["type"] as string == "dropConfig"){
+				savedPickupConfigs.Remove(entry["configKey"] as string);
+			}
 		}
 		extraState ["pickupConfigs"] = savedPickupConfigs;
 		return extraState;
@@ -764,6 +767,7 @@ public class BBCharacter {
 		actionTable ["checkpoint"] = (record) => {
 			lastCheckpoint = record ["value"] as string;
 		};
+		actionTable ["deathpoint"] = (record) => {};
 		actionTable ["purgeTemporaryItems"] = (record) => {
 			purgeTemporaryItems ();
 		};

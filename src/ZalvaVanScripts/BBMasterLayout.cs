@@ -391,9 +391,7 @@ public class BBMasterLayout : MonoBehaviour
 
     public void injectTags()
     {
-        injectionList.AddRange(chunksWaitingForLayout);
-        chunksWaitingForLayout.Clear();
-        chunksWaitingForLayout.AddRange(injectionList);
+        chunksWaitingForLayout.InsertRange(chunksIndex, injectionList);
         layoutNextChunk();
     }
 
@@ -619,6 +617,7 @@ public class BBMasterLayout : MonoBehaviour
 			    if (chunksIndex >= chunksWaitingForLayout.Count)
                 {
                     finishTags();
+                    IdleWorkQueue.resume();
 				    return;
                 }
             }
@@ -811,6 +810,7 @@ public class BBMasterLayout : MonoBehaviour
 
         if(section == null)
         {
+            layoutNextChunk();
             return;
         }
         startInjectionList();

@@ -130,7 +130,7 @@ public class BBGameController : MonoBehaviour {
     if (snapshotInsteadOfHistory) {
       saveSnapshot2(string.Empty, true);
     } else {
-      saveCharacter();
+      saveCharacter(false, true);
     }
   }
 
@@ -232,7 +232,7 @@ public class BBGameController : MonoBehaviour {
   }
 
 
-  public void saveCharacter(bool overrideSave = false) {
+  public void saveCharacter(bool overrideSave = false, bool localOnly = false) {
     if (character == null || character.historyMode || character.currentSectionID <= 1 || (!overrideSave && lastSectionSaved == character.currentSectionID)) { return; }
     if (BBConfigManager.instance.boolForKey("in menu")) return;
     List<object> localTags = character.archiveRepresentation();
@@ -242,7 +242,7 @@ public class BBGameController : MonoBehaviour {
       lastSectionSaved = character.currentSectionID;
       lastChunkIndexSaved = BBMasterLayout.instance.chunksIndex;
       if (autoCloudSync) {
-        CloudSave.SaveToCloud(autosaveFullName, localTags);
+        CloudSave.SaveToCloud(autosaveFullName, localTags, localOnly);
       } else {
         CloudSave.SaveToDisk(autosaveFullName, localTags);
       }

@@ -54,9 +54,12 @@ public class CloudSave : MonoBehaviour {
 		if (isFirstSaveLoaded || disableSave) {
 			return;
 		}
-		loadCloudCopy(delegate() {
-			isFirstSaveLoaded = true;
-			BBNotificationServer.instance.postNotification("CloudSaveFirstLoadDone");
+		// after the post-cloud objects have bootstrapped (the book's name is known then)
+		BBAnimationHelper.playOnNextFrame(this, delegate() {
+			loadCloudCopy(delegate() {
+				isFirstSaveLoaded = true;
+				BBNotificationServer.instance.postNotification("CloudSaveFirstLoadDone");
+			});
 		});
 	}
 

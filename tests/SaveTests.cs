@@ -1,0 +1,203 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// Saves, snapshots, checkpoints and going back, through the game's scene (book on disk).
+public class SaveTests : EngineTest
+{
+	const string Autosave = "autosave.sample";
+
+	const string ThreeSections =
+		"'1':[{'type':'pickup','value':{'gameID':'gold','qty':'2'}},{'type':'text','value':'a'},{'type':'waitForTap'},{'type':'jumpto','value':'2'}]," +
+		"'2':[{'type':'pickup','value':{'gameID':'key','qty':'1'}},{'type':'text','value':'b'},{'type':'waitForTap'},{'type':'jumpto','value':'3'}]," +
+		"'3':[{'type':'pickup','value':{'gameID':'coin','qty':'1'}},{'type':'text','value':'c'},{'type':'waitForTap'},{'type':'text','value':'d'}]";
+
+	string SavePath { get { return Path.Combine(docs, "saves", Autosave + ".json"); } }
+
+	Recorder Play(string sections, BookServer server = null)
+	{
+		WriteBook(sections);
+		BuildScene(server);
+		Recorder recorder = Recorder.Watch("text");
+		ClickBook();
+		return recorder;
+	}
+
+	// job 36
+	[Fact]
+	public void TheHistoryIsSavedAtEachSectionAndResumedInANewScene()
+	{
+		Play(ThreeSections);
+		Tap();
+		Assert.True(EngineHost.RunUntil(() => File.Exists(SavePath), 2));
+		List<object> saved = CloudSave.LoadFromDisk(Autosave) as List<object>;
+		Assert.Contains(saved, tag => (tag as Dictionary<string, object>)["type"] as string == "section");
+
+		NewScene();
+		Recorder recorder = Play(ThreeSections);
+		Assert.Equal(2, Layout.currentSectionID);
+		Assert.Equal(new[] { "b" }, recorder.seen);
+		Assert.Equal(2, Character.inventoryItemQuantity("gold"));
+		Assert.Equal(1, Character.inventoryItemQuantity("key"));    // the section's pickup is replayed once
+	}
+
+	// job 36, frozen content and local-only saves
+	[Fact]
+	public void FrozenContentIsNotAutosavedAndALocalSaveStaysOffTheCloud()
+	{
+		BookServer server = Server(out string _);
+		Play(ThreeSections, server);
+		Assert.True(EngineHost.RunUntil(() => CloudSave.isFirstSaveLoaded, 2));
+		BBNotificationServer.instance.postNotification("FreezeMainContent");
+		Tap();
+		EngineHost.RunFor(1);
+		Assert.False(File.Exists(SavePath));
+
+		BBNotificationServer.instance.postNotification("BBSaveAllDataLocal");
+		Assert.True(EngineHost.RunUntil(() => File.Exists(SavePath), 2));
+		Assert.Null(CloudSave.LoadFromCloud(Autosave));
+	}
+
+	// job 37
+	[Fact]
+	public void ASnapshotRestoresTheExactPlaceInANewScene()
+	{
+		string book = "'1':[{'type':'text','value':'a'},{'type':'pickupConfig','configKey':'mood','configValue':'dark'},{'type':'pickup','value':{'gameID':'gold','qty':'5'}}," +
+			"{'type':'waitForTap'},{'type':'jumpto','value':'2'}]," +
+			"'2':[{'type':'text','value':'b'},{'type':'dropConfig','configKey':'mood'},{'type':'pickup','value':{'gameID':'gem','qty':'1'}},{'type':'waitForTap'},{'type':'text','value':'c'}]";
+		WriteBook(book);
+		BuildScene();
+		BBGameController.instance.snapshotInsteadOfHistory = true;
+		ClickBook();
+		Tap();
+		EngineHost.Quit();                                     // saves on quit
+
+		NewScene();
+		BuildScene();
+		BBGameController.instance.snapshotInsteadOfHistory = true;
+		Recorder recorder = Recorder.Watch("text");
+		ClickBook();
+		Assert.Equal(2, Layout.currentSectionID);
+		Assert.Empty(recorder.seen);                           // nothing laid out again
+		Tap();
+		Assert.Equal(new[] { "c" }, recorder.seen);
+		Assert.Equal(5, Character.inventoryItemQuantity("gold"));
+		Assert.Equal(1, Character.inventoryItemQuantity("gem"));
+		Assert.Null(BBConfigManager.instance.stringForKey("mood"));   // dropped before the snapshot
+	}
+
+	static List<object> Tags(params string[] items)
+	{
+		List<object> tags = new List<object>();
+		foreach (string item in items) tags.Add(BBJSONParser.JsonDecode(J("{'type':'ingamePickup','gameID':'" + item + "','qty':'1'}")));
+		tags.Add(BBJSONParser.JsonDecode(J("{'type':'section','value':'2','tagID':'sectionTag_2'}")));
+		return tags;
+	}
+
+	// job 38
+	[Fact]
+	public void ANewerCloudSaveIsOfferedAtTheTitleAndCanReplaceTheLocalOne()
+	{
+		BookServer server = Server(out string _);
+		WriteBook(ThreeSections);
+		BuildScene(server);
+		Assert.True(EngineHost.RunUntil(() => CloudSave.isFirstSaveLoaded, 2));
+		CloudSave.SaveToCloud(Autosave, Tags("gold", "gem"));
+		CloudSave.SaveToDisk(Autosave, Tags("gold"));
+
+		NewScene();
+		StartScene(server);
+		Recorder recorder = Recorder.Watch("NewerSaveWarning");
+		Assert.True(EngineHost.RunUntil(() => recorder.chunks.Count > 0, 5));
+		Assert.True((bool)recorder.chunks.Single()["toggleON"]);
+
+		BBGameController.instance.useCloudSave();
+		Assert.True((bool)recorder.chunks.Last()["toggleOFF"]);
+		Assert.Equal(3, (CloudSave.LoadFromDisk(Autosave) as List<object>).Count);
+		Assert.True(EngineHost.RunUntil(() => BBGameController.instance.character != null && BBBookController.instance.currentSection != null, 5));
+		EngineHost.Step(3);
+		Assert.Equal(2, Layout.currentSectionID);
+		Assert.Equal(1, Character.inventoryItemQuantity("gem"));
+	}
+
+	// job 39
+	[Fact]
+	public void LoadingACheckpointRewindsTheCharacterAndItsSection()
+	{
+		Recorder recorder = Play("'1':[{'type':'text','value':'a'},{'type':'waitForTap'},{'type':'jumpto','value':'2'}]," +
+			"'2':[{'type':'checkpoint','value':'mill'},{'type':'text','value':'b'},{'type':'waitForTap'},{'type':'pickup','value':{'gameID':'key','qty':'1'}},{'type':'jumpto','value':'3'}]," +
+			"'3':[{'type':'pickup','value':{'gameID':'coin','qty':'1'}},{'type':'text','value':'c'},{'type':'waitForTap'},{'type':'loadCheckpoint','value':'mill'}]");
+		Tap();
+		Tap();
+		Assert.Equal(new[] { "mill" }, Layout.checkpoints());
+		Tap();
+		Assert.Equal(2, Layout.currentSectionID);
+		Assert.Equal(new[] { "a", "b", "c", "b" }, recorder.seen);
+		Assert.Equal(0, Character.inventoryItemQuantity("key"));
+		Assert.Equal(0, Character.inventoryItemQuantity("coin"));
+	}
+
+	// job 39, death
+	[Fact]
+	public void UndeathRewindsToTheLastDeathpoint()
+	{
+		Play("'1':[{'type':'text','value':'a'},{'type':'waitForTap'},{'type':'jumpto','value':'2'}]," +
+			"'2':[{'type':'text','value':'b'},{'type':'waitForTap'},{'type':'jumpto','value':'3'}]," +
+			"'3':[{'type':'deathpoint','value':'cliff'},{'type':'text','value':'c'},{'type':'waitForTap'},{'type':'pickup','value':{'gameID':'coin','qty':'1'}},{'type':'jumpto','value':'4'}]," +
+			"'4':[{'type':'text','value':'d'},{'type':'waitForTap'},{'type':'undeath'}]");
+		Tap();
+		Tap();
+		Tap();
+		Assert.Equal(4, Layout.currentSectionID);
+		Tap();
+		Assert.Equal(3, Layout.currentSectionID);
+		Assert.Equal(0, Character.inventoryItemQuantity("coin"));
+	}
+
+	// job 40
+	[Fact]
+	public void GoingBackReloadsThePreviousSection()
+	{
+		Recorder recorder = Play(ThreeSections);
+		Tap();
+		Tap();
+		Assert.Equal(3, Layout.currentSectionID);
+		Layout.goBack();
+		EngineHost.Step(3);
+		Assert.Equal(2, Layout.currentSectionID);
+		Assert.Equal("b", recorder.seen.Last());
+		Assert.Equal(1, Character.inventoryItemQuantity("key"));
+		Assert.Equal(0, Character.inventoryItemQuantity("coin"));
+
+		BBConfigManager.instance.addTempConfigValueForKey("1", "back button override", false);
+		Layout.goBack();
+		EngineHost.Step(3);
+		Assert.Equal(1, Layout.currentSectionID);
+	}
+
+	// job 41
+	[Fact]
+	public void ResettingTheCharacterClearsItAndItsStepFiles()
+	{
+		File.WriteAllText(Path.Combine(docs, "step_4"), "old step");
+		File.WriteAllText(Path.Combine(docs, "keep.txt"), "kept");
+		Recorder recorder = Play("'1':[{'type':'pickup','value':{'gameID':'gold','qty':'3'}},{'type':'text','value':'a'},{'type':'waitForTap'},{'type':'jumpto','value':'2'}]," +
+			"'2':[{'type':'text','value':'b'},{'type':'waitForTap'},{'type':'resetCharacter'},{'type':'text','value':'c'}]");
+		Tap();
+		BBCharacter before = Character;
+		Tap();
+		Assert.NotSame(before, Character);
+		Assert.Equal(0, Character.inventoryItemQuantity("gold"));
+		Assert.Equal("c", recorder.seen.Last());
+		Assert.False(File.Exists(Path.Combine(docs, "step_4")));
+		Assert.True(File.Exists(Path.Combine(docs, "keep.txt")));
+
+		int level = -1;
+		EngineHost.loadLevel = index => level = index;
+		try { Layout.restartApplication(); }
+		finally { EngineHost.loadLevel = null; }
+		Assert.Equal(0, level);
+	}
+}
