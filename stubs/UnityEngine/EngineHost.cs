@@ -12,7 +12,7 @@ namespace UnityEngine
 	/// Host API (not Unity's): the example and the tests drive the engine through it.
 	/// A frame (Step) runs, in order: input changes queued for this frame; WWW requests started before it finish; Start of scripts not yet started;
 	/// Update; coroutines (yield null / WaitForSeconds / WWW / AsyncOperation / Coroutine); Invoke;
-	/// LateUpdate; WaitForEndOfFrame coroutines; Destroy calls that are due.
+	/// LateUpdate; the rebuild of UI Graphics marked dirty (meshes, materials); WaitForEndOfFrame coroutines; Destroy calls that are due.
 	/// Prefabs: build them with MakePrefab(new GameObject(..)) BEFORE adding components or children, so none of
 	/// their scripts wake; Instantiate of a prefab gives an active clone.
 	/// </summary>
@@ -35,7 +35,7 @@ namespace UnityEngine
 			foreach (Transform root in Engine.roots.ToArray()) Engine.DestroyNow(root.gameObject);
 			foreach (GameObject go in Engine.allObjects.ToArray()) Engine.DestroyNow(go);
 			Engine.allObjects.Clear(); Engine.roots.Clear(); Engine.behaviours.Clear();
-			Engine.pendingDestroy.Clear(); Engine.invokes.Clear(); Coroutines.all.Clear();
+			Engine.pendingDestroy.Clear(); Engine.invokes.Clear(); Coroutines.all.Clear(); Graphic.ClearQueue();
 			Input.Clear();
 			Engine.time = Engine.realtime = Engine.levelLoadTime = 0; Engine.frameCount = 0;
 			hostMap.Clear(); openedURLs.Clear(); quitRequested = false; exceptions.Clear();
@@ -161,13 +161,22 @@ namespace UnityEngine
 			return go;
 		}
 
-		/// <summary>The text of every active and enabled Text with non-empty text, in hierarchy order (roots in order, depth first).</summary>
+		/// <summary>
+		/// The text of every active and enabled Text with non-empty text, in hierarchy order (roots in order, depth first).
+		/// A Text subclass that builds its own mesh (RichTextComponent) gives what its last mesh shows instead: the glyphs
+		/// drawn with some size and alpha (a teletype shows only what it has typed so far; markup is gone). Meshes are
+		/// rebuilt at the end of each frame, so that text follows the frames.
+		/// </summary>
 		public static List<string> VisibleTexts()
 		{
 			List<string> result = new List<string>();
 			foreach (Transform root in Engine.roots.ToArray())
 				foreach (Text t in root.GetComponentsInChildren<Text>())
-					if (t.enabled && !string.IsNullOrEmpty(t.text)) result.Add(t.text);
+				{
+					if (!t.enabled || string.IsNullOrEmpty(t.text)) continue;
+					string shown = t.DrawsOwnMesh ? t.ShownText() : t.text;
+					if (shown.Length > 0) result.Add(shown);
+				}
 			return result;
 		}
 
@@ -233,6 +242,7 @@ namespace UnityEngine
 				else Debug.LogError("Trying to Invoke method: " + inv.owner.GetType().Name + "." + inv.method + " couldn't be called.");
 			}
 			foreach (MonoBehaviour mb in scripts) if (!mb.destroyed && mb.started && mb.enableCalled) Messages.Call(mb, "LateUpdate");
+			Graphic.RebuildQueued();
 			Coroutines.Run(true);
 			foreach (KeyValuePair<Object, double> d in pendingDestroy.ToArray())
 				if (d.Value <= time + 1e-6) { pendingDestroy.Remove(d); DestroyNow(d.Key); }

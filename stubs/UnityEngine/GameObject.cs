@@ -74,6 +74,7 @@ namespace UnityEngine
 				foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
 					if (req != null && GetComponent(req) == null) AddComponentInternal(req, runLifecycle);
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Cloner.FillSerializedDefaults(c, 0);
 			c.m_gameObject = this;
 			components.Add(c);
 			if (c is MonoBehaviour mb)
@@ -268,6 +269,28 @@ namespace UnityEngine
 			foreach (Transform child in src.transform.m_children)
 				Shell(child.m_gameObject, map).transform.Attach(go.transform, -1);
 			return go;
+		}
+
+		/// <summary>
+		/// What Unity's serializer does for a script in a scene or prefab: a serialized field (public or [SerializeField])
+		/// of a [Serializable] class type (a UnityEvent, a settings class) is never null. Scripts' own fields only
+		/// (the stand-in's classes set theirs); collections and strings are left as the script declares them.
+		/// </summary>
+		internal static void FillSerializedDefaults(object o, int depth)
+		{
+			for (Type t = o.GetType(); t != null && t != typeof(object) && t.Assembly != typeof(Cloner).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
+					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+					Type ft = f.FieldType;
+					if (!ft.IsClass || ft.IsAbstract || ft.IsArray || ft.IsGenericType || typeof(Object).IsAssignableFrom(ft) || typeof(Delegate).IsAssignableFrom(ft)) continue;
+					if ((ft.Attributes & TypeAttributes.Serializable) == 0 || ft.Assembly == typeof(object).Assembly || ft.Assembly.FullName.StartsWith("System")) continue;
+					if (f.GetValue(o) != null || ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) continue;
+					object value = Activator.CreateInstance(ft, true);
+					if (depth < 4) FillSerializedDefaults(value, depth + 1);
+					f.SetValue(o, value);
+				}
 		}
 
 		static bool Copies(FieldInfo f)

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine Camera, ParticleSystem, Material, Shader): state that callers set and read; nothing is drawn. Not the real engine; see README.
+// Stand-in for the Unity engine (UnityEngine Camera, ParticleSystem, Material, Shader, Mesh, Renderer, UnityEngine.Sprites, UnityEngine.Assertions): state that callers set and read; nothing is drawn. Not the real engine; see README.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -109,5 +110,239 @@ namespace UnityEngine
 		public void EnableKeyword(string keyword) { props["keyword:" + keyword] = true; }
 		public void DisableKeyword(string keyword) { props.Remove("keyword:" + keyword); }
 		public bool IsKeywordEnabled(string keyword) { return props.ContainsKey("keyword:" + keyword); }
+	}
+
+	public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+
+	[Serializable]
+	public struct Bounds
+	{
+		Vector3 m_Center, m_Extents;
+		public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
+		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
+		public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
+		public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
+		public Vector3 min { get { return m_Center - m_Extents; } }
+		public Vector3 max { get { return m_Center + m_Extents; } }
+		public void SetMinMax(Vector3 min, Vector3 max) { m_Extents = (max - min) * 0.5f; m_Center = min + m_Extents; }
+		public void Encapsulate(Vector3 point) { SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point)); }
+		public bool Contains(Vector3 p) { Vector3 a = min, b = max; return p.x >= a.x && p.y >= a.y && p.z >= a.z && p.x <= b.x && p.y <= b.y && p.z <= b.z; }
+		public override string ToString() { return "Center: " + m_Center + ", Extents: " + m_Extents; }
+	}
+
+	public struct CombineInstance
+	{
+		public Mesh mesh { get; set; }
+		public int subMeshIndex { get; set; }
+	}
+
+	/// <summary>Vertex channels and index lists per sub-mesh, kept in arrays (getters hand out copies, as Unity does).</summary>
+	public sealed class Mesh : Object
+	{
+		Vector3[] m_Vertices = new Vector3[0], m_Normals = new Vector3[0];
+		Vector4[] m_Tangents = new Vector4[0];
+		Color32[] m_Colors = new Color32[0];
+		Vector2[] m_Uv = new Vector2[0], m_Uv2 = new Vector2[0];
+		List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
+		List<MeshTopology> m_Topologies = new List<MeshTopology> { MeshTopology.Triangles };
+
+		public Mesh() { name = ""; }
+
+		static T[] Copy<T>(T[] a) { return a == null ? new T[0] : (T[])a.Clone(); }
+		public int vertexCount { get { return m_Vertices.Length; } }
+		public Vector3[] vertices { get { return Copy(m_Vertices); } set { m_Vertices = Copy(value); } }
+		public Vector3[] normals { get { return Copy(m_Normals); } set { m_Normals = Copy(value); } }
+		public Vector4[] tangents { get { return Copy(m_Tangents); } set { m_Tangents = Copy(value); } }
+		public Color32[] colors32 { get { return Copy(m_Colors); } set { m_Colors = Copy(value); } }
+		public Color[] colors { get { return Array.ConvertAll(m_Colors, c => (Color)c); } set { m_Colors = value == null ? new Color32[0] : Array.ConvertAll(value, c => (Color32)c); } }
+		public Vector2[] uv { get { return Copy(m_Uv); } set { m_Uv = Copy(value); } }
+		public Vector2[] uv2 { get { return Copy(m_Uv2); } set { m_Uv2 = Copy(value); } }
+		public Bounds bounds { get; set; }
+
+		public int subMeshCount
+		{
+			get { return m_SubMeshes.Count; }
+			set
+			{
+				while (m_SubMeshes.Count < value) { m_SubMeshes.Add(new int[0]); m_Topologies.Add(MeshTopology.Triangles); }
+				if (value < m_SubMeshes.Count) { m_SubMeshes.RemoveRange(value, m_SubMeshes.Count - value); m_Topologies.RemoveRange(value, m_Topologies.Count - value); }
+			}
+		}
+		/// <summary>All triangle indices, sub-mesh after sub-mesh; setting them leaves one sub-mesh.</summary>
+		public int[] triangles
+		{
+			get { List<int> all = new List<int>(); for (int i = 0; i < m_SubMeshes.Count; i++) if (m_Topologies[i] == MeshTopology.Triangles) all.AddRange(m_SubMeshes[i]); return all.ToArray(); }
+			set { subMeshCount = 1; SetIndices(value, MeshTopology.Triangles, 0); }
+		}
+		public int[] GetIndices(int submesh) { return Copy(m_SubMeshes[submesh]); }
+		public int[] GetTriangles(int submesh) { return m_Topologies[submesh] == MeshTopology.Triangles ? GetIndices(submesh) : new int[0]; }
+		public MeshTopology GetTopology(int submesh) { return m_Topologies[submesh]; }
+		public void SetIndices(int[] indices, MeshTopology topology, int submesh)
+		{
+			if (submesh >= subMeshCount) subMeshCount = submesh + 1;
+			foreach (int i in indices ?? new int[0])
+				if (i < 0 || i >= m_Vertices.Length) throw new ArgumentException("Mesh.SetIndices: index " + i + " is out of bounds of the " + m_Vertices.Length + " vertices.");
+			m_SubMeshes[submesh] = Copy(indices);
+			m_Topologies[submesh] = topology;
+			RecalculateBounds();
+		}
+		public void SetTriangles(int[] triangles, int submesh) { SetIndices(triangles, MeshTopology.Triangles, submesh); }
+
+		public void Clear() { Clear(true); }
+		public void Clear(bool keepVertexLayout)
+		{
+			m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_Tangents = new Vector4[0];
+			m_Colors = new Color32[0]; m_Uv = new Vector2[0]; m_Uv2 = new Vector2[0];
+			m_SubMeshes = new List<int[]> { new int[0] }; m_Topologies = new List<MeshTopology> { MeshTopology.Triangles };
+			bounds = new Bounds();
+		}
+		public void RecalculateBounds()
+		{
+			if (m_Vertices.Length == 0) { bounds = new Bounds(); return; }
+			Bounds b = new Bounds(m_Vertices[0], Vector3.zero);
+			foreach (Vector3 v in m_Vertices) b.Encapsulate(v);
+			bounds = b;
+		}
+		/// <summary>Each vertex gets the normalised sum of the normals of the triangles that use it.</summary>
+		public void RecalculateNormals()
+		{
+			Vector3[] n = new Vector3[m_Vertices.Length];
+			int[] t = triangles;
+			for (int i = 0; i + 2 < t.Length; i += 3)
+			{
+				Vector3 face = Vector3.Cross(m_Vertices[t[i + 1]] - m_Vertices[t[i]], m_Vertices[t[i + 2]] - m_Vertices[t[i]]);
+				n[t[i]] += face; n[t[i + 1]] += face; n[t[i + 2]] += face;
+			}
+			for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
+			m_Normals = n;
+		}
+
+		public void CombineMeshes(CombineInstance[] combine) { CombineMeshes(combine, true, true); }
+		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) { CombineMeshes(combine, mergeSubMeshes, true); }
+		/// <summary>Appends the meshes' vertices (channels a mesh lacks are filled with defaults); each instance's sub-mesh
+		/// becomes a sub-mesh of its own, or all go into one when mergeSubMeshes. There are no transforms here, so useMatrices changes nothing.</summary>
+		public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
+		{
+			List<Vector3> v = new List<Vector3>(), nor = new List<Vector3>();
+			List<Vector4> tan = new List<Vector4>();
+			List<Color32> col = new List<Color32>();
+			List<Vector2> uv1 = new List<Vector2>(), uv2 = new List<Vector2>();
+			List<int[]> subs = new List<int[]>();
+			foreach (CombineInstance ci in combine)
+			{
+				Mesh m = ci.mesh;
+				if (m == null) continue;
+				int offset = v.Count, count = m.m_Vertices.Length;
+				v.AddRange(m.m_Vertices);
+				for (int i = 0; i < count; i++)
+				{
+					nor.Add(i < m.m_Normals.Length ? m.m_Normals[i] : Vector3.zero);
+					tan.Add(i < m.m_Tangents.Length ? m.m_Tangents[i] : Vector4.zero);
+					col.Add(i < m.m_Colors.Length ? m.m_Colors[i] : new Color32(255, 255, 255, 255));
+					uv1.Add(i < m.m_Uv.Length ? m.m_Uv[i] : Vector2.zero);
+					uv2.Add(i < m.m_Uv2.Length ? m.m_Uv2[i] : Vector2.zero);
+				}
+				int[] idx = ci.subMeshIndex < m.m_SubMeshes.Count ? m.m_SubMeshes[ci.subMeshIndex] : new int[0];
+				subs.Add(Array.ConvertAll(idx, i => i + offset));
+			}
+			Clear();
+			m_Vertices = v.ToArray(); m_Normals = nor.ToArray(); m_Tangents = tan.ToArray();
+			m_Colors = col.ToArray(); m_Uv = uv1.ToArray(); m_Uv2 = uv2.ToArray();
+			if (mergeSubMeshes) { List<int> all = new List<int>(); foreach (int[] s in subs) all.AddRange(s); subs = new List<int[]> { all.ToArray() }; }
+			subMeshCount = Math.Max(1, subs.Count);
+			for (int i = 0; i < subs.Count; i++) m_SubMeshes[i] = subs[i];
+			RecalculateBounds();
+		}
+	}
+
+	public class MeshFilter : Component
+	{
+		Mesh m_Mesh;
+		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
+		/// <summary>The filter's own copy of the shared mesh (made on first use), as Unity gives.</summary>
+		public Mesh mesh
+		{
+			get
+			{
+				if (m_Mesh != null && !m_Owned) { m_Mesh = Instantiate(m_Mesh); m_Owned = true; }
+				return m_Mesh;
+			}
+			set { m_Mesh = value; m_Owned = true; }
+		}
+		[NonSerialized] bool m_Owned;
+	}
+
+	/// <summary>Materials and enabled state; material gives this renderer's own copy, named "(Instance)" as in Unity.</summary>
+	public class Renderer : Component
+	{
+		[SerializeField] Material[] m_Materials = new Material[0];
+		[NonSerialized] bool m_Instanced;
+		public bool enabled { get; set; } = true;
+		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+		public int sortingOrder { get; set; }
+		public string sortingLayerName { get; set; } = "Default";
+		public Material sharedMaterial { get { return m_Materials.Length > 0 ? m_Materials[0] : null; } set { sharedMaterials = new[] { value }; } }
+		public Material[] sharedMaterials { get { return (Material[])m_Materials.Clone(); } set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_Instanced = false; } }
+		public Material material
+		{
+			get
+			{
+				if (!m_Instanced)
+				{
+					for (int i = 0; i < m_Materials.Length; i++)
+						if (m_Materials[i] != null) m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
+					m_Instanced = true;
+				}
+				return sharedMaterial;
+			}
+			set { sharedMaterial = value; m_Instanced = true; }
+		}
+	}
+
+	public class MeshRenderer : Renderer { }
+
+	public class SpriteRenderer : Renderer
+	{
+		public Sprite sprite { get; set; }
+		public Color color { get; set; } = Color.white;
+		public bool flipX { get; set; }
+		public bool flipY { get; set; }
+	}
+}
+
+namespace UnityEngine.Sprites
+{
+	public static class DataUtility
+	{
+		/// <summary>The sprite's rect inside its texture in 0..1 texture coordinates (x, y = min; z, w = max); sprites here have no border.</summary>
+		public static Vector4 GetInnerUV(Sprite sprite)
+		{
+			Texture2D t = sprite.texture;
+			if (t == null || t.width == 0 || t.height == 0) return new Vector4(0, 0, 1, 1);
+			Rect r = sprite.textureRect;
+			return new Vector4(r.xMin / t.width, r.yMin / t.height, r.xMax / t.width, r.yMax / t.height);
+		}
+	}
+}
+
+namespace UnityEngine.Assertions
+{
+	/// <summary>Failed assertions are logged as errors (Unity's default when raiseExceptions is off).</summary>
+	public static class Assert
+	{
+		public static bool raiseExceptions = false;
+		public static void IsTrue(bool condition) { IsTrue(condition, null); }
+		public static void IsTrue(bool condition, string message)
+		{
+			if (condition) return;
+			if (raiseExceptions) throw new AssertionException("Assertion failure. Value was False", message);
+			Debug.LogError("Assertion failure. Value was False" + (message == null ? "" : "\n" + message));
+		}
+		public static void IsFalse(bool condition) { IsTrue(!condition, null); }
+		public static void IsFalse(bool condition, string message) { IsTrue(!condition, message); }
+	}
+	public class AssertionException : Exception
+	{
+		public AssertionException(string message, string userMessage) : base(userMessage == null ? message : message + "\n" + userMessage) { }
 	}
 }

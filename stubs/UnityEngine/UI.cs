@@ -202,27 +202,60 @@ namespace UnityEngine
 		public static void ForceUpdateCanvases() { }
 	}
 
+	/// <summary>What a Graphic hands over to be drawn: colour/alpha, materials, texture and a copy of the last mesh.</summary>
 	public sealed class CanvasRenderer : Component
 	{
 		Color m_color = Color.white;
+		[NonSerialized] Mesh m_Mesh;
+		[NonSerialized] Material[] m_Materials = new Material[0];
+		[NonSerialized] Texture m_Texture;
 		public float GetAlpha() { return m_color.a; }
 		public void SetAlpha(float alpha) { m_color.a = alpha; }
 		public Color GetColor() { return m_color; }
 		public void SetColor(Color color) { m_color = color; }
 		public bool cull { get; set; }
-		public int materialCount { get; set; }
-		public void Clear() { }
+		public int materialCount
+		{
+			get { return m_Materials.Length; }
+			set { Material[] m = new Material[Math.Max(0, value)]; Array.Copy(m_Materials, m, Math.Min(m.Length, m_Materials.Length)); m_Materials = m; }
+		}
+		public void SetMaterial(Material material, int index) { if (index >= materialCount) materialCount = index + 1; m_Materials[index] = material; }
+		public void SetMaterial(Material material, Texture texture) { if (materialCount == 0) materialCount = 1; m_Materials[0] = material; m_Texture = texture; }
+		public Material GetMaterial() { return GetMaterial(0); }
+		public Material GetMaterial(int index) { return index < m_Materials.Length ? m_Materials[index] : null; }
+		public void SetTexture(Texture texture) { m_Texture = texture; }
+		/// <summary>Keeps a copy: the mesh passed in is usually Graphic's shared worker mesh.</summary>
+		public void SetMesh(Mesh mesh)
+		{
+			if (mesh == null) { m_Mesh = null; return; }
+			m_Mesh = new Mesh { name = mesh.name, vertices = mesh.vertices, colors32 = mesh.colors32, uv = mesh.uv, uv2 = mesh.uv2, normals = mesh.normals, tangents = mesh.tangents };
+			m_Mesh.subMeshCount = mesh.subMeshCount;
+			for (int i = 0; i < mesh.subMeshCount; i++) m_Mesh.SetIndices(mesh.GetIndices(i), mesh.GetTopology(i), i);
+		}
+		/// <summary>Removes the mesh (nothing is drawn until the next SetMesh).</summary>
+		public void Clear() { m_Mesh = null; }
+		internal Mesh mesh { get { return m_Mesh; } }
+		internal Texture texture { get { return m_Texture; } }
 	}
 }
 
 namespace UnityEngine.UI
 {
-	/// <summary>Base of drawable UI: colour, material and the CanvasRenderer alpha (CrossFade* tween it in game time).</summary>
+	/// <summary>
+	/// Base of drawable UI: colour, material and the CanvasRenderer alpha (CrossFade* tween it in game time).
+	/// SetVerticesDirty/SetMaterialDirty (on an active graphic) queue it; once a frame, after LateUpdate (as Unity's
+	/// Canvas.willRenderCanvases), each queued graphic is rebuilt: UpdateGeometry runs OnPopulateMesh into a
+	/// VertexHelper and hands the mesh to the CanvasRenderer, UpdateMaterial hands over the material.
+	/// </summary>
 	[RequireComponent(typeof(RectTransform)), RequireComponent(typeof(CanvasRenderer))]
 	public abstract class Graphic : UIBehaviour
 	{
+		static readonly List<Graphic> s_Queued = new List<Graphic>();
+		static readonly VertexHelper s_VertexHelper = new VertexHelper();
+		static Mesh s_WorkerMesh;
 		[SerializeField] protected Color m_Color = Color.white;
 		[SerializeField] protected Material m_Material;
+		[NonSerialized] bool m_VertsDirty, m_MaterialDirty;
 		public virtual Color color { get { return m_Color; } set { m_Color = value; SetVerticesDirty(); } }
 		public virtual Material material { get { return m_Material ?? defaultMaterial; } set { m_Material = value; SetMaterialDirty(); } }
 		public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
@@ -234,28 +267,94 @@ namespace UnityEngine.UI
 		public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 		public int depth { get { return -1; } }
+		/// <summary>The mesh that Graphics build into before handing it to their CanvasRenderer.</summary>
+		protected static Mesh workerMesh { get { if (s_WorkerMesh == null) s_WorkerMesh = new Mesh { name = "Shared UI Mesh" }; return s_WorkerMesh; } }
+
 		public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
-		public virtual void SetLayoutDirty() { }
-		public virtual void SetVerticesDirty() { }
-		public virtual void SetMaterialDirty() { }
-		public virtual void Rebuild(CanvasUpdate update) { }
+		public virtual void SetLayoutDirty() { if (IsActive()) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
+		public virtual void SetVerticesDirty() { if (!IsActive()) return; m_VertsDirty = true; Queue(this); }
+		public virtual void SetMaterialDirty() { if (!IsActive()) return; m_MaterialDirty = true; Queue(this); }
+		public virtual void Rebuild(CanvasUpdate update)
+		{
+			CanvasRenderer cr = canvasRenderer;
+			if (update != CanvasUpdate.PreRender || cr == null || cr.cull) return;
+			if (m_VertsDirty) { m_VertsDirty = false; UpdateGeometry(); }
+			if (m_MaterialDirty) { m_MaterialDirty = false; UpdateMaterial(); }
+		}
+		protected virtual void UpdateGeometry()
+		{
+			s_VertexHelper.Clear();
+			Rect r = rectTransform != null ? rectTransform.rect : new Rect(0, 0, -1, -1);
+			if (r.width >= 0 && r.height >= 0) OnPopulateMesh(s_VertexHelper);
+			s_VertexHelper.FillMesh(workerMesh);
+			canvasRenderer.SetMesh(workerMesh);
+		}
+		protected virtual void UpdateMaterial()
+		{
+			CanvasRenderer cr = canvasRenderer;
+			cr.materialCount = 1;
+			cr.SetMaterial(materialForRendering, 0);
+			cr.SetTexture(mainTexture);
+		}
+		/// <summary>One quad over the rect, in the graphic's colour.</summary>
+		protected virtual void OnPopulateMesh(VertexHelper vh)
+		{
+			Rect r = GetPixelAdjustedRect();
+			vh.Clear();
+			UIVertex[] quad = new UIVertex[4];
+			Vector2[] corners = { new Vector2(r.xMin, r.yMin), new Vector2(r.xMin, r.yMax), new Vector2(r.xMax, r.yMax), new Vector2(r.xMax, r.yMin) };
+			Vector2[] uvs = { new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0) };
+			for (int i = 0; i < 4; i++)
+			{
+				quad[i] = UIVertex.simpleVert;
+				quad[i].position = corners[i];
+				quad[i].uv0 = uvs[i];
+				quad[i].color = color;
+			}
+			vh.AddUIVertexQuad(quad);
+		}
+		protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
+		protected override void OnDisable()
+		{
+			s_Queued.Remove(this);
+			CanvasRenderer cr = canvasRenderer;
+			if (cr != null) cr.Clear();
+			base.OnDisable();
+		}
+		protected override void OnRectTransformDimensionsChange() { if (gameObject.activeInHierarchy) { SetLayoutDirty(); SetVerticesDirty(); } }
+		public Rect GetPixelAdjustedRect() { return rectTransform != null ? rectTransform.rect : new Rect(); }
 		public Vector2 PixelAdjustPoint(Vector2 point) { return point; }
 
-		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Fade(c => { c.a = alpha; return c; }, duration); }
-		public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { Fade(c => useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, c.a), duration); }
-		Coroutine fade;
-		void Fade(Func<Color, Color> target, float duration)
+		static void Queue(Graphic g) { if (!s_Queued.Contains(g)) s_Queued.Add(g); }
+		/// <summary>Rebuilds the graphics queued so far (those queued while this runs wait for the next frame).</summary>
+		internal static void RebuildQueued()
+		{
+			Graphic[] queued = s_Queued.ToArray();
+			s_Queued.Clear();
+			foreach (Graphic g in queued)
+			{
+				if (g == null || !g.IsActive()) continue;
+				try { g.Rebuild(CanvasUpdate.PreRender); }
+				catch (Exception e) { Engine.Report(e); }
+			}
+		}
+		internal static void ClearQueue() { s_Queued.Clear(); }
+
+		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Fade(c => { c.a = alpha; return c; }, duration, ignoreTimeScale); }
+		public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { Fade(c => useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, c.a), duration, ignoreTimeScale); }
+		[NonSerialized] Coroutine fade;
+		void Fade(Func<Color, Color> target, float duration, bool ignoreTimeScale)
 		{
 			CanvasRenderer cr = canvasRenderer;
 			if (cr == null) return;
 			if (fade != null) StopCoroutine(fade);
 			fade = null;
 			if (duration <= 0 || !isActiveAndEnabled) { cr.SetColor(target(cr.GetColor())); return; }
-			fade = StartCoroutine(FadeRoutine(cr, cr.GetColor(), target(cr.GetColor()), duration));
+			fade = StartCoroutine(FadeRoutine(cr, cr.GetColor(), target(cr.GetColor()), duration, ignoreTimeScale));
 		}
-		static IEnumerator FadeRoutine(CanvasRenderer cr, Color from, Color to, float duration)
+		static IEnumerator FadeRoutine(CanvasRenderer cr, Color from, Color to, float duration, bool ignoreTimeScale)
 		{
-			for (float t = 0; t < duration; t += Time.deltaTime) { cr.SetColor(Color.Lerp(from, to, t / duration)); yield return null; }
+			for (float t = 0; t < duration; t += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime) { cr.SetColor(Color.Lerp(from, to, t / duration)); yield return null; }
 			cr.SetColor(to);
 		}
 	}
@@ -267,31 +366,130 @@ namespace UnityEngine.UI
 		public bool maskable { get; set; } = true;
 	}
 
-	/// <summary>Text with its settings; preferred sizes use a fixed advance of half the font size per character.</summary>
+	/// <summary>
+	/// Text with its settings, laid out by TextGenerator (fixed advance of half the font size per character, lines
+	/// broken at the rect's width). Changing a setting marks the mesh dirty, as in Unity. No font, no mesh.
+	/// </summary>
 	public class Text : MaskableGraphic
 	{
 		[SerializeField] protected string m_Text = string.Empty;
-		public virtual string text { get { return m_Text; } set { if (m_Text != value) { m_Text = value ?? string.Empty; SetVerticesDirty(); } } }
-		public Font font { get; set; }
-		public int fontSize { get; set; } = 14;
-		public FontStyle fontStyle { get; set; }
-		public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
-		public bool alignByGeometry { get; set; }
-		public float lineSpacing { get; set; } = 1f;
-		public bool supportRichText { get; set; } = true;
-		public bool resizeTextForBestFit { get; set; }
-		public int resizeTextMinSize { get; set; } = 10;
-		public int resizeTextMaxSize { get; set; } = 40;
-		public HorizontalWrapMode horizontalOverflow { get; set; }
-		public VerticalWrapMode verticalOverflow { get; set; }
+		[SerializeField] Font m_Font;
+		[SerializeField] int m_FontSize = 14;
+		[SerializeField] FontStyle m_FontStyle;
+		[SerializeField] TextAnchor m_Alignment = TextAnchor.UpperLeft;
+		[SerializeField] bool m_AlignByGeometry;
+		[SerializeField] float m_LineSpacing = 1f;
+		[SerializeField] bool m_RichText = true;
+		[SerializeField] bool m_BestFit;
+		[SerializeField] int m_MinSize = 10, m_MaxSize = 40;
+		[SerializeField] HorizontalWrapMode m_HorizontalOverflow;
+		[SerializeField] VerticalWrapMode m_VerticalOverflow;
+		[NonSerialized] TextGenerator m_TextCache, m_TextCacheForLayout;
+
+		public virtual string text { get { return m_Text; } set { if (m_Text != value) { m_Text = value ?? string.Empty; SetVerticesDirty(); SetLayoutDirty(); } } }
+		public Font font { get { return m_Font; } set { if (m_Font != value) { m_Font = value; SetAllDirty(); } } }
+		public int fontSize { get { return m_FontSize; } set { Set(ref m_FontSize, value); } }
+		public FontStyle fontStyle { get { return m_FontStyle; } set { Set(ref m_FontStyle, value); } }
+		public TextAnchor alignment { get { return m_Alignment; } set { Set(ref m_Alignment, value); } }
+		public bool alignByGeometry { get { return m_AlignByGeometry; } set { Set(ref m_AlignByGeometry, value); } }
+		public float lineSpacing { get { return m_LineSpacing; } set { Set(ref m_LineSpacing, value); } }
+		public bool supportRichText { get { return m_RichText; } set { Set(ref m_RichText, value); } }
+		public bool resizeTextForBestFit { get { return m_BestFit; } set { Set(ref m_BestFit, value); } }
+		public int resizeTextMinSize { get { return m_MinSize; } set { Set(ref m_MinSize, value); } }
+		public int resizeTextMaxSize { get { return m_MaxSize; } set { Set(ref m_MaxSize, value); } }
+		public HorizontalWrapMode horizontalOverflow { get { return m_HorizontalOverflow; } set { Set(ref m_HorizontalOverflow, value); } }
+		public VerticalWrapMode verticalOverflow { get { return m_VerticalOverflow; } set { Set(ref m_VerticalOverflow, value); } }
+		void Set<T>(ref T field, T value) { if (EqualityComparer<T>.Default.Equals(field, value)) return; field = value; SetVerticesDirty(); SetLayoutDirty(); }
+
 		public float pixelsPerUnit { get { return 1f; } }
 		public override Texture mainTexture { get { return font != null && font.material != null ? font.material.mainTexture : null; } }
-		public virtual float preferredWidth
-		{
-			get { float w = 0; foreach (string line in m_Text.Split('\n')) w = Math.Max(w, line.Length * fontSize * 0.5f); return w; }
-		}
-		public virtual float preferredHeight { get { return m_Text.Length == 0 ? 0 : m_Text.Split('\n').Length * fontSize * lineSpacing; } }
+		public TextGenerator cachedTextGenerator { get { return m_TextCache ?? (m_TextCache = new TextGenerator()); } }
+		public TextGenerator cachedTextGeneratorForLayout { get { return m_TextCacheForLayout ?? (m_TextCacheForLayout = new TextGenerator()); } }
+		public virtual float preferredWidth { get { return cachedTextGeneratorForLayout.GetPreferredWidth(m_Text, GetGenerationSettings(Vector2.zero)) / pixelsPerUnit; } }
+		/// <summary>The height of the text wrapped at the rect's width.</summary>
+		public virtual float preferredHeight { get { return cachedTextGeneratorForLayout.GetPreferredHeight(m_Text, GetGenerationSettings(new Vector2(GetPixelAdjustedRect().size.x, 0f))) / pixelsPerUnit; } }
 		public Text() { m_Color = new Color(0.196f, 0.196f, 0.196f, 1f); }
+
+		public TextGenerationSettings GetGenerationSettings(Vector2 extents)
+		{
+			return new TextGenerationSettings
+			{
+				generationExtents = extents, font = font, fontSize = fontSize, fontStyle = fontStyle, color = color,
+				lineSpacing = lineSpacing, richText = supportRichText, scaleFactor = pixelsPerUnit, textAnchor = alignment,
+				alignByGeometry = alignByGeometry, resizeTextForBestFit = resizeTextForBestFit, resizeTextMinSize = resizeTextMinSize,
+				resizeTextMaxSize = resizeTextMaxSize, updateBounds = false, horizontalOverflow = horizontalOverflow,
+				verticalOverflow = verticalOverflow, pivot = rectTransform != null ? rectTransform.pivot : new Vector2(0.5f, 0.5f), generateOutOfBounds = false
+			};
+		}
+		/// <summary>Where in the rect (0..1) the anchor puts the text.</summary>
+		public static Vector2 GetTextAnchorPivot(TextAnchor anchor)
+		{
+			int a = (int)anchor;
+			return new Vector2((a % 3) * 0.5f, 1f - (a / 3) * 0.5f);
+		}
+
+		protected override void OnPopulateMesh(VertexHelper toFill)
+		{
+			if (font == null) return;
+			toFill.Clear();
+			TextGenerator gen = cachedTextGenerator;
+			gen.Populate(text, GetGenerationSettings(rectTransform.rect.size));
+			IList<UIVertex> verts = gen.verts;
+			UIVertex[] quad = new UIVertex[4];
+			for (int i = 0; i + 3 < verts.Count; i += 4)
+			{
+				for (int j = 0; j < 4; j++) quad[j] = verts[i + j];
+				toFill.AddUIVertexQuad(quad);
+			}
+		}
+
+		static readonly Dictionary<Type, bool> ownMesh = new Dictionary<Type, bool>();
+		/// <summary>True for a Text subclass that builds its mesh itself (overrides OnPopulateMesh), e.g. a rich-text component.</summary>
+		internal bool DrawsOwnMesh
+		{
+			get
+			{
+				Type t = GetType();
+				if (!ownMesh.TryGetValue(t, out bool own))
+					ownMesh[t] = own = t.GetMethod("OnPopulateMesh", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(VertexHelper) }, null).DeclaringType != typeof(Text);
+				return own;
+			}
+		}
+		/// <summary>
+		/// The characters the last mesh shows: each quad with a glyph (see TextGenerator) that has an area and some
+		/// alpha, in mesh order, with a '\n' wherever the source text had one between two shown glyphs.
+		/// </summary>
+		internal string ShownText()
+		{
+			CanvasRenderer cr = canvasRenderer;
+			Mesh mesh = cr != null ? cr.mesh : null;
+			if (mesh == null) return string.Empty;
+			Vector3[] v = mesh.vertices;
+			Color32[] c = mesh.colors32;
+			Vector2[] uv = mesh.uv, lines = mesh.uv2;
+			System.Text.StringBuilder sb = new System.Text.StringBuilder();
+			int lastLine = -1;
+			for (int q = 0; q + 3 < v.Length && q + 3 < uv.Length; q += 4)
+			{
+				float u = Math.Min(Math.Min(uv[q].x, uv[q + 1].x), Math.Min(uv[q + 2].x, uv[q + 3].x));
+				int code = (int)Math.Round(u * TextGenerator.AtlasColumns);
+				if (code <= 0) continue;
+				float minX = v[q].x, maxX = v[q].x, minY = v[q].y, maxY = v[q].y;
+				byte alpha = 0;
+				for (int j = 0; j < 4; j++)
+				{
+					minX = Math.Min(minX, v[q + j].x); maxX = Math.Max(maxX, v[q + j].x);
+					minY = Math.Min(minY, v[q + j].y); maxY = Math.Max(maxY, v[q + j].y);
+					if (q + j < c.Length) alpha = Math.Max(alpha, c[q + j].a);
+				}
+				if (alpha == 0 || maxX - minX < 1e-3f || maxY - minY < 1e-3f) continue;
+				int line = q < lines.Length ? (int)Math.Round(lines[q].x) : 0;
+				if (lastLine >= 0 && line > lastLine) sb.Append('\n', line - lastLine);
+				lastLine = line;
+				sb.Append((char)code);
+			}
+			return sb.ToString();
+		}
 	}
 
 	public class Image : MaskableGraphic
@@ -416,6 +614,89 @@ namespace UnityEngine.UI
 			if (v == m_Value) return;
 			m_Value = v;
 			if (sendCallback) m_OnValueChanged.Invoke(v);
+		}
+	}
+
+	/// <summary>The field's text only (typing comes from the host setting it).</summary>
+	public class InputField : Selectable
+	{
+		[SerializeField] protected string m_Text = string.Empty;
+		public string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
+	}
+
+	/// <summary>
+	/// Scroll position over a content rect: a normalized position of 0 shows the content's bottom (left) edge at the
+	/// viewport's, 1 its top (right) edge; setting it moves the content. Viewport = the viewport rect or this one.
+	/// </summary>
+	public class ScrollRect : UIBehaviour
+	{
+		[SerializeField] RectTransform m_Content, m_Viewport;
+		[SerializeField] bool m_Horizontal = true, m_Vertical = true;
+		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
+		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
+		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
+		public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(value, 0); } }
+		public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(value, 1); } }
+		public Vector2 normalizedPosition { get { return new Vector2(GetNormalized(0), GetNormalized(1)); } set { SetNormalized(value.x, 0); SetNormalized(value.y, 1); } }
+		RectTransform View { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
+
+		// The content's min corner in the view's space, and the part of the content the view can't show
+		float ContentMin(int axis, out float hidden)
+		{
+			RectTransform view = View;
+			Rect c = m_Content.rect;
+			hidden = c.size[axis] - view.rect.size[axis];
+			return view.InverseTransformPoint(m_Content.TransformPoint(new Vector3(c.xMin, c.yMin)))[axis];
+		}
+		float GetNormalized(int axis)
+		{
+			if (m_Content == null) return 0;
+			float min = ContentMin(axis, out float hidden), viewMin = View.rect.min[axis];
+			if (hidden <= 0) return viewMin > min ? 1 : 0;
+			return (viewMin - min) / hidden;
+		}
+		void SetNormalized(float value, int axis)
+		{
+			if (m_Content == null) return;
+			float min = ContentMin(axis, out float hidden);
+			float wanted = View.rect.min[axis] - value * hidden;
+			Vector3 delta = Vector3.zero;
+			delta[axis] = wanted - min;
+			if (Math.Abs(delta[axis]) < 1e-4f) return;
+			m_Content.position += View.TransformVector(delta);
+		}
+		public virtual void OnBeginDrag(PointerEventData eventData) { }
+		public virtual void OnDrag(PointerEventData eventData) { }
+		public virtual void OnEndDrag(PointerEventData eventData) { }
+	}
+
+	/// <summary>Resizes its rect to keep aspectRatio (width / height) as the mode says, when either is set or it is enabled.</summary>
+	public class AspectRatioFitter : UIBehaviour
+	{
+		public enum AspectMode { None = 0, WidthControlsHeight = 1, HeightControlsWidth = 2, FitInParent = 3, EnvelopeParent = 4 }
+		[SerializeField] AspectMode m_AspectMode;
+		[SerializeField] float m_AspectRatio = 1f;
+		public AspectMode aspectMode { get { return m_AspectMode; } set { m_AspectMode = value; Fit(); } }
+		public float aspectRatio { get { return m_AspectRatio; } set { m_AspectRatio = value; Fit(); } }
+		protected override void OnEnable() { base.OnEnable(); Fit(); }
+		void Fit()
+		{
+			RectTransform rt = transform as RectTransform;
+			if (rt == null || !IsActive() || m_AspectRatio <= 0) return;
+			switch (m_AspectMode)
+			{
+				case AspectMode.WidthControlsHeight: rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, rt.rect.width / m_AspectRatio); break;
+				case AspectMode.HeightControlsWidth: rt.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, rt.rect.height * m_AspectRatio); break;
+				case AspectMode.FitInParent:
+				case AspectMode.EnvelopeParent:
+					Vector2 p = rt.parent is RectTransform parent ? parent.rect.size : rt.rect.size;
+					bool byHeight = (p.x / Math.Max(p.y, 1e-5f) > m_AspectRatio) == (m_AspectMode == AspectMode.FitInParent);
+					Vector2 size = byHeight ? new Vector2(p.y * m_AspectRatio, p.y) : new Vector2(p.x, p.x / m_AspectRatio);
+					rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one; rt.anchoredPosition = Vector2.zero;
+					rt.sizeDelta = size - p;
+					break;
+			}
 		}
 	}
 

@@ -508,7 +508,7 @@ public class RichTextComponent : Text
 					// If they return false then skip this character (don't add a quad)
 					foreach( var modifier in m_TextModifiers )
 					{
-						isVisibleChar &= ( modifier.OnPreBuildCharacter( m_TotalNumberCharacters, character, isVisibleChar, stateInfo ) == RichTextModifier.ProcessCharacterResult.AddQuad );
+						isVisibleChar &= ( modifier.OnPreBuildCharacter( m_TotalNumberCharacters, character, isVisibleChar, stateInfo ) != RichTextModifier.ProcessCharacterResult.DontAddQuad );
 					}
 
 					if( isVisibleChar && stateInfo != null )

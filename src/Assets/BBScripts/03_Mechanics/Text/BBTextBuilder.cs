@@ -25,6 +25,7 @@ public class BBTextBuilder {
 
 	public void reset() {
 		content.Remove(0, content.Length);
+		lastStringWasAnInsert = false;
 	}
 	
 	public bool handleTag(string action, Dictionary<string, object> chunk) {
