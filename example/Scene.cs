@@ -45,7 +45,6 @@ public static class Scene
 		sound.musicSourceResults = Fader(sound, "MusicResults");
 		sound.musicSourceOverplay = Fader(sound, "MusicOverplay");
 		sound.musicSourceAmbience = Fader(sound, "MusicAmbience");
-		sound.musicClips = new AudioClip[0];
 		sound.musicPlayer = sound.musicSourceOverplay.source;
 		sound.ambiencePlayer = sound.musicSourceAmbience.source;
 		sound.clickPlayer = Child(sound.gameObject, "Click").AddComponent<AudioSource>();

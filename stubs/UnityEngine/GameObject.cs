@@ -273,8 +273,8 @@ namespace UnityEngine
 
 		/// <summary>
 		/// What Unity's serializer does for a script in a scene or prefab: a serialized field (public or [SerializeField])
-		/// of a [Serializable] class type (a UnityEvent, a settings class) is never null. Scripts' own fields only
-		/// (the stand-in's classes set theirs); collections and strings are left as the script declares them.
+		/// of a [Serializable] class type (a UnityEvent, a settings class), an array, a List or a string is never null
+		/// (empty). Scripts' own fields only (the stand-in's classes set theirs).
 		/// </summary>
 		internal static void FillSerializedDefaults(object o, int depth)
 		{
@@ -284,6 +284,11 @@ namespace UnityEngine
 					if (f.IsInitOnly || f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
 					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
 					Type ft = f.FieldType;
+					if (f.GetValue(o) == null && (ft.IsArray || ft == typeof(string) || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))))
+					{
+						f.SetValue(o, ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : ft == typeof(string) ? (object)"" : Activator.CreateInstance(ft));
+						continue;
+					}
 					if (!ft.IsClass || ft.IsAbstract || ft.IsArray || ft.IsGenericType || typeof(Object).IsAssignableFrom(ft) || typeof(Delegate).IsAssignableFrom(ft)) continue;
 					if ((ft.Attributes & TypeAttributes.Serializable) == 0 || ft.Assembly == typeof(object).Assembly || ft.Assembly.FullName.StartsWith("System")) continue;
 					if (f.GetValue(o) != null || ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) continue;

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -18,15 +19,16 @@ namespace UnityEngine.Events
 	[Serializable]
 	public abstract class UnityEventBase
 	{
-		[Serializable] internal class PersistentCall { internal Object target; internal string method; internal object[] arguments; }
+		/// <summary>An inspector listener: a method on an object, with the argument set in the inspector, or (dynamic) the event's own.</summary>
+		[Serializable] internal class PersistentCall { internal Object target; internal MethodInfo method; internal object[] arguments; }
 		internal readonly List<PersistentCall> m_persistentCalls = new List<PersistentCall>();
 		internal readonly List<Delegate> m_calls = new List<Delegate>();
 		public int GetPersistentEventCount() { return m_persistentCalls.Count; }
 		public void RemoveAllListeners() { m_calls.Clear(); }
-		internal void CallPersistent()
+		internal void CallPersistent(params object[] eventArguments)
 		{
 			foreach (PersistentCall p in m_persistentCalls.ToArray())
-				if (p.target) p.target.GetType().GetMethod(p.method, new List<object>(p.arguments).ConvertAll(a => a.GetType()).ToArray()).Invoke(p.target, p.arguments);
+				if (p.target) p.method.Invoke(p.target, p.arguments ?? eventArguments);
 		}
 	}
 	[Serializable] public class UnityEvent : UnityEventBase
@@ -39,19 +41,19 @@ namespace UnityEngine.Events
 	{
 		public void AddListener(UnityAction<T0> call) { m_calls.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { m_calls.Remove(call); }
-		public void Invoke(T0 arg0) { CallPersistent(); foreach (UnityAction<T0> d in m_calls.ToArray()) d(arg0); }
+		public void Invoke(T0 arg0) { CallPersistent(arg0); foreach (UnityAction<T0> d in m_calls.ToArray()) d(arg0); }
 	}
 	[Serializable] public class UnityEvent<T0, T1> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1> call) { m_calls.Add(call); }
 		public void RemoveListener(UnityAction<T0, T1> call) { m_calls.Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1) { CallPersistent(); foreach (UnityAction<T0, T1> d in m_calls.ToArray()) d(arg0, arg1); }
+		public void Invoke(T0 arg0, T1 arg1) { CallPersistent(arg0, arg1); foreach (UnityAction<T0, T1> d in m_calls.ToArray()) d(arg0, arg1); }
 	}
 	[Serializable] public class UnityEvent<T0, T1, T2> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1, T2> call) { m_calls.Add(call); }
 		public void RemoveListener(UnityAction<T0, T1, T2> call) { m_calls.Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2) { CallPersistent(); foreach (UnityAction<T0, T1, T2> d in m_calls.ToArray()) d(arg0, arg1, arg2); }
+		public void Invoke(T0 arg0, T1 arg1, T2 arg2) { CallPersistent(arg0, arg1, arg2); foreach (UnityAction<T0, T1, T2> d in m_calls.ToArray()) d(arg0, arg1, arg2); }
 	}
 }
 
@@ -60,12 +62,13 @@ namespace UnityEditor.Events
 	/// <summary>How a scene (here: the host that builds it) sets inspector listeners on a UnityEvent.</summary>
 	public static class UnityEventTools
 	{
+		public static void AddPersistentListener<T0>(UnityEngine.Events.UnityEvent<T0> unityEvent, UnityEngine.Events.UnityAction<T0> call) { Add(unityEvent, call, null); }
 		public static void AddVoidPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call) { Add(unityEvent, call, new object[0]); }
 		public static void AddStringPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<string> call, string argument) { Add(unityEvent, call, new object[] { argument }); }
 		public static void AddIntPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<int> call, int argument) { Add(unityEvent, call, new object[] { argument }); }
 		static void Add(UnityEngine.Events.UnityEventBase unityEvent, Delegate call, object[] arguments)
 		{
-			unityEvent.m_persistentCalls.Add(new UnityEngine.Events.UnityEventBase.PersistentCall { target = (UnityEngine.Object)call.Target, method = call.Method.Name, arguments = arguments });
+			unityEvent.m_persistentCalls.Add(new UnityEngine.Events.UnityEventBase.PersistentCall { target = (UnityEngine.Object)call.Target, method = call.Method, arguments = arguments });
 		}
 	}
 }
