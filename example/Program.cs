@@ -68,7 +68,9 @@ public static class Program
 	{
 		if (input == "" || input == "tap")
 		{
-			EngineHost.MouseTap(new Vector2(Screen.width / 2, Screen.height / 2));
+			// a tap on the screen lands on the tap catcher behind the content
+			TapInput tapArea = UnityEngine.Object.FindObjectOfType<TapInput>();
+			if (tapArea != null) EngineHost.Click(tapArea.gameObject);
 		}
 		else if (input == "quit")
 		{

@@ -1,6 +1,8 @@
 using System;
+using System.Reflection;
 using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 // What the game's scene holds, built in code as Unity would load it from the scene file: an active object with
@@ -79,44 +81,260 @@ public static class Scene
 		bootstrapper.preCloudObjects = new GameObject[] { fonts.gameObject, resolution.gameObject, gamepad.gameObject, sound.gameObject, cloud.gameObject };
 		bootstrapper.postCloudObjects = new GameObject[] { bookObject, game, layout };
 
-		BuildHub(control);
+		BuildHub(control, fonts.regularFont);
 
 		// the scene's objects wake once the scene is loaded, with their fields set
 		GameObject creatorObject = new GameObject("ControllerCreator");
 		creatorObject.SetActive(false);
 		creatorObject.AddComponent<BBControllerCreator>().sceneControlPrefab = control;
 		creatorObject.SetActive(true);
+		BuildStage(fonts.regularFont).SetActive(true);
 		return creatorObject;
 	}
 
-	// The title screen: the book's button, the episode panel, the device-id info and the message popup.
-	static void BuildHub(GameObject control)
+	// The story's screen: the tap catcher, the "main" stage (backgrounds, portraits, the dialog, caption and popup
+	// boxes, HUD buttons), the turn-to choices, the click hint and the screen fader.
+	static GameObject BuildStage(Font font)
 	{
-		GameObject hubObject = Child(control, "Hub");
-		HubControl hub = hubObject.AddComponent<HubControl>();
-		hub.curve = AnimationCurve.Linear(0, 0, 1, 1);
+		GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
+		canvas.SetActive(false);
+		Size(canvas, 1280, 720);
+		canvas.AddComponent<Canvas>();
 
-		GameObject title = Child(hubObject, "TitleMenu");
-		hub.titleCanvasGroup = title.AddComponent<CanvasGroup>();
-		Label(title, "Title", "Program");
+		GameObject tapObject = Child(canvas, "TapArea");
+		Size(tapObject, 1280, 720);
+		tapObject.AddComponent<Image>().color = new Color(0, 0, 0, 0);
+		tapObject.AddComponent<TapInput>().notification = "Tapped";
+
+		GameObject stageObject = Child(canvas, "Stage");
+		Size(stageObject, 1280, 720);
+		PortraitsArea stage = stageObject.AddComponent<PortraitsArea>();
+		GameObject pan = Child(stageObject, "Pan");
+		Size(pan, 1280, 720);
+		GameObject angle = Child(pan, "Angle");
+		Size(angle, 1280, 720);
+		stage.panObject = pan;
+		stage.angleObject = angle;
+		stage.handlerBackgroundShake = pan.transform;
+		stage.backgrounds.Add(Layer(angle, "Background", true));
+		stage.backgrounds.Add(Layer(angle, "BackgroundOverlay", true));
+		stage.backgroundScreen = Layer(stageObject, "BackgroundScreen", true);
+		foreach (string slot in new string[] { "LeftPortrait", "MiddlePortrait", "RightPortrait" })
+		{
+			SpriteCrossFader portrait = Layer(stageObject, slot, false);
+			portrait.GetComponent<GameObjectHandler>().positionReference = stageObject.GetComponent<RectTransform>();
+			stage.portraits.Add(portrait);
+		}
+
+		stage.dialog = Box(stageObject, "Dialog", font, true);
+		stage.handlerTextShake = stage.dialog.transform;
+		stage.handlersToHide.Add(stage.dialog.GetComponent<GameObjectHandler>());
+		stage.caption = Box(stageObject, "Caption", font, true);
+		stage.popup = Box(stageObject, "Popup", font, false);
+		stage.popupTitle = stage.popup.titleLabel;
+		stage.popupImage = Child(stage.popup.gameObject, "Image").AddComponent<Image>();
+		stage.popupBorder = Child(stage.popup.gameObject, "Border").AddComponent<Image>();
+		stage.popupUpdateLabel = Child(stage.popup.gameObject, "Updated").AddComponent<CanvasGroup>();
+		Label(stage.popupUpdateLabel.gameObject, "Label", "Updated", font);
+		stage.popupUpdateLabel.alpha = 0;
+
+		GameObject buttons = Child(stageObject, "Buttons");
+		stage.buttons = buttons.AddComponent<CanvasGroup>();
+		GameObject skip = Child(buttons, "SkipButton");
+		skip.AddComponent<CanvasGroup>();
+		stage.skipButtonHandler = Handler(skip, null);
+		stage.handlerScreenShake = Handler(Child(stageObject, "Shake"), null);
+
+		BuildOptions(canvas, font);
+
+		GameObject hint = Child(canvas, "ClickHint");
+		hint.AddComponent<CanvasGroup>().alpha = 0;
+		ClickHint clickHint = hint.AddComponent<ClickHint>();
+		clickHint.center = Child(hint, "Center").AddComponent<Image>();
+		clickHint.rings = new Image[] { Child(hint, "Ring1").AddComponent<Image>(), Child(hint, "Ring2").AddComponent<Image>() };
+
+		GameObject faderObject = Child(canvas, "ScreenFader");
+		Size(faderObject, 1280, 720);
+		ScreenFader fader = faderObject.AddComponent<ScreenFader>();
+		fader.fadeImage = faderObject.AddComponent<Image>();
+		fader.fadeImage.color = new Color(0, 0, 0, 0);
+		return canvas;
+	}
+
+	// the choices: an OptionsArea on a scroll view; its turn-to templates ("Plain", and "Input" for sectioninput) kept inactive
+	static void BuildOptions(GameObject canvas, Font font)
+	{
+		GameObject optionsObject = Child(canvas, "Options");
+		Size(optionsObject, 1000, 400);
+		ScrollRect scroll = optionsObject.AddComponent<ScrollRect>();
+		optionsObject.AddComponent<CanvasGroup>();
+		optionsObject.AddComponent<GameObjectHandler>().useAbsolutePosition = true;
+		GameObject content = Child(optionsObject, "Content");
+		scroll.content = Size(content, 1000, 400);
+		GameObject templates = Child(optionsObject, "Templates");
+		templates.SetActive(false);
+
+		DialogBox plain = Choice(templates, "Plain", font);
+		UnityEventTools.AddVoidPersistentListener(plain.button.onClick, plain.doTurnTo);
+		DialogBox input = Choice(templates, "Input", font);
+		input.inputField = Child(input.gameObject, "Field").AddComponent<InputField>();
+		UnityEventTools.AddVoidPersistentListener(input.button.onClick, input.doInputTurnTo);
+
+		OptionsArea options = optionsObject.AddComponent<OptionsArea>();
+		options.commandName = "turnto";
+		options.turnToTemplatesObject = templates;
+	}
+
+	static DialogBox Choice(GameObject templates, string name, Font font)
+	{
+		GameObject box = Child(templates, name);
+		Size(box, 900, 60);
+		box.AddComponent<CanvasGroup>();
+		Handler(box, null);
+		box.AddComponent<RelativeSizeFitter>();
+		DialogBox choice = box.AddComponent<DialogBox>();
+		choice.type = DialogBoxType.TurnToBox;
+		choice.button = box.AddComponent<Button>();
+		choice.textLabel = Label(box, "Label", "", font);
+		Size(choice.textLabel.gameObject, 880, 50);
+		return choice;
+	}
+
+	// a story box: its text typed out by the teletype (rich text effects: pulse, shake, wave), and a title
+	static DialogBox Box(GameObject stage, string name, Font font, bool typed)
+	{
+		GameObject boxObject = Child(stage, name);
+		Size(boxObject, 1000, 200);
+		boxObject.AddComponent<CanvasGroup>();
+		Handler(boxObject, null);
+		DialogBox box = boxObject.AddComponent<DialogBox>();
+		box.titleLabel = Label(boxObject, "Title", "", font);
+		GameObject textObject = Child(boxObject, "Text");
+		Size(textObject, 1000, 150);
+		RichTextComponent text = textObject.AddComponent<RichTextComponent>();
+		text.font = font;
+		text.fontSize = 24;
+		box.textLabel = text;
+		textObject.AddComponent<RichTextModifierPulse>();
+		textObject.AddComponent<RichTextModifierShake>();
+		textObject.AddComponent<RichTextModifierWave>();
+		if (typed)
+		{
+			RichTextModifierTeletype teletype = textObject.AddComponent<RichTextModifierTeletype>();
+			typeof(RichTextModifierTeletype).GetField("m_AnimateAlpha", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(teletype, true);
+			UnityEventTools.AddVoidPersistentListener(box.startTeletype, teletype.StartTyping);
+			UnityEventTools.AddVoidPersistentListener(box.skipTeletype, teletype.FastForward);
+			UnityEventTools.AddPersistentListener(box.changeTeletypeSpeed, teletype.SetTimeScale);
+			UnityEventTools.AddVoidPersistentListener((UnityEvent)Field(teletype, "m_OnFinish"), box.finishCalled);
+			UnityEventTools.AddPersistentListener((UnityEvent<string>)Field(teletype, "m_OnCallback"), box.doCallback);
+		}
+		return box;
+	}
+
+	// an image layer: a RawImage with the crossfade material, faded by its handler, shown by a SpriteCrossFader
+	static SpriteCrossFader Layer(GameObject parent, string name, bool background)
+	{
+		GameObject layer = Child(parent, name);
+		Size(layer, background ? 1280 : 400, background ? 720 : 600);
+		RawImage image = layer.AddComponent<RawImage>();
+		image.material = new Material(Shader.Find("Custom/SpriteCrossFade"));
+		if (background) image.color = new Color(1, 1, 1, 0);
+		else layer.AddComponent<AspectRatioFitter>();
+		layer.AddComponent<Canvas>();
+		layer.AddComponent<CanvasGroup>();
+		Handler(layer, null).useAbsolutePosition = background;
+		return layer.AddComponent<SpriteCrossFader>();
+	}
+
+	// a GameObjectHandler (answering the chunk commandName when given) that fades its object in and out
+	static GameObjectHandler Handler(GameObject target, string commandName)
+	{
+		GameObjectHandler handler = target.AddComponent<GameObjectHandler>();
+		handler.commandName = commandName;
+		handler.commandValue = "Default";
+		handler.useAbsolutePosition = true;
+		handler.setAlphaToOneAtStart = false;
+		foreach (bool on in new bool[] { true, false })
+		{
+			FadeObjectAnimator fade = target.AddComponent<FadeObjectAnimator>();
+			fade.animateWhen = on ? AnimateWhenType.AlwaysWhenGroupIsCalledON : AnimateWhenType.AlwaysWhenGroupIsCalledOFF;
+			fade.fadeType = FadeType.FromCurrentToTarget;
+			fade.fadeAlphaTarget = on ? 1 : 0;
+			fade.time = 0.3f;
+		}
+		return handler;
+	}
+
+	static object Field(object target, string name)
+	{
+		return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+	}
+
+	static RectTransform Size(GameObject target, float width, float height)
+	{
+		RectTransform rect = target.GetComponent<RectTransform>();
+		rect.sizeDelta = new Vector2(width, height);
+		return rect;
+	}
+
+	// The title screen and the hub's popups, each shown and hidden by the chunk of its name (GameObjectHandler):
+	// the book's button, the episode panel, the device-id info, the message popup and the checks on start.
+	static void BuildHub(GameObject control, Font font)
+	{
+		// the screens come before the hub, so that they have started when it first shows them
+		GameObject hubObject = Child(control, "HubScreens");
+		HubControl hub = Child(control, "Hub").AddComponent<HubControl>();
+		hub.curve = AnimationCurve.Linear(0, 0, 1, 1);
+		BBGameController game = control.GetComponentInChildren<BBGameController>(true);
+
+		GameObject title = Popup(hubObject, "TitleMenu", "Program", font);
+		hub.titleCanvasGroup = title.GetComponent<CanvasGroup>();
 		hub.buttonParent = Child(title, "Buttons");
-		Button play = Child(hub.buttonParent, "PlayButton").AddComponent<Button>();
-		UnityEventTools.AddStringPersistentListener(play.onClick, hub.clickGame, bookID);
-		Label(play.gameObject, "Label", "Read the sample book");
+		UnityEventTools.AddStringPersistentListener(PopupButton(hub.buttonParent, "PlayButton", "Read the sample book", font).onClick, hub.clickGame, bookID);
 
 		GameObject episodes = Child(hubObject, "EpisodeSelect");
 		hub.episodeCanvasGroup = episodes.AddComponent<CanvasGroup>();
 		hub.episodeCanvasGroup.alpha = 0;
 
 		GameObject info = Child(hubObject, "Info");
-		hub.guidText = Label(info, "DeviceID", "");
+		hub.guidText = Label(info, "DeviceID", "", font);
 		info.SetActive(false);
 
-		GameObject popup = Child(hubObject, "GenericPopup");
-		hub.popupText = Label(popup, "Message", "");
-		Button okay = Child(popup, "OkayButton").AddComponent<Button>();
+		GameObject popup = Popup(hubObject, "GenericPopup", null, font);
+		hub.popupText = Label(popup, "Message", "", font);
+		Button okay = PopupButton(popup, "OkayButton", "", font);
 		UnityEventTools.AddVoidPersistentListener(okay.onClick, hub.hideGenericPopup);
-		hub.popupButton = Label(okay.gameObject, "Label", "");
+		hub.popupButton = okay.GetComponentInChildren<Text>();
+
+		UnityEventTools.AddVoidPersistentListener(PopupButton(Popup(hubObject, "NewBookCheck", "Checking for a new edition of the story...", font), "CancelButton", "Cancel", font).onClick, hub.clickCancelBook);
+		UnityEventTools.AddVoidPersistentListener(PopupButton(Popup(hubObject, "CloudSaveCheck", "Checking your cloud save...", font), "HideButton", "Continue in the background", font).onClick, hub.clickHideCloudSave);
+		GameObject dyslexic = Popup(hubObject, "DyslexicPopup", "Would you like the font for dyslexic readers?", font);
+		foreach (int setting in new int[] { 1, 0 })
+		{
+			Button choice = PopupButton(dyslexic, setting == 1 ? "DyslexicButton" : "RegularButton", setting == 1 ? "Dyslexic font" : "Regular font", font);
+			UnityEventTools.AddIntPersistentListener(choice.onClick, hub.clickDyslexic, setting);
+			UnityEventTools.AddStringPersistentListener(choice.onClick, hub.hidePopup, "DyslexicPopup");
+		}
+		GameObject newer = Popup(hubObject, "NewerSaveWarning", "A newer save was found in the cloud.", font);
+		UnityEventTools.AddVoidPersistentListener(PopupButton(newer, "CloudSaveButton", "Use the cloud save", font).onClick, game.useCloudSave);
+		UnityEventTools.AddVoidPersistentListener(PopupButton(newer, "LocalSaveButton", "Keep this device's save", font).onClick, game.useLocalSave);
+		Popup(hubObject, "NoBookWarning", "The story could not be loaded. Check your connection and try again.", font);
+	}
+
+	static GameObject Popup(GameObject parent, string name, string message, Font font)
+	{
+		GameObject popup = Child(parent, name);
+		popup.AddComponent<CanvasGroup>().alpha = 0;
+		Handler(popup, name);
+		if (message != null) Label(popup, "Message", message, font);
+		return popup;
+	}
+
+	static Button PopupButton(GameObject parent, string name, string label, Font font)
+	{
+		Button button = Child(parent, name).AddComponent<Button>();
+		Label(button.gameObject, "Label", label, font);
+		return button;
 	}
 
 	// a curve through the points (time, value, time, value, ...)
@@ -127,9 +345,10 @@ public static class Scene
 		return new AnimationCurve(keys);
 	}
 
+	// a child object; laid out by a RectTransform, as Unity's UI objects are
 	static GameObject Child(GameObject parent, string name)
 	{
-		GameObject child = new GameObject(name);
+		GameObject child = new GameObject(name, typeof(RectTransform));
 		child.transform.SetParent(parent.transform);
 		return child;
 	}
@@ -142,9 +361,11 @@ public static class Scene
 		return fader;
 	}
 
-	static Text Label(GameObject parent, string name, string text)
+	static Text Label(GameObject parent, string name, string text, Font font)
 	{
 		Text label = Child(parent, name).AddComponent<Text>();
+		label.font = font;
+		label.fontSize = 24;
 		label.text = text;
 		return label;
 	}

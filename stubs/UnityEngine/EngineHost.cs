@@ -164,7 +164,7 @@ namespace UnityEngine
 		/// <summary>
 		/// The text of every active and enabled Text with non-empty text, in hierarchy order (roots in order, depth first).
 		/// A Text subclass that builds its own mesh (RichTextComponent) gives what its last mesh shows instead: the glyphs
-		/// drawn with some size and alpha (a teletype shows only what it has typed so far; markup is gone). Meshes are
+		/// drawn with some size and alpha; texts faded out by a CanvasGroup are left out (a teletype shows only what it has typed so far; markup is gone). Meshes are
 		/// rebuilt at the end of each frame, so that text follows the frames.
 		/// </summary>
 		public static List<string> VisibleTexts()
@@ -173,11 +173,24 @@ namespace UnityEngine
 			foreach (Transform root in Engine.roots.ToArray())
 				foreach (Text t in root.GetComponentsInChildren<Text>())
 				{
-					if (!t.enabled || string.IsNullOrEmpty(t.text)) continue;
+					if (!t.enabled || string.IsNullOrEmpty(t.text) || Faded(t)) continue;
 					string shown = t.DrawsOwnMesh ? t.ShownText() : t.text;
 					if (shown.Length > 0) result.Add(shown);
 				}
 			return result;
+		}
+
+		// faded out: its colour, or a CanvasGroup above it (up to one that ignores its parents), at alpha 0
+		static bool Faded(Text t)
+		{
+			if (t.color.a <= 0.01f || t.canvasRenderer.GetAlpha() <= 0.01f) return true;
+			for (Transform p = t.transform; p != null; p = p.parent)
+				foreach (CanvasGroup g in p.GetComponents<CanvasGroup>())
+				{
+					if (g.enabled && g.alpha <= 0.01f) return true;
+					if (g.enabled && g.ignoreParentGroups) return false;
+				}
+			return false;
 		}
 
 		/// <summary>Where a WWW request really goes: file and loopback URLs as they are; other hosts through hostMap; null if unmapped.</summary>
