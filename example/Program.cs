@@ -36,14 +36,17 @@ public static class Program
 			inputEnded = true;
 		}) { IsBackground = true }.Start();
 
-		List<string> shown = new List<string>();
-		float quietTime = 0;
+		List<string> shown = new List<string>(), last = new List<string>();
+		float quietTime = 0, steadyTime = 0;
 		while (!EngineHost.quitRequested)
 		{
 			EngineHost.Step();
 			Thread.Sleep((int)(EngineHost.frameTime * 1000));
+			// the screen once it has settled (typing done, fades over)
 			List<string> screen = EngineHost.VisibleTexts();
-			if (string.Join("\n", screen) != string.Join("\n", shown))
+			steadyTime = string.Join("\n", screen) == string.Join("\n", last) ? steadyTime + EngineHost.frameTime : 0;
+			last = screen;
+			if (steadyTime >= 0.4f && string.Join("\n", screen) != string.Join("\n", shown))
 			{
 				Console.WriteLine("--- screen ---");
 				foreach (string text in screen) Console.WriteLine("  " + text.Replace("\n", "\n  "));
