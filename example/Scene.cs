@@ -242,7 +242,9 @@ public static class Scene
 		else layer.AddComponent<AspectRatioFitter>();
 		layer.AddComponent<Canvas>();
 		layer.AddComponent<CanvasGroup>();
-		Handler(layer, null).useAbsolutePosition = background;
+		// a background is faded by its image's colour (the stage never runs its handler): it has no fade animators
+		GameObjectHandler handler = background ? layer.AddComponent<GameObjectHandler>() : Handler(layer, null);
+		handler.useAbsolutePosition = background;
 		return layer.AddComponent<SpriteCrossFader>();
 	}
 
@@ -304,7 +306,7 @@ public static class Scene
 		hub.popupText = Label(popup, "Message", "", font);
 		Button okay = PopupButton(popup, "OkayButton", "", font);
 		UnityEventTools.AddVoidPersistentListener(okay.onClick, hub.hideGenericPopup);
-		hub.popupButton = okay.GetComponentInChildren<Text>();
+		hub.popupButton = okay.GetComponentInChildren<Text>(true);
 
 		UnityEventTools.AddVoidPersistentListener(PopupButton(Popup(hubObject, "NewBookCheck", "Checking for a new edition of the story...", font), "CancelButton", "Cancel", font).onClick, hub.clickCancelBook);
 		UnityEventTools.AddVoidPersistentListener(PopupButton(Popup(hubObject, "CloudSaveCheck", "Checking your cloud save...", font), "HideButton", "Continue in the background", font).onClick, hub.clickHideCloudSave);

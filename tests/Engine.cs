@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -17,12 +18,16 @@ public abstract class EngineTest : IDisposable
 		docs = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
 		EngineHost.SetPaths(docs, Path.Combine(repo, "src"));
 		EngineHost.Reset();
+		lastTap = -1;
 	}
 
+	// nothing a script ran threw (the engine logs and swallows such exceptions, as Unity does)
 	public virtual void Dispose()
 	{
+		List<Exception> thrown = new List<Exception>(EngineHost.exceptions);
 		EngineHost.Reset();
 		try { Directory.Delete(docs, true); } catch (IOException) { }
+		Assert.Empty(thrown);
 	}
 
 	static string FindRepo()
@@ -81,30 +86,74 @@ public abstract class EngineTest : IDisposable
 		return Scene.Build(server == null ? "http://127.0.0.1:9/books/" : server.bookURL);
 	}
 
+	// The scene up to the title: the title menu has faded in and takes clicks (its CanvasGroup blocks raycasts again).
 	protected void BuildScene(BookServer server = null)
 	{
 		StartScene(server);
-		Assert.True(EngineHost.RunUntil(() => GameObject.Find("PlayButton") != null && BBMasterLayout.instance.inputResponder.actionOne != null, 5));
+		Assert.True(EngineHost.RunUntil(() => TitleShown && BBMasterLayout.instance.inputResponder.actionOne != null, 5));
+	}
+
+	protected static bool TitleShown
+	{
+		get
+		{
+			GameObject title = GameObject.Find("TitleMenu");
+			return title != null && title.GetComponent<CanvasGroup>().alpha == 1 && title.GetComponent<CanvasGroup>().blocksRaycasts;
+		}
 	}
 
 	// The player picks the book on the title: the game starts and lays section 1 (or the saved one) out.
-	protected void ClickBook()
+	// (settle: until the story waits for the player; else as soon as the section is there)
+	protected void ClickBook(bool settle = true)
 	{
 		Assert.True(EngineHost.Click(GameObject.Find("PlayButton")));
 		Assert.True(EngineHost.RunUntil(() => BBGameController.instance.character != null && BBBookController.instance.currentSection != null, 10));
-		EngineHost.Step(3);
+		if (settle) Settle();
+	}
+
+	// The story goes on until it waits for the player: no text has been typed for a few frames.
+	protected static void Settle()
+	{
+		int quiet = 0;
+		Assert.True(EngineHost.RunUntil(() => (quiet = Typing ? 0 : quiet + 1) > 3, 60));
+	}
+
+	protected static bool Typing
+	{
+		get { return UnityEngine.Object.FindObjectsOfType<RichTextModifierTeletype>().Any(teletype => teletype.IsTyping); }
+	}
+
+	// what the screen shows (EngineHost.VisibleTexts: typed text so far, faded texts left out)
+	protected static List<string> Shown { get { return EngineHost.VisibleTexts(); } }
+
+	// a click on the button as soon as it takes clicks (its popup has faded in)
+	protected static void Press(string button)
+	{
+		GameObject target = GameObject.Find(button);
+		Assert.True(EngineHost.RunUntil(() => EngineHost.Click(target), 2), button);
+	}
+
+	protected static float Alpha(string name) { return GameObject.Find(name).GetComponent<CanvasGroup>().alpha; }
+
+	// the choice box whose label reads so
+	protected static UnityEngine.UI.Button Choice(string label)
+	{
+		return UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Single(b => b.GetComponentInChildren<UnityEngine.UI.Text>().text == label);
 	}
 
 	protected static BBMasterLayout Layout { get { return BBMasterLayout.instance; } }
 	protected static BBCharacter Character { get { return BBGameController.instance.character; } }
 
-	// a tap on the screen as TapInput reports it (NotifyTap), after the text areas have unlocked taps (UnlockTap,
-	// posted by OptionsArea/MenuArea once their text is shown; none of them is in the build yet)
-	protected static void Tap()
+	// a tap on the screen, as the example gives it: a click on the tap catcher (TapInput), which posts "Tapped" to the
+	// stage; taps closer than TapInput's repeat delay are dropped, so a tap waits for that delay since the last one
+	static float lastTap = -1;
+	protected static void Tap(bool settle = true)
 	{
-		BBNotificationServer.instance.postNotification("UnlockTap");
-		BBNotificationServer.instance.postNotification("NotifyTap");
-		EngineHost.Step(3);
+		TapInput tapArea = UnityEngine.Object.FindObjectOfType<TapInput>();
+		if (lastTap >= 0 && Time.timeSinceLevelLoad >= lastTap) EngineHost.RunFor(lastTap + tapArea.tapRepeatDelay + 0.01f - Time.timeSinceLevelLoad);
+		Assert.True(EngineHost.Click(tapArea.gameObject));
+		lastTap = Time.timeSinceLevelLoad;
+		if (settle) Settle();
 	}
 }
 

@@ -137,6 +137,7 @@ public class LayoutTests : EngineTest
 		Assert.Equal(new[] { "a", "b" }, recorder.seen);
 		EngineHost.RunFor(0.4f);
 		Assert.Equal(new[] { "a", "b", "c" }, recorder.seen);
+		Settle();
 		Assert.Equal(BBWaitMode.ACTION, Layout.waitMode);
 
 		BBNotificationServer.instance.postNotification("BBActionDidComplete");

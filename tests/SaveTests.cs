@@ -48,7 +48,7 @@ public class SaveTests : EngineTest
 	public void FrozenContentIsNotAutosavedAndALocalSaveStaysOffTheCloud()
 	{
 		BookServer server = Server(out string _);
-		Play(ThreeSections, server);
+		Play("'1':[{'type':'text','value':'a'},{'type':'waitForTap'},{'type':'jumpto','value':'2'}],'2':[{'type':'text','value':'b'}]", server);
 		Assert.True(EngineHost.RunUntil(() => CloudSave.isFirstSaveLoaded, 2));
 		BBNotificationServer.instance.postNotification("FreezeMainContent");
 		Tap();

@@ -186,7 +186,7 @@ public class StartTests : EngineTest
 		WriteBook("'1':[{'type':'soundEffect','value':'bell'},{'type':'text','value':'a'},{'type':'waitForTap'}," +
 			"{'type':'changeSound','value':'off'},{'type':'soundEffect','value':'horn'},{'type':'text','value':'b'}]");
 		BuildScene();
-		BBSoundFX.instance.namedClips.Add(AudioClip.Create("bell", 44100, 1, 44100, false));
+		BBSoundFX.instance.namedClips.Add(AudioClip.Create("bell", 44100 * 10, 1, 44100, false));
 		BBSoundFX.instance.namedClips.Add(AudioClip.Create("horn", 44100, 1, 44100, false));
 		Recorder recorder = Recorder.Watch("text");
 		ClickBook();

@@ -708,7 +708,7 @@ public class BBMasterLayout : MonoBehaviour
                     hubChunk["type"] = "text";
                     hubChunk["value"] = urlValues;
                 MercuryMouseActions.doChunk("text", leadInText);
-                MercuryMouseActions.doChunk("parabreak", null);
+                MercuryMouseActions.doChunk("parabreak", new Dictionary<string, object> { { "type", "parabreak" } });
                 MercuryMouseActions.doChunk("turnto", hubChunk);
 
 

@@ -412,6 +412,7 @@ public class RichTextModifierTeletype : RichTextModifier
     public override void OnPostRebuild()
     {
         float totalTime = 0.0f;
+        List<float> originalStartTimes = new List<float>(m_CharacterStartTimes);
 
         for (int characterIndex = 0; characterIndex < m_CharacterStartTimes.Count; characterIndex++)
         {
@@ -429,8 +430,8 @@ public class RichTextModifierTeletype : RichTextModifier
 
             if (totalTimeInfo != null)
             {
-                float tagStartTime = m_CharacterStartTimes[totalTimeInfo.FirstCharacter];
-                float tagEndTime = m_CharacterStartTimes[Mathf.Min(totalTimeInfo.LastCharacter + 1, m_CharacterStartTimes.Count - 1)];
+                float tagStartTime = originalStartTimes[totalTimeInfo.FirstCharacter];
+                float tagEndTime = totalTimeInfo.LastCharacter + 1 < originalStartTimes.Count ? originalStartTimes[totalTimeInfo.LastCharacter + 1] : m_TotalTime;
 
                 float currentTagTime = tagEndTime - tagStartTime;
                 float desiredTagTime = totalTimeInfo.TotalTime;

@@ -1321,7 +1321,7 @@ public class PortraitsArea : ContentArea
 		string imageName = chunk["value"] as string;
 		string[] split = imageName.Split(new char[]{ ':' });
 
-		string portrait = split[0];
+		string portrait = split[split.Length - 1];
 		string workingPortrait = portrait;
 		if (portrait.Contains("/"))
 		{

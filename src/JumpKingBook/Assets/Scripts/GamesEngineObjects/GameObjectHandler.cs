@@ -443,7 +443,7 @@ public class GameObjectHandler : MercuryMouseActions {
         //This can be used to control if animation should be activated or not, using a double
         //ended switch. Normally, the anim group is toggled off or on, depending on if it was
         //on or off when the group was rolled in, thus, this parameter is seldom used.
-        toggleON = !toggledAnimationGroups.Contains(group);
+        toggleON = !toggledAnimationGroups.Contains(group.ToLower());
         if( chunk != null && chunk.ContainsKey("toggleON") && chunk["toggleON"] != null ) {
             toggleON = (bool)chunk["toggleON"];
         } else if( chunk != null && chunk.ContainsKey("toggleOFF") && chunk["toggleOFF"] != null ) {

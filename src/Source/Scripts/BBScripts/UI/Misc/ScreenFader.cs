@@ -99,7 +99,7 @@ public class ScreenFader : MercuryMouseActions
 		int r = 256;
 		int g = 256;
 		int b = 256;
-		int a = 256;
+		int a = 255;
 		
 		
 		int.TryParse(colorString.Substring(0, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out r);
@@ -109,7 +109,7 @@ public class ScreenFader : MercuryMouseActions
 		if (colorString.Length == 8)
 			int.TryParse(colorString.Substring(6, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out a);
 		
-		Color flashColor = new Color(r / 256f, g / 256f, b / 256f, a / 256f);
+		Color flashColor = new Color(r / 255f, g / 255f, b / 255f, a / 255f);
 
 		Action onFinish = null;
 

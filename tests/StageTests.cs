@@ -1,0 +1,248 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The story display as the player sees it, through the game's scene as the example builds it (book on disk, offline):
+// the "main" stage's typed text, taps, choices, the hub's popups, the click hint, the screen fader, the stage's images.
+public class StageTests : EngineTest
+{
+	// the player answers the first-run font question and the offline note, picks the book; the check popup goes
+	void Play(string sections, bool settle = true)
+	{
+		WriteBook(sections);
+		BuildScene();
+		Press("RegularButton");
+		Press("OkayButton");
+		ClickBook(settle);
+		Assert.True(EngineHost.RunUntil(() => Alpha("NewBookCheck") == 0, 2));
+	}
+
+	// jobs 53, 51 and 24
+	[Fact]
+	public void SectionTextIsTypedOutAndATapFinishesItThenGoesOn()
+	{
+		const string first = "Evening falls over the quiet village of Harrow.";
+		Play("'1':[{'type':'text','value':'" + first + "'},{'type':'waitForTap'},{'type':'text','value':'The lamps are lit.'}]", false);
+		Assert.True(EngineHost.RunUntil(() => Shown.Any(t => t.Length > 3), 2));
+		string typed = Shown.Single();
+		Assert.True(typed.Length < first.Length && first.StartsWith(typed), typed);
+
+		Tap();                                               // the tap finishes the typing, the story still waits
+		Assert.Equal(new[] { first }, Shown);
+		Assert.Equal(BBWaitMode.TAP, Layout.waitMode);
+		EngineHost.Click(Object.FindObjectOfType<TapInput>().gameObject);   // too soon after the last tap: dropped
+		Settle();
+		Assert.Equal(new[] { first }, Shown);
+
+		Tap();
+		Assert.Equal(new[] { "The lamps are lit." }, Shown);
+	}
+
+	// jobs 26 and 27
+	[Fact]
+	public void ChoicesAppearAndAClickLoadsTheirSectionAndRecordsTheChoice()
+	{
+		Play("'1':[{'type':'text','value':'Where will you go?'},{'type':'turnto','value':{'link':'To the old mill','sectionID':'2'}}," +
+			"{'type':'turnto','value':{'link':'Down to the cellar','sectionID':'3'}}],'2':[{'type':'text','value':'The mill wheel creaks.'}]");
+		EngineHost.RunFor(1);                                // the boxes slide in one by one
+		Assert.Equal(new[] { "Where will you go?", "To the old mill", "Down to the cellar" }, Shown);
+
+		Assert.True(EngineHost.Click(Choice("To the old mill").gameObject));
+		Settle();
+		EngineHost.RunFor(0.5f);
+		Assert.Equal(2, Layout.currentSectionID);
+		Assert.Equal(new[] { "The mill wheel creaks." }, Shown);
+		Assert.Equal(new[] { 1, 1, 1, 0 }, new[] { "choicemade", "been_1", "chosen_1_1", "chosen_1_2" }.Select(Character.inventoryItemQuantity));
+	}
+
+	// job 26, a section number typed in, and the choices hidden by the book
+	[Fact]
+	public void ASectionInputLoadsTheTypedSectionAndHideOptionsTakesTheChoicesAway()
+	{
+		Play("'1':[{'type':'text','value':'Turn to a section.'},{'type':'sectioninput','value':{'link':'Your section'}}],'5':[{'type':'text','value':'Five.'}," +
+			"{'type':'turnto','value':{'link':'Back','sectionID':'1'}},{'type':'waitForTap'},{'type':'hideOptions'},{'type':'text','value':'Gone.'}]");
+		EngineHost.RunFor(1);
+		Assert.Equal(new[] { "Turn to a section.", "Your section" }, Shown);
+		Choice("Your section").GetComponentInChildren<InputField>().text = "5";
+		Assert.True(EngineHost.Click(Choice("Your section").gameObject));
+		Settle();
+		EngineHost.RunFor(1);
+		Assert.Equal(new[] { "Five.", "Back" }, Shown);
+
+		Tap();
+		EngineHost.RunFor(1);
+		Assert.Equal(new[] { "Gone." }, Shown);
+	}
+
+	// job 25
+	[Fact]
+	public void TheTitleAndThePopupsShowAndHideAndABookChunkTogglesOne()
+	{
+		const string question = "Would you like the font for dyslexic readers?", checking = "Checking for a new edition of the story...";
+		const string warning = "The story could not be loaded. Check your connection and try again.";
+		WriteBook("'1':[{'type':'NoBookWarning'},{'type':'text','value':'a'},{'type':'waitForTap'},{'type':'NoBookWarning'},{'type':'text','value':'b'}]");
+		BuildScene();
+		Assert.Contains("Read the sample book", Shown);
+		Assert.Contains(question, Shown);
+		Press("RegularButton");
+		EngineHost.RunFor(0.5f);
+		Assert.DoesNotContain(question, Shown);
+		Assert.Equal(0, PlayerPrefs.GetInt("dyslexic", -1));
+
+		Press("PlayButton");
+		EngineHost.RunFor(0.5f);
+		Assert.Contains(checking, Shown);
+		Assert.DoesNotContain("Read the sample book", Shown);
+		Assert.True(EngineHost.RunUntil(() => Shown.Contains("a"), 5));
+		Settle();
+		Assert.DoesNotContain(checking, Shown);
+		Assert.Contains(warning, Shown);                   // shown by the book's chunk of its name
+
+		Tap();                                               // the same chunk again hides it
+		EngineHost.RunFor(0.5f);
+		Assert.Contains("b", Shown);
+		Assert.DoesNotContain(warning, Shown);
+	}
+
+	// job 62
+	[Fact]
+	public void TheClickHintShowsWhileTheStoryWaitsForATapAndGoesOnTheTap()
+	{
+		Play("'1':[{'type':'text','value':'A long sentence that takes its time.'},{'type':'waitForTap'},{'type':'text','value':'b'},{'type':'waitForAction'}]", false);
+		EngineHost.RunFor(1);
+		Assert.True(Typing);
+		Assert.Equal(0, Alpha("ClickHint"));
+		Settle();
+		EngineHost.RunFor(1.1f);
+		Assert.Equal(1, Alpha("ClickHint"));
+
+		Tap();
+		EngineHost.RunFor(1.1f);
+		Assert.Equal(0, Alpha("ClickHint"));
+	}
+
+	// job 59
+	[Fact]
+	public void TheScreenFadesOutAndInAndFlashesItsColour()
+	{
+		Play("'1':[{'type':'fadeOut','value':'1'},{'type':'text','value':'a'},{'type':'waitForTap'},{'type':'fadeIn','value':'0.5'},{'type':'text','value':'b'}," +
+			"{'type':'waitForTap'},{'type':'flash','value':'FF0000FF','time':'1'},{'type':'text','value':'c'}]");
+		Image fader = GameObject.Find("ScreenFader").GetComponent<Image>();
+		Assert.Equal(new Color(0, 0, 0, 1), fader.color);
+
+		Tap();
+		Assert.Equal(0, fader.color.a);
+
+		Tap(false);
+		EngineHost.RunFor(0.2f);
+		Assert.True(fader.color.a > 0.5f);
+		Assert.Equal(1, fader.color.r, 3);                  // "FF" is full red
+		Assert.Equal(0, fader.color.g);
+		EngineHost.RunFor(1);
+		Assert.Equal(0, fader.color.a);
+	}
+
+	// job 57
+	[Fact]
+	public void APausedStageIgnoresTapsAndAHiddenOneHidesItsText()
+	{
+		Play("'1':[{'type':'text','value':'a'},{'type':'waitForTap'},{'type':'text','value':'b'}]");
+		ContentArea.pauseContent("main");
+		Tap();
+		Assert.Equal(new[] { "a" }, Shown);
+		ContentArea.unpauseContent("main");
+		Tap();
+		Assert.Equal(new[] { "b" }, Shown);
+
+		ContentArea.hideContent("main");
+		EngineHost.RunFor(0.5f);
+		Assert.Empty(Shown);
+		ContentArea.unhideContent("main");
+		EngineHost.RunFor(0.5f);
+		Assert.Equal(new[] { "b" }, Shown);
+	}
+
+	// job 35
+	[Fact]
+	public void InsertsShowTheVariantTheQuantityAndThePlayersName()
+	{
+		Play("'1':[{'type':'name','value':'The Lamplighter'},{'type':'pickup','value':{'gameID':'gold','qty':'4'}}," +
+			"{'type':'conditionalText','gameID':'key/gold','value':'You hold a key./You count your coins./Your hands are empty.'},{'type':'waitForTap'}," +
+			"{'type':'itemQuantity','value':'gold'},{'type':'waitForTap'},{'type':'playerName'},{'type':'waitForTap'},{'type':'playerFullName'}]");
+		List<string> shown = new List<string> { Shown.Single() };
+		for (int i = 0; i < 3; i++)
+		{
+			Tap();
+			shown.Add(Shown.Single());
+		}
+		Assert.Equal(new[] { "You count your coins.", "4", "Lamplighter", "The Lamplighter" }, shown);
+	}
+
+	// the image a stage layer shows: its texture's name once it has faded in, null when it shows nothing
+	static string Showing(string layer)
+	{
+		SpriteCrossFader cross = GameObject.Find(layer).GetComponent<SpriteCrossFader>();
+		bool shown = cross.GetComponent<CanvasGroup>().alpha == 1 && cross.isVisible() && cross.image.texture != null;
+		return shown ? cross.image.texture.name : null;
+	}
+
+	// jobs 55 and 60
+	[Fact]
+	public void TheStageShowsBackgroundsPortraitsInTheirSlotsAndMovesTheCamera()
+	{
+		Play("'1':[{'type':'backgroundImage','value':'forest','time':'0.5'},{'type':'portrait','value':'hero'},{'type':'portrait','value':'villain'}," +
+			"{'type':'title','value':'Hero'},{'type':'zoom','value':'1.5','time':'0.5'},{'type':'text','value':'a'},{'type':'waitForTap'}," +
+			"{'type':'screenShake','value':'2'},{'type':'portrait','value':'2:hero'},{'type':'exitPortrait','value':'villain'},{'type':'text','value':'b'}]");
+		Assert.Equal("forest", Showing("Background"));
+		Assert.Equal(new[] { "hero", "villain", null }, new[] { "LeftPortrait", "MiddlePortrait", "RightPortrait" }.Select(Showing));
+		Assert.Equal(new[] { "Hero", "a" }, Shown);
+		Transform hero = GameObject.Find("LeftPortrait").transform, villain = GameObject.Find("MiddlePortrait").transform;
+		Assert.Equal(new[] { 1f, 0.98f }, new[] { hero.localScale.x, villain.localScale.x });   // the title's speaker in focus
+		Assert.Equal(1.5f, GameObject.Find("Pan").transform.localScale.x);
+
+		Tap(false);
+		EngineHost.RunFor(0.3f);
+		Assert.NotEqual(Vector3.zero, GameObject.Find("Shake").transform.localPosition);
+		Settle();
+		EngineHost.RunFor(0.5f);
+		Assert.Equal(Vector3.zero, GameObject.Find("Shake").transform.localPosition);
+		Assert.Equal(new[] { null, null, "hero" }, new[] { "LeftPortrait", "MiddlePortrait", "RightPortrait" }.Select(Showing));
+	}
+
+	// jobs 50 and 52
+	[Fact]
+	public void MarkedUpGlyphsMoveWhileEffectsAreOnAndTheOthersStay()
+	{
+		PlayerPrefs.SetInt("vfx", 0);
+		Play("'1':[{'type':'text','value':'ab <wave>cd</wave> <shake>ef</shake> <pulse>gh</pulse>'},{'type':'waitForTap'}]");
+		Assert.Equal(new[] { "ab cd ef gh" }, Shown);      // the markup is gone
+		GlyphProbe probe = Object.FindObjectOfType<PortraitsArea>().dialog.textLabel.gameObject.AddComponent<GlyphProbe>();
+		EngineHost.Step(2);
+		List<Vector3[]> still = probe.quads;
+		EngineHost.Step(10);
+		Assert.Equal(still, probe.quads);                    // effects off: nothing moves
+
+		PlayerPrefs.SetInt("vfx", 1);
+		BBNotificationServer.instance.postNotification("VFXChange");
+		HashSet<int> moved = new HashSet<int>();
+		for (int frame = 0; frame < 20; frame++)
+		{
+			EngineHost.Step();
+			for (int i = 0; i < still.Count; i++) if (!still[i].SequenceEqual(probe.quads[i])) moved.Add(i);
+		}
+		Assert.Equal(new[] { 3, 4, 6, 7, 9, 10 }, moved.OrderBy(i => i));
+	}
+}
+
+// Reads a rich text's glyph quads as they are drawn (added last, it sees what the other modifiers made of them).
+public class GlyphProbe : RichTextModifier
+{
+	public List<Vector3[]> quads = new List<Vector3[]>();
+
+	public override void PostProcessAll(List<UIVertex[]> all)
+	{
+		quads = all.Select(quad => quad.Select(vertex => vertex.position).ToArray()).ToList();
+	}
+}
