@@ -7,7 +7,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // The host's part of Program, as Unity's player would do it: load the scene, run frames, show the screen, pass
-// on the player's input. Options: --data DIR (persistentDataPath; default example/data), --offline.
+// on the player's input. Options: --data DIR (persistentDataPath; default example/data), --offline,
+// --scene NAME (the scene to load: "portraits", the default, or "illustrated").
 // Input lines: empty or "tap" = a tap on the screen; "key NAME" = a key (Space, Escape, Return, UpArrow...);
 // "quit"; anything else = a click on the active button whose label or name contains it.
 public static class Program
@@ -16,16 +17,18 @@ public static class Program
 	{
 		string repo = RepoFolder();
 		string data = Path.Combine(repo, "example", "data");
+		string scene = null;
 		for (int i = 0; i < args.Length; i++)
 		{
 			if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
 			if (args[i] == "--offline") EngineHost.internetReachability = NetworkReachability.NotReachable;
+			if (args[i] == "--scene" && i + 1 < args.Length) scene = args[++i];
 		}
 		EngineHost.SetPaths(data, Path.Combine(repo, "src"));
 
 		using BookServer server = new BookServer(Path.Combine(repo, "src", "books"));
 		EngineHost.hostMap["www.google.com"] = server.address;
-		Scene.Build(server.bookURL);
+		Scene.Build(server.bookURL, scene);
 
 		ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
 		bool inputEnded = false;

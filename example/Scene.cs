@@ -7,13 +7,19 @@ using UnityEngine.UI;
 
 // What the game's scene holds, built in code as Unity would load it from the scene file: an active object with
 // BBControllerCreator, whose prefab "_SCENE_CONTROL" carries the engine's controllers, wired as the inspector
-// would wire them, with their settings.
+// would wire them, with their settings. The scene's "main" stage is PortraitsArea (the sample book), or
+// IllustrationsArea (the illustrated book) when the scene "illustrated" is asked for.
 public static class Scene
 {
 	public const string bookID = "sample";
+	public const string illustratedBookID = "illustrated";
 
-	public static GameObject Build(string bookURL)
+	public static GameObject Build(string bookURL, string scene = null)
 	{
+		if (scene != null && scene != "portraits" && scene != "illustrated") throw new ArgumentException("no scene named " + scene + " (portraits, illustrated)");
+		bool illustrated = scene == "illustrated";
+		string book = illustrated ? illustratedBookID : bookID;
+
 		GameObject buildTimeConfig = EngineHost.MakePrefab(new GameObject("BuildTimeConfig"));
 		buildTimeConfig.AddComponent<BuildTimeConfig>().flags = new string[] { "-gamepadActive" };
 
@@ -67,7 +73,7 @@ public static class Scene
 		BBCloudDownload download = bookObject.AddComponent<BBCloudDownload>();
 		download.bookURL = bookURL;
 		download.usesFlattenedFiles = true;
-		download.bookConfigSets = new CloudConfigSet[] { new CloudConfigSet { bookID = bookID, baseVersion = 0 } };
+		download.bookConfigSets = new CloudConfigSet[] { new CloudConfigSet { bookID = book, baseVersion = 0 } };
 		download.progressObject = Child(bookObject, "Progress");
 		download.progressBar = Child(download.progressObject, "ProgressBar");
 		download.bigBlackThing = Child(download.progressObject, "Backdrop");
@@ -81,20 +87,19 @@ public static class Scene
 		bootstrapper.preCloudObjects = new GameObject[] { fonts.gameObject, resolution.gameObject, gamepad.gameObject, sound.gameObject, cloud.gameObject };
 		bootstrapper.postCloudObjects = new GameObject[] { bookObject, game, layout };
 
-		BuildHub(control, fonts.regularFont);
+		BuildHub(control, fonts.regularFont, book);
 
 		// the scene's objects wake once the scene is loaded, with their fields set
 		GameObject creatorObject = new GameObject("ControllerCreator");
 		creatorObject.SetActive(false);
 		creatorObject.AddComponent<BBControllerCreator>().sceneControlPrefab = control;
 		creatorObject.SetActive(true);
-		BuildStage(fonts.regularFont).SetActive(true);
+		BuildStage(fonts.regularFont, illustrated).SetActive(true);
 		return creatorObject;
 	}
 
-	// The story's screen: the tap catcher, the "main" stage (backgrounds, portraits, the dialog, caption and popup
-	// boxes, HUD buttons), the turn-to choices, the click hint and the screen fader.
-	static GameObject BuildStage(Font font)
+	// The story's screen: the tap catcher, the "main" stage, the turn-to choices, the click hint and the screen fader.
+	static GameObject BuildStage(Font font, bool illustrated)
 	{
 		GameObject canvas = new GameObject("Canvas", typeof(RectTransform));
 		canvas.SetActive(false);
@@ -108,6 +113,28 @@ public static class Scene
 
 		GameObject stageObject = Child(canvas, "Stage");
 		Size(stageObject, 1280, 720);
+		if (illustrated) BuildIllustrations(stageObject, font);
+		else BuildPortraits(stageObject, font);
+
+		BuildOptions(canvas, font);
+
+		GameObject hint = Child(canvas, "ClickHint");
+		hint.AddComponent<CanvasGroup>().alpha = 0;
+		ClickHint clickHint = hint.AddComponent<ClickHint>();
+		clickHint.center = Child(hint, "Center").AddComponent<Image>();
+		clickHint.rings = new Image[] { Child(hint, "Ring1").AddComponent<Image>(), Child(hint, "Ring2").AddComponent<Image>() };
+
+		GameObject faderObject = Child(canvas, "ScreenFader");
+		Size(faderObject, 1280, 720);
+		ScreenFader fader = faderObject.AddComponent<ScreenFader>();
+		fader.fadeImage = faderObject.AddComponent<Image>();
+		fader.fadeImage.color = new Color(0, 0, 0, 0);
+		return canvas;
+	}
+
+	// the portraits stage: backgrounds, portraits, the dialog, caption and popup boxes, HUD buttons
+	static void BuildPortraits(GameObject stageObject, Font font)
+	{
 		PortraitsArea stage = stageObject.AddComponent<PortraitsArea>();
 		GameObject pan = Child(stageObject, "Pan");
 		Size(pan, 1280, 720);
@@ -144,21 +171,30 @@ public static class Scene
 		skip.AddComponent<CanvasGroup>();
 		stage.skipButtonHandler = Handler(skip, null);
 		stage.handlerScreenShake = Handler(Child(stageObject, "Shake"), null);
+	}
 
-		BuildOptions(canvas, font);
+	// the illustrated stage: the sky (above) and the background on the pan/zoom object, three portrait slots, the
+	// dialog and caption boxes
+	static void BuildIllustrations(GameObject stageObject, Font font)
+	{
+		IllustrationsArea stage = stageObject.AddComponent<IllustrationsArea>();
+		GameObject pan = Child(stageObject, "Pan");
+		Size(pan, 1280, 720);
+		stage.panObject = pan;
+		stage.sky = Layer(pan, "Sky", true);
+		stage.sky.transform.localPosition = new Vector3(0, 720, 0);
+		stage.background = Layer(pan, "Background", true);
+		string[] slots = { "LeftPortrait", "MiddlePortrait", "RightPortrait" };
+		stage.images = new RawImage[slots.Length];
+		for (int i = 0; i < slots.Length; i++)
+		{
+			SpriteCrossFader portrait = Layer(stageObject, slots[i], false);
+			portrait.GetComponent<GameObjectHandler>().positionReference = stageObject.GetComponent<RectTransform>();
+			stage.images[i] = portrait.GetComponent<RawImage>();
+		}
 
-		GameObject hint = Child(canvas, "ClickHint");
-		hint.AddComponent<CanvasGroup>().alpha = 0;
-		ClickHint clickHint = hint.AddComponent<ClickHint>();
-		clickHint.center = Child(hint, "Center").AddComponent<Image>();
-		clickHint.rings = new Image[] { Child(hint, "Ring1").AddComponent<Image>(), Child(hint, "Ring2").AddComponent<Image>() };
-
-		GameObject faderObject = Child(canvas, "ScreenFader");
-		Size(faderObject, 1280, 720);
-		ScreenFader fader = faderObject.AddComponent<ScreenFader>();
-		fader.fadeImage = faderObject.AddComponent<Image>();
-		fader.fadeImage.color = new Color(0, 0, 0, 0);
-		return canvas;
+		stage.dialog = Box(stageObject, "Dialog", font, true);
+		stage.caption = Box(stageObject, "Caption", font, true);
 	}
 
 	// the choices: an OptionsArea on a scroll view; its turn-to templates ("Plain", and "Input" for sectioninput) kept inactive
@@ -279,7 +315,7 @@ public static class Scene
 
 	// The title screen and the hub's popups, each shown and hidden by the chunk of its name (GameObjectHandler):
 	// the book's button, the episode panel, the device-id info, the message popup and the checks on start.
-	static void BuildHub(GameObject control, Font font)
+	static void BuildHub(GameObject control, Font font, string book)
 	{
 		// the screens come before the hub, so that they have started when it first shows them
 		GameObject hubObject = Child(control, "HubScreens");
@@ -290,7 +326,7 @@ public static class Scene
 		GameObject title = Popup(hubObject, "TitleMenu", "Program", font);
 		hub.titleCanvasGroup = title.GetComponent<CanvasGroup>();
 		hub.buttonParent = Child(title, "Buttons");
-		UnityEventTools.AddStringPersistentListener(PopupButton(hub.buttonParent, "PlayButton", "Read the sample book", font).onClick, hub.clickGame, bookID);
+		UnityEventTools.AddStringPersistentListener(PopupButton(hub.buttonParent, "PlayButton", "Read the " + book + " book", font).onClick, hub.clickGame, book);
 
 		GameObject episodes = Child(hubObject, "EpisodeSelect");
 		hub.episodeCanvasGroup = episodes.AddComponent<CanvasGroup>();

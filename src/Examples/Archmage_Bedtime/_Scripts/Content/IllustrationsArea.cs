@@ -304,7 +304,7 @@ public class IllustrationsArea : ContentArea
 			this.background.fadeIn(time);
 		}
 
-		this.next();
+		if (!inline) this.next();
 	}
 
 	public void backgroundFadeOut(Dictionary<string, object> chunk, bool inline)
@@ -339,11 +339,6 @@ public class IllustrationsArea : ContentArea
 				this.next();
 			}
 		});
-		
-		if (!inline)
-		{
-			this.next();
-		}
 	}
 
 	public void skyImage(Dictionary<string, object> chunk, bool inline)
@@ -381,7 +376,7 @@ public class IllustrationsArea : ContentArea
 			this.sky.fadeIn(time);
 		}
 		
-		this.next();
+		if (!inline) this.next();
 	}
 	
 	public void skyFadeOut(Dictionary<string, object> chunk, bool inline)
@@ -536,6 +531,7 @@ public class IllustrationsArea : ContentArea
 			int index = int.Parse(texts[0]) - 1;
 			image = texts[1];
 			this.currentImage = this.images[index];
+			this.currentCross = this.crossFaders[index];
 		}
 		
 		if (this.currentImage != null && texts.Length > 0)
@@ -840,7 +836,6 @@ public class IllustrationsArea : ContentArea
 		
 		if (this.dialog != null && this.textIsAnimating)
 		{
-			StopAllCoroutines();
 			this.dialog.skipToTheEndOfAnimation();
 		}
 		else if (this.dialog != null && this.anyTextLeft)
