@@ -35,7 +35,7 @@ public class IllustrationsTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => GameObject.Find("PlayButton") != null && GameObject.Find("TitleMenu").GetComponent<CanvasGroup>().blocksRaycasts
 			&& BBMasterLayout.instance.inputResponder.actionOne != null, 10));
 		Assert.True(EngineHost.Click(GameObject.Find("RegularButton")));
-		ClickBook();
+		ClickBook(false);
 	}
 
 	// a tap on the screen, as the example gives it (a click on the tap catcher)
