@@ -76,6 +76,13 @@ public static class Program
 		{
 			EngineHost.Quit();
 		}
+		else if (input.StartsWith("push "))
+		{
+			// "push BOOK": a push notification carrying that book, as the service delivers it, opened by the player
+			// while the game was in the background
+			Dictionary<string, object> data = new Dictionary<string, object> { { "book", input.Substring(5).Trim() } };
+			if (!OneSignal.DeliverNotification("A story is waiting for you.", data, false)) Console.WriteLine("(the game has not registered for push notifications)");
+		}
 		else if (input.StartsWith("key "))
 		{
 			KeyCode key;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEditor.Events;
 using UnityEngine;
@@ -19,7 +20,8 @@ public static class Scene
 
 		GameObject control = EngineHost.MakePrefab(new GameObject("_SCENE_CONTROL"));
 		control.AddComponent<BBNotificationServer>();
-		control.AddComponent<BBConfigManager>();
+		// a desktop build: its config says Steam may be there (SteamPrefabulator then adds the Steam prefab)
+		control.AddComponent<BBConfigManager>().initialConfig = new string[] { "[steamworksIsAvailable] YES" };
 		control.AddComponent<IdleWorkQueue>();
 		control.AddComponent<CloudSave>();
 		BBAnimationHelper animation = control.AddComponent<BBAnimationHelper>();
@@ -78,18 +80,149 @@ public static class Scene
 		GameObject layout = Child(control, "Layout");
 		layout.AddComponent<BBMasterLayout>();
 
-		bootstrapper.preCloudObjects = new GameObject[] { fonts.gameObject, resolution.gameObject, gamepad.gameObject, sound.gameObject, cloud.gameObject };
+		GameObject platform = BuildPlatform(control);
+		bootstrapper.preCloudObjects = new GameObject[] { fonts.gameObject, resolution.gameObject, gamepad.gameObject, sound.gameObject, cloud.gameObject, platform };
 		bootstrapper.postCloudObjects = new GameObject[] { bookObject, game, layout };
 
 		BuildHub(control, fonts.regularFont);
+		BuildBulletin(control, fonts.regularFont, bookURL + "news/feed.json");
 
 		// the scene's objects wake once the scene is loaded, with their fields set
 		GameObject creatorObject = new GameObject("ControllerCreator");
 		creatorObject.SetActive(false);
 		creatorObject.AddComponent<BBControllerCreator>().sceneControlPrefab = control;
 		creatorObject.SetActive(true);
-		BuildStage(fonts.regularFont).SetActive(true);
+		GameObject stage = BuildStage(fonts.regularFont);
+		BuildStatistics(stage, fonts.regularFont);
+		stage.SetActive(true);
 		return creatorObject;
+	}
+
+	// The platform and the online services on the controllers: the frame-rate cap, the controllers kept across scene
+	// loads, push notifications, the analytics chunk, and the bootstrap object that adds the Steam or the non-Steam
+	// prefab (both carry the BBSteamController that the game asks; only the Steam one starts Steam).
+	static GameObject BuildPlatform(GameObject control)
+	{
+		control.AddComponent<FPSCap>().frameRate = 30;
+		control.AddComponent<BBDontDestroyRecursively>();
+
+		PushNotifications push = Child(control, "PushNotifications").AddComponent<PushNotifications>();
+		push.oneSignalAppID = "example-onesignal-app";
+		push.askOnStart = true;
+
+		Child(control, "Analytics").AddComponent<MercuryAnalytics>().commandName = "analytics";
+
+		GameObject steam = EngineHost.MakePrefab(new GameObject("Steam"));
+		steam.AddComponent<SteamManager>();
+		steam.AddComponent<BBSteamController>();
+		GameObject noSteam = EngineHost.MakePrefab(new GameObject("NoSteam"));
+		noSteam.AddComponent<BBSteamController>();
+		SteamPrefabulator prefabulator = Child(control, "Platform").AddComponent<SteamPrefabulator>();
+		prefabulator.steamPrefab = steam;
+		prefabulator.nosteamPrefab = noSteam;
+		return prefabulator.gameObject;
+	}
+
+	// The hub's news: the "News" button on the title with its badge (the count of new items), and the panel of
+	// items (date, message, "new" badge, link), filled from the feed at feedURL.
+	static void BuildBulletin(GameObject control, Font font, string feedURL)
+	{
+		GameObject hubObject = control.transform.Find("HubScreens").gameObject;
+		Button newsButton = PopupButton(control.transform.Find("HubScreens/TitleMenu/Buttons").gameObject, "NewsButton", "News", font);
+		GameObject badge = Child(newsButton.gameObject, "Badge");
+		badge.AddComponent<Image>();
+		Label(badge, "Count", "", font);
+
+		GameObject bulletinObject = Child(hubObject, "Bulletin");
+		Size(bulletinObject, 1280, 720);
+		CanvasGroup group = bulletinObject.AddComponent<CanvasGroup>();
+		group.alpha = 0;
+		group.interactable = false;
+		group.blocksRaycasts = false;
+		Bulletin bulletin = bulletinObject.AddComponent<Bulletin>();
+		bulletin.feedUrl = feedURL;
+		bulletin.groupName = "desktop";
+		bulletin.moveCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
+		bulletin.bulletinBadge = badge;
+		bulletin.panelObject = Child(bulletinObject, "Panel");
+		Size(bulletin.panelObject, 900, 600);
+		Label(bulletin.panelObject, "Heading", "News", font);
+		GameObject scrollObject = Child(bulletin.panelObject, "Scroll");
+		ScrollRect scroll = scrollObject.AddComponent<ScrollRect>();
+		GameObject content = Child(scrollObject, "Content");
+		scroll.content = Size(content, 880, 560);
+		GameObject item = Child(content, "Item");
+		Label(item, "Date", "", font);
+		Label(item, "Message", "", font);
+		Label(item, "NewBadge", "new", font);
+		PopupButton(item, "Link", "Read more", font);
+		bulletin.templateObject = item;
+		UnityEventTools.AddVoidPersistentListener(PopupButton(bulletin.panelObject, "CloseNewsButton", "Close the news", font).onClick, bulletin.hide);
+		UnityEventTools.AddVoidPersistentListener(newsButton.onClick, bulletin.show);
+	}
+
+	// Readers' choices: the dial on the story screen, shown and hidden by the chunk "statistics" and set by the chunk
+	// "choiceStatistics" (its updateValue, as the scene links it); the analytics summary panel with its templates
+	// (text, button, loading, space, dial), shown by the notification TriggerAnalyticsSummaryPanel.
+	static Action<Dictionary<string, object>> dialAction;
+
+	static void BuildStatistics(GameObject canvas, Font font)
+	{
+		GameObject statistics = Child(canvas, "Statistics");
+		Size(statistics, 400, 300);
+		statistics.AddComponent<CanvasGroup>().alpha = 0;
+		Handler(statistics, "statistics");
+		Dial dial = MakeDial(statistics, font);
+		if (dialAction != null) MercuryMouseActions.removeChunkAction("choiceStatistics", dialAction);
+		dialAction = dial.updateValue;
+		MercuryMouseActions.addChunkAction("choiceStatistics", dialAction);
+
+		GameObject panelObject = Child(canvas, "AnalyticsSummary");
+		Size(panelObject, 1000, 600);
+		AnalyticsSummaryPanel panel = panelObject.AddComponent<AnalyticsSummaryPanel>();
+		panel.content = Child(panelObject, "Content");
+		Size(panel.content, 1000, 600);
+		GameObject templates = Child(panelObject, "Templates");
+		templates.SetActive(false);
+		panel.templates = templates;
+		GameObject text = Label(templates, "Text", "", font).gameObject;
+		text.AddComponent<CanvasGroup>().alpha = 0;
+		Handler(text, null);
+		Button button = PopupButton(templates, "Button", "", font);
+		button.gameObject.AddComponent<CanvasGroup>().alpha = 0;
+		Handler(button.gameObject, null);
+		GameObject loading = Child(templates, "Loading");
+		loading.AddComponent<Image>();
+		loading.AddComponent<CanvasGroup>().alpha = 0;
+		Handler(loading, null);
+		Size(Child(templates, "Space"), 1000, 40);
+		GameObject dialObject = Child(templates, "Dial");
+		Size(dialObject, 400, 300);
+		dialObject.AddComponent<CanvasGroup>().alpha = 0;
+		Handler(dialObject, null);
+		MakeDial(dialObject, font);
+	}
+
+	// a gauge: the ticks, the needle turning from rotationMin (0) to rotationMax (1), and the sentence under it
+	static Dial MakeDial(GameObject target, Font font)
+	{
+		Dial dial = target.AddComponent<Dial>();
+		dial.ticks = Picture(target, "Ticks", 300, 150);
+		dial.needle = Picture(target, "Needle", 20, 120);
+		dial.text = Label(target, "Sentence", "", font);
+		dial.rotationMin = 90;
+		dial.rotationMax = -90;
+		dial.animationCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
+		return dial;
+	}
+
+	static Image Picture(GameObject parent, string name, int width, int height)
+	{
+		GameObject picture = Child(parent, name);
+		Size(picture, width, height);
+		Image image = picture.AddComponent<Image>();
+		image.sprite = Sprite.Create(new Texture2D(width, height) { name = name }, new Rect(0, 0, width, height), new Vector2(0.5f, 0.5f));
+		return image;
 	}
 
 	// The story's screen: the tap catcher, the "main" stage (backgrounds, portraits, the dialog, caption and popup
@@ -304,7 +437,7 @@ public static class Scene
 		hub.popupText = Label(popup, "Message", "", font);
 		Button okay = PopupButton(popup, "OkayButton", "", font);
 		UnityEventTools.AddVoidPersistentListener(okay.onClick, hub.hideGenericPopup);
-		hub.popupButton = okay.GetComponentInChildren<Text>();
+		hub.popupButton = okay.GetComponentInChildren<Text>(true);
 
 		UnityEventTools.AddVoidPersistentListener(PopupButton(Popup(hubObject, "NewBookCheck", "Checking for a new edition of the story...", font), "CancelButton", "Cancel", font).onClick, hub.clickCancelBook);
 		UnityEventTools.AddVoidPersistentListener(PopupButton(Popup(hubObject, "CloudSaveCheck", "Checking your cloud save...", font), "HideButton", "Continue in the background", font).onClick, hub.clickHideCloudSave);

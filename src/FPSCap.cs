@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 
 using SimpleJSON;
 
-using App42;
 
 public class FPSCap : MonoBehaviour {
 	private float oldTime;

@@ -84,7 +84,7 @@ public class MercuryAnalytics : MercuryMouseActions {
 			string deviceArc = arc + "_" + branch;
 			
 			DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
-			UInt32 curDateUInt32 = (UInt32)((System.DateTime.UtcNow - epoch).TotalMilliseconds);
+			UInt32 curDateUInt32 = (UInt32)((System.DateTime.UtcNow - epoch).TotalSeconds);
 
 			// This table prefix must align with the table used for decision data.
 			string tableName = tableNamePrefix;

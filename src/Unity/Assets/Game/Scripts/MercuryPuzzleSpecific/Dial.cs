@@ -142,7 +142,7 @@ public class Dial : MonoBehaviour
 
 	public void queryComplete(int scanned, int count, System.Exception e)
 	{
-		if (scanned < 0)
+		if (scanned <= 0)
 		{
 			text.text = "Connection unavailable at the moment. Please try again later to access statistical data.";
 			return;
