@@ -10,7 +10,8 @@ using UnityEngine.UI;
 // on the player's input. Options: --data DIR (persistentDataPath; default example/data), --offline,
 // --scene NAME (the scene to load: "portraits", the default, or "illustrated").
 // Input lines: empty or "tap" = a tap on the screen; "key NAME" = a key (Space, Escape, Return, UpArrow...);
-// "quit"; anything else = a click on the active button whose label or name contains it.
+// "quit"; "screen WIDTHxHEIGHT" = the window (the screen) resized; anything else = a click on the active button whose
+// label or name contains it.
 public static class Program
 {
 	public static int Main(string[] args)
@@ -81,6 +82,11 @@ public static class Program
 		else if (input == "quit")
 		{
 			EngineHost.Quit();
+		}
+		else if (input.StartsWith("screen ") && input.Substring(7).Split('x') is string[] size && size.Length == 2
+			&& int.TryParse(size[0], out int width) && int.TryParse(size[1], out int height))
+		{
+			EngineHost.SetScreenSize(width, height);
 		}
 		else if (input.StartsWith("key "))
 		{

@@ -88,6 +88,7 @@ public static class Scene
 		bootstrapper.postCloudObjects = new GameObject[] { bookObject, game, layout };
 
 		BuildHub(control, fonts.regularFont, book);
+		BuildOrientation(control);
 
 		// the scene's objects wake once the scene is loaded, with their fields set
 		GameObject creatorObject = new GameObject("ControllerCreator");
@@ -116,7 +117,9 @@ public static class Scene
 		if (illustrated) BuildIllustrations(stageObject, font);
 		else BuildPortraits(stageObject, font);
 
+		FitStage(stageObject, illustrated);
 		BuildOptions(canvas, font);
+		BuildRotateHint(canvas, font);
 
 		GameObject hint = Child(canvas, "ClickHint");
 		hint.AddComponent<CanvasGroup>().alpha = 0;
@@ -216,9 +219,58 @@ public static class Scene
 		input.inputField = Child(input.gameObject, "Field").AddComponent<InputField>();
 		UnityEventTools.AddVoidPersistentListener(input.button.onClick, input.doInputTurnTo);
 
+		GamepadFocus(new DialogBox[] { plain, input }, font);
 		OptionsArea options = optionsObject.AddComponent<OptionsArea>();
 		options.commandName = "turnto";
 		options.turnToTemplatesObject = templates;
+	}
+
+	// the gamepad's focus on the choices: each choice registers with the layout's input responder when it shows; the
+	// focused one shows its focus mark, and A (Return) presses it
+	static void GamepadFocus(DialogBox[] choices, Font font)
+	{
+		foreach (DialogBox choice in choices)
+		{
+			GameObject mark = Child(choice.gameObject, "GamepadFocus");
+			Size(mark, 40, 40).localPosition = new Vector3(-430, 0, 0);
+			Label(mark, "Mark", "< gamepad focus", font);
+			Size(mark.transform.GetChild(0).gameObject, 40, 40);
+			mark.SetActive(false);
+			choice.gameObject.AddComponent<GamepadControlledButton>().gamepadSprite = mark;
+		}
+	}
+
+	// the orientation controller: tells the scene's orientation activators when the screen turns
+	static void BuildOrientation(GameObject control)
+	{
+		Child(control, "Orientation").AddComponent<BBOrientationController>();
+	}
+
+	// screen fitting: the stage (made for 1280x720) is scaled to fit the screen; the portraits stage's backgrounds
+	// are scaled to fill it
+	static void FitStage(GameObject stageObject, bool illustrated)
+	{
+		FitScreenRelative fit = stageObject.AddComponent<FitScreenRelative>();
+		fit.normalWidth = 1280;
+		fit.normalHeight = 720;
+		fit.adjustAtStart = true;
+		if (illustrated) return;
+		FillScreenRelative fill = stageObject.transform.Find("Pan/Angle").gameObject.AddComponent<FillScreenRelative>();
+		fill.normalWidth = 1280;
+		fill.normalHeight = 720;
+		fill.adjustAtStart = true;
+	}
+
+	// a note shown only on a portrait screen (an orientation activator)
+	static void BuildRotateHint(GameObject canvas, Font font)
+	{
+		GameObject hint = Child(canvas, "RotateHint");
+		Label(hint, "Label", "Turn the screen sideways for the whole picture.", font);
+		BBOrientationActivator activator = hint.AddComponent<BBOrientationActivator>();
+		activator.activeInPortrait = true;
+		activator.activeInNonTabletPortrait = true;
+		activator.activeInLandscape = false;
+		activator.activeInWideLandscape = false;
 	}
 
 	static DialogBox Choice(GameObject templates, string name, Font font)

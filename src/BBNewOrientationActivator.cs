@@ -15,6 +15,7 @@ public class BBNewOrientationActivator : MonoBehaviour {
 		}
 
 		BBNotificationServer.instance.addObserver(gameObject, "BBMoodDidChange");
+		BBNotificationServer.instance.addObserver(gameObject, "BBAdjustToNewResolution");
 		Invoke ("CheckOrientation", 0.5f);
 	}
 

@@ -297,6 +297,21 @@ namespace UnityEngine
 			}
 			set { sharedMaterial = value; m_Instanced = true; }
 		}
+		/// <summary>The world box around what this renderer shows: the object's TextMesh, or its MeshFilter's mesh (empty at the position when neither).</summary>
+		public Bounds bounds
+		{
+			get
+			{
+				TextMesh text = GetComponent<TextMesh>();
+				MeshFilter filter = GetComponent<MeshFilter>();
+				Bounds local = new Bounds();
+				if (text != null) { Vector2 s = text.LocalSize(); local = new Bounds(Vector3.zero, new Vector3(s.x, s.y, 0)); }
+				else if (filter != null && filter.sharedMesh != null) local = filter.sharedMesh.bounds;
+				Bounds world = new Bounds(transform.TransformPoint(local.min), Vector3.zero);
+				for (int i = 1; i < 8; i++) world.Encapsulate(transform.TransformPoint(new Vector3((i & 1) == 0 ? local.min.x : local.max.x, (i & 2) == 0 ? local.min.y : local.max.y, (i & 4) == 0 ? local.min.z : local.max.z)));
+				return world;
+			}
+		}
 	}
 
 	public class MeshRenderer : Renderer { }

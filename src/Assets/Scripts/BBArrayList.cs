@@ -7,7 +7,9 @@ public class BBArrayList : List<object> {
 	
 		string listSource = BBJSONParser.JsonEncode (this);
 
-		return BBJSONParser.JsonDecode (listSource) as BBArrayList;
+		BBArrayList copy = new BBArrayList();
+		copy.AddRange(BBJSONParser.JsonDecode (listSource) as List<object>);
+		return copy;
 
 	}
 

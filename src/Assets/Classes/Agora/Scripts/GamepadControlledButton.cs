@@ -4,6 +4,10 @@ public class GamepadControlledButton : MonoBehaviour {
 
     public GameObject gamepadSprite;
     
+    void OnEnable() {
+        BBMasterLayout.registerButton(gameObject);
+    }
+
     public void setGamepadSelected(bool isSelected) {
         if ( ! GamepadController.instance.gamepadIsActive) {
             return;
@@ -24,6 +28,7 @@ public class GamepadControlledButton : MonoBehaviour {
 
     public void gamepadDidPress() {
         SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        GetComponent<UnityEngine.UI.Button>().OnSubmit(null);
     }
 
     public void deactivateCollider() {

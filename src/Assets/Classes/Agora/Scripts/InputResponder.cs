@@ -123,9 +123,9 @@ public class InputResponder {
         }
     }
 
-    // the registered buttons, destroyed ones dropped
+    // the registered buttons that are on screen (destroyed ones dropped, hidden ones passed over)
     private List<GameObject> liveButtons() {
         radioButtons.RemoveAll(button => button == null);
-        return radioButtons;
+        return radioButtons.FindAll(button => button.activeInHierarchy);
     }
 }

@@ -27,7 +27,7 @@ public class BBTextMeshPassword : BBTextMesh {
 		
 		rawContent = content;
 		StringBuilder sb = new StringBuilder();
-		for (int i = 0; i < rawContent.Length-1; i++) {
+		for (int i = 0; i < rawContent.Length; i++) {
 			sb.Append("*");
 		}
 		theMesh.text = sb.ToString();

@@ -66,7 +66,7 @@ public class BBTextMeshWordWrap : BBTextMesh{
 			sb.Append(wrappedLines[i]);
 		}
 		lineCount = wrappedLines.Count;
-		for (int i = 0; i < tagsToRemove.Length; i++) {
+		for (int i = 0; i < tagsToRemove.Length && tagsToRemove.Length == tagsToReplace.Length; i++) {
 			sb = sb.Replace(tagsToReplace[i], tagsToRemove[i]);
 		}
 		

@@ -100,7 +100,7 @@ public class ContentLayout : MonoBehaviour
             //Set parent scale
             rectTransform.localScale = new Vector3(scale, scale, rectTransform.localScale.z);
 
-            float t2 = padding / 2f;
+            float t2 = padding;
             for(int i = 0; i < children.Count; i++)
             {
                 RectTransform rt = children[i];
@@ -132,7 +132,7 @@ public class ContentLayout : MonoBehaviour
             //Remember the total width
             currentWidth = totalWidth;
 
-            float t2 = padding / 2f;
+            float t2 = padding;
             for (int i = 0; i < children.Count; i++)
             {
                 RectTransform rt = children[i];
@@ -156,7 +156,7 @@ public class ContentLayout : MonoBehaviour
             for(int i = 1; i <= t; i++)
             {
                 //Get XY of block
-                float xyAspect = (t / i) * itemXYAspect / ((float)i * itemXYAspect);
+                float xyAspect = Mathf.Ceil(t / (float)i) * itemXYAspect / i;
 
                 //Is it better?
                 if(Mathf.Abs(xyAspect - parentXYAspect) < Mathf.Abs(closestXYAspect - parentXYAspect))

@@ -89,7 +89,7 @@ public class ScrollContentFitter : MonoBehaviour
 				cachedSumHeight += rect.sizeDelta.y;
 				++activeChildrenCount;
 
-				if (Mathf.Abs(rectTransform.rect.height / 2.0f - cachedSumHeight + rect.sizeDelta.y / 2.0f - rect.localPosition.y) > 0.1f)
+				if (Mathf.Abs(rectTransform.rect.height / 2.0f - padding - cachedSumHeight + rect.sizeDelta.y / 2.0f - rect.localPosition.y) > 0.1f)
 				{
 					adjustPosition = true;
 				}
@@ -116,7 +116,7 @@ public class ScrollContentFitter : MonoBehaviour
 			}
 
 			// Adjust elements placement.
-			float placedSumHeight = padding / 2.0f;
+			float placedSumHeight = padding;
 
 			for (int i = 0; i < children.Count; ++i)
 			{
@@ -152,7 +152,7 @@ public class ScrollContentFitter : MonoBehaviour
 				cachedSumWidth += rect.sizeDelta.x;
 				++activeChildrenCount;
 
-				if (Mathf.Abs(rectTransform.rect.width / 2.0f - cachedSumWidth + rect.sizeDelta.x / 2.0f + spacing - rect.localPosition.x) > 0.1f)
+				if (Mathf.Abs(rectTransform.rect.width / 2.0f - padding - cachedSumWidth + rect.sizeDelta.x / 2.0f - rect.localPosition.x) > 0.1f)
 				{
 					adjustPosition = true;
 				}
@@ -179,7 +179,7 @@ public class ScrollContentFitter : MonoBehaviour
 			}
 
 			// Adjust elements placement.
-			float placedSumWidth = padding / 2.0f;
+			float placedSumWidth = padding;
 
 			for (int i = 0; i < children.Count; ++i)
 			{
