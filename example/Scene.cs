@@ -3,6 +3,7 @@ using System.Reflection;
 using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 // What the game's scene holds, built in code as Unity would load it from the scene file: an active object with
@@ -88,6 +89,7 @@ public static class Scene
 		bootstrapper.postCloudObjects = new GameObject[] { bookObject, game, layout };
 
 		BuildHub(control, fonts.regularFont, book);
+		BuildSettings(control, fonts.regularFont);
 
 		// the scene's objects wake once the scene is loaded, with their fields set
 		GameObject creatorObject = new GameObject("ControllerCreator");
@@ -129,6 +131,7 @@ public static class Scene
 		ScreenFader fader = faderObject.AddComponent<ScreenFader>();
 		fader.fadeImage = faderObject.AddComponent<Image>();
 		fader.fadeImage.color = new Color(0, 0, 0, 0);
+		BuildMenus(canvas, font);
 		return canvas;
 	}
 
@@ -406,5 +409,300 @@ public static class Scene
 		label.fontSize = 24;
 		label.text = text;
 		return label;
+	}
+
+	// ---- The loading scene; the game's config, mood, progress bar and forced settings; the menus and the look ----
+
+	// The game's first scene: a loading screen whose LoadScene loads the main scene by name ("mainScene", what Build
+	// builds: the host registers it in EngineHost.scenes) and fades the screen out when the hub asks for it.
+	public static GameObject BuildLoading()
+	{
+		Font font = new Font("regular");
+		GameObject screen = new GameObject("LoadScreen", typeof(RectTransform));
+		screen.SetActive(false);
+		Size(screen, 1280, 720);
+		screen.AddComponent<Canvas>();
+		screen.AddComponent<CanvasGroup>();
+		Label(screen, "Title", "Program", font);
+		Label(screen, "Message", "Loading...", font);
+		screen.AddComponent<LoadScene>().levelName = "mainScene";
+		screen.SetActive(true);
+		return screen;
+	}
+
+	// In the scene-control prefab: the game config (the moods' colours: "mood <preset> <colour>", the emphasis the
+	// credits use), the mood (MoodController), the back button forced on (ForceConfig: the keys' back and menu, Backspace
+	// and Escape, work in every section, whatever the book says), the progress bar shown while the book is fetched
+	// (LoadingPanel, bootstrapped with the pre-cloud objects) and the title's Device ID button with its info's caption
+	// and close button.
+	static void BuildSettings(GameObject control, Font font)
+	{
+		control.GetComponent<BBConfigManager>().initialConfig = new string[] {
+			"[substitute emph] <b>__VALUE__</b>",
+			"[mood change time] 1",
+			"[mood foreground] 1A1A1A", "[mood alt foreground] FFFFFF", "[mood alt background] 1A1A1A",
+			"[mood gradient A] 808080", "[mood gradient B] 808080", "[mood gradient C] FFFFFF", "[mood gradient D] FFFFFF",
+			"[mood dusk foreground] 2B1D0E", "[mood dusk gradient A] 3B2C4A", "[mood dusk gradient B] 5A3B52", "[mood dusk gradient C] D9825B", "[mood dusk gradient D] F2B872",
+			"[mood night foreground] E6E6F0", "[mood night alt foreground] 0B1026", "[mood night alt background] E6E6F0", "[mood night font size] 26",
+			"[mood night gradient A] 05070F", "[mood night gradient B] 0B1026", "[mood night gradient C] 1B2550", "[mood night gradient D] 2A3570",
+			"[mood lamplight gradient A] 2A1A08", "[mood lamplight gradient B] 3A2410", "[mood lamplight gradient C] F2C14E", "[mood lamplight gradient D] FFE08A"
+		};
+		Child(control, "Mood").AddComponent<MoodController>();
+		ForceConfig force = Child(control, "ForceConfig").AddComponent<ForceConfig>();
+		force.config = "show back button";
+		force.value = "YES";
+
+		GameObject bar = Child(control, "LoadingBar");
+		bar.AddComponent<CanvasGroup>().alpha = 0;
+		GameObject progress = Child(bar, "Loading");
+		progress.AddComponent<Slider>();
+		progress.AddComponent<LoadingPanel>().panelHandler = Handler(bar, null);
+		BBBootstrapper bootstrapper = control.GetComponent<BBBootstrapper>();
+		GameObject[] preCloudObjects = bootstrapper.preCloudObjects;
+		Array.Resize(ref preCloudObjects, preCloudObjects.Length + 1);
+		preCloudObjects[preCloudObjects.Length - 1] = progress;
+		bootstrapper.preCloudObjects = preCloudObjects;
+
+		HubControl hub = control.GetComponentInChildren<HubControl>(true);
+		Button deviceID = PopupButton(hub.buttonParent, "DeviceIDButton", "Device ID", font);
+		UnityEventTools.AddVoidPersistentListener(deviceID.onClick, hub.showInfo);
+		GameObject info = hub.guidText.transform.parent.gameObject;
+		Label(info, "Caption", "This device's ID:", font).transform.SetAsFirstSibling();
+		UnityEventTools.AddVoidPersistentListener(PopupButton(info, "CloseInfoButton", "Close", font).onClick, hub.hideInfo);
+	}
+
+	// Over the story: the icon buttons (HudMenu opens the book's menu: MenuArea with the menu section 1100; HudSettings
+	// the game's menu: MenuPanel with save info, settings, credits, reset, the section number and a jump to a section),
+	// the backdrop painted in the mood's colours (BackdropControl; a gradient quad behind the camera, BBGradientQuad),
+	// the touch effect (BBScreenTouchEffect: click sound and particles where the screen is touched), the particle
+	// effects (BBParticleController), the event system, and the dyslexic font on the screen's texts (DyslexicFontToggler).
+	static void BuildMenus(GameObject canvas, Font font)
+	{
+		new GameObject("EventSystem").AddComponent<EventSystem>();
+		BBSoundFX sound = BBSoundFX.instance;
+		sound.clickPlayer.clip = AudioClip.Create("click", 4410, 1, 44100, false);
+
+		GameObject backdrop = Child(canvas, "MoodBackdrop");
+		backdrop.transform.SetAsFirstSibling();
+		Size(backdrop, 1280, 720);
+		backdrop.AddComponent<Image>();
+		backdrop.AddComponent<BackdropControl>();
+
+		GameObject cameraObject = new GameObject("Main Camera");
+		cameraObject.tag = "MainCamera";
+		cameraObject.transform.position = new Vector3(0, 0, -10);
+		Camera camera = cameraObject.AddComponent<Camera>();
+		GameObject quad = new GameObject("BackdropQuad");
+		quad.transform.SetParent(cameraObject.transform);
+		quad.transform.localPosition = new Vector3(0, 0, 20);
+		quad.transform.localScale = new Vector3(17.8f, 10, 1);
+		quad.AddComponent<MeshFilter>();
+		quad.AddComponent<MeshRenderer>();
+		BBGradientQuad gradient = quad.AddComponent<BBGradientQuad>();
+		gradient.colorA = gradient.colorB = new Color(0.1f, 0.1f, 0.2f);
+		gradient.colorC = gradient.colorD = new Color(0.5f, 0.4f, 0.6f);
+		GameObject touchParticles = new GameObject("TouchParticles");
+		touchParticles.transform.SetParent(cameraObject.transform);
+		touchParticles.SetActive(false);
+		BBScreenTouchEffect touch = cameraObject.AddComponent<BBScreenTouchEffect>();
+		touch.system = touchParticles.AddComponent<ParticleSystem>();
+		touch.camera = camera;
+
+		BBParticleController effects = new GameObject("Effects").AddComponent<BBParticleController>();
+		effects.particleSystems = new GameObject[] { Effect(effects.gameObject, "SparkleBurst"), Effect(effects.gameObject, "SmokePuff") };
+		effects.defaultEffect = effects.particleSystems[0];
+
+		GameObject hud = Child(canvas, "Hud");
+		AudioSource buttonSound = Child(hud, "ButtonSound").AddComponent<AudioSource>();
+		buttonSound.clip = AudioClip.Create("button", 4410, 1, 44100, false);
+		buttonSound.playOnAwake = false;
+		buttonSound.volume = 0.8f;
+		buttonSound.gameObject.AddComponent<BBSoundEffect>();
+		Button hudMenu = IconButton(hud, "HudMenu", font);
+		Button hudSettings = IconButton(hud, "HudSettings", font);
+
+		MenuArea area = BuildMenuArea(canvas, font);
+		UnityEventTools.AddIntPersistentListener(hudMenu.onClick, area.activatePanel, 1100);
+		UnityEventTools.AddVoidPersistentListener(hudMenu.onClick, buttonSound.Play);
+		MenuPanel menu = BuildMenuPanel(canvas, font, sound);
+		UnityEventTools.AddVoidPersistentListener(hudSettings.onClick, menu.activatePanel);
+		UnityEventTools.AddVoidPersistentListener(hudSettings.onClick, buttonSound.Play);
+
+		foreach (Text text in canvas.GetComponentsInChildren<Text>(true))
+		{
+			text.gameObject.AddComponent<DyslexicFontToggler>();
+		}
+	}
+
+	// a button showing an icon (its label left empty)
+	static Button IconButton(GameObject parent, string name, Font font)
+	{
+		Button button = PopupButton(parent, name, "", font);
+		button.gameObject.AddComponent<Image>();
+		return button;
+	}
+
+	// a particle effect kept inactive, as a prefab: its particles and its sound (muted when sound effects are off)
+	static GameObject Effect(GameObject parent, string name)
+	{
+		GameObject effect = new GameObject(name);
+		effect.transform.SetParent(parent.transform);
+		effect.SetActive(false);
+		effect.AddComponent<ParticleSystem>();
+		effect.AddComponent<AudioSource>().clip = AudioClip.Create(name, 22050, 1, 44100, false);
+		effect.AddComponent<BBSoundEffect>();
+		return effect;
+	}
+
+	// the book's menu: a scroll view of boxes (MenuArea), its templates kept inactive: "Plain" text boxes, "Plain" choices
+	// (MenuArea gives their button the page to load) and "Input" (a section number typed in)
+	static MenuArea BuildMenuArea(GameObject canvas, Font font)
+	{
+		GameObject areaObject = Child(canvas, "MenuArea");
+		Size(areaObject, 1000, 600);
+		areaObject.AddComponent<CanvasGroup>().alpha = 0;
+		ScrollRect scroll = areaObject.AddComponent<ScrollRect>();
+		scroll.content = Size(Child(areaObject, "Content"), 1000, 600);
+		GameObjectHandler handler = Handler(areaObject, null);
+		GameObject templates = Child(areaObject, "Templates");
+		templates.SetActive(false);
+		GameObject text = Child(templates, "Plain");
+		Size(text, 900, 60);
+		text.AddComponent<CanvasGroup>();
+		Handler(text, null);
+		text.AddComponent<RelativeSizeFitter>();
+		text.AddComponent<DialogBox>().textLabel = Size(Label(text, "Label", "", font).gameObject, 880, 50).GetComponent<Text>();
+		Choice(templates, "Plain", font);
+		DialogBox input = Choice(templates, "Input", font);
+		input.inputField = Child(input.gameObject, "Field").AddComponent<InputField>();
+		UnityEventTools.AddVoidPersistentListener(input.button.onClick, input.doInputTurnTo);
+
+		MenuArea area = areaObject.AddComponent<MenuArea>();
+		area.handler = handler;
+		area.turnToTemplatesObject = templates;
+		return area;
+	}
+
+	// the game's menu (MenuPanel): its main panel (the current section, a section to jump to, and the buttons for the
+	// sub-panels), the sub-panels "Save", "Settings" and "Credits", the text templates for the credits, and a yes/no popup
+	static MenuPanel BuildMenuPanel(GameObject canvas, Font font, BBSoundFX sound)
+	{
+		GameObject panelObject = Child(canvas, "MenuPanel");
+		Size(panelObject, 1280, 720);
+		panelObject.AddComponent<CanvasGroup>().alpha = 0;
+		Handler(panelObject, null);
+		MenuPanel menu = panelObject.AddComponent<MenuPanel>();
+		menu.curve = AnimationCurve.EaseInOut(0, 0, 1, 1);
+		Texture2D texture = new Texture2D(8, 8);
+		menu.offState = Sprite.Create(texture, new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
+		menu.offState.name = "Off";
+		menu.onState = Sprite.Create(texture, new Rect(0, 0, 8, 8), new Vector2(0.5f, 0.5f));
+		menu.onState.name = "On";
+
+		GameObject header = Child(panelObject, "Header");
+		Size(header, 600, 60);
+		RichTextComponent headerText = header.AddComponent<RichTextComponent>();
+		headerText.font = font;
+		headerText.fontSize = 32;
+		headerText.text = "Menu";
+		header.AddComponent<RichTextModifierWave>();
+		menu.headerText = headerText;
+		menu.textModifiers = header.GetComponents<RichTextModifier>();
+
+		menu.mainPanel = Child(panelObject, "Main").AddComponent<CanvasGroup>();
+		GameObject main = menu.mainPanel.gameObject;
+		Label(main, "SectionLabel", "Section", font);
+		Text sectionNumber = Label(main, "SectionNumber", "", font);
+		sectionNumber.gameObject.AddComponent<UpdateSectionNumber>().text = sectionNumber;
+		JumpToInput jumper = main.AddComponent<JumpToInput>();
+		jumper.inputField = Child(main, "JumpField").AddComponent<InputField>();
+		Button jump = PopupButton(main, "JumpButton", "Jump to section", font);
+		UnityEventTools.AddVoidPersistentListener(jump.onClick, jumper.jump);
+		UnityEventTools.AddVoidPersistentListener(jump.onClick, menu.deactivatePanel);
+
+		CanvasGroup save = Panel(panelObject, "Save");
+		CanvasGroup settings = Panel(panelObject, "Settings");
+		CanvasGroup credits = Panel(panelObject, "Credits");
+		menu.panels = new CanvasGroup[] { save, settings, credits };
+		Button saveButton = PopupButton(main, "SaveMenuButton", "Save and load", font);
+		UnityEventTools.AddStringPersistentListener(saveButton.onClick, menu.showPanel, "Save");
+		UnityEventTools.AddVoidPersistentListener(saveButton.onClick, menu.updateSaveText);
+		Button settingsButton = PopupButton(main, "SettingsMenuButton", "Settings", font);
+		UnityEventTools.AddStringPersistentListener(settingsButton.onClick, menu.showPanel, "Settings");
+		UnityEventTools.AddVoidPersistentListener(settingsButton.onClick, menu.updateSettings);
+		Button creditsButton = PopupButton(main, "CreditsMenuButton", "Credits", font);
+		UnityEventTools.AddStringPersistentListener(creditsButton.onClick, menu.showPanel, "Credits");
+		UnityEventTools.AddVoidPersistentListener(creditsButton.onClick, menu.updateCredits);
+		UnityEventTools.AddVoidPersistentListener(PopupButton(main, "ResetMenuButton", "Reset game", font).onClick, menu.resetGame);
+		UnityEventTools.AddVoidPersistentListener(PopupButton(main, "CloseMenuButton", "Close menu", font).onClick, menu.deactivatePanel);
+
+		BBGameController game = BBGameController.instance;
+		menu.saveAutoText = Label(save.gameObject, "AutoSave", "", font);
+		menu.saveManualText = Label(save.gameObject, "ManualSave", "", font);
+		Button saveHere = PopupButton(save.gameObject, "SaveHereButton", "Save here", font);
+		UnityEventTools.AddStringPersistentListener(saveHere.onClick, game.saveSnapshot, ".slot1");
+		UnityEventTools.AddVoidPersistentListener(saveHere.onClick, menu.updateSaveText);
+		menu.saveLoadButton = PopupButton(save.gameObject, "LoadSaveButton", "Load the save", font);
+		UnityEventTools.AddStringPersistentListener(menu.saveLoadButton.onClick, game.loadSnapshot, ".slot1");
+		UnityEventTools.AddVoidPersistentListener(menu.saveLoadButton.onClick, menu.deactivatePanel);
+
+		menu.dyslexicButton = Switch(settings.gameObject, "DyslexicSwitch", "Dyslexic font", font, out menu.dyslexicText);
+		UnityEventTools.AddVoidPersistentListener(menu.dyslexicButton.onClick, menu.toggleDyslexic);
+		menu.vfxButton = Switch(settings.gameObject, "VFXSwitch", "Text effects", font, out menu.vfxText);
+		UnityEventTools.AddVoidPersistentListener(menu.vfxButton.onClick, menu.toggleVFX);
+		menu.musicSlider = Volume(settings.gameObject, "MusicSlider", "Music", font);
+		UnityEventTools.AddPersistentListener(menu.musicSlider.onValueChanged, menu.changeMusicVolume);
+		UnityEventTools.AddPersistentListener(menu.musicSlider.onValueChanged, sound.OnSliderChangeMusic);
+		menu.sfxSlider = Volume(settings.gameObject, "SFXSlider", "Sound effects", font);
+		UnityEventTools.AddPersistentListener(menu.sfxSlider.onValueChanged, menu.changeSFXVolume);
+		UnityEventTools.AddPersistentListener(menu.sfxSlider.onValueChanged, sound.OnSliderChangeSound);
+
+		menu.creditsObject = Child(credits.gameObject, "Lines");
+		foreach (CanvasGroup panel in menu.panels)
+		{
+			UnityEventTools.AddVoidPersistentListener(PopupButton(panel.gameObject, "BackButton", "Back", font).onClick, menu.hidePanel);
+		}
+
+		GameObject templates = Child(panelObject, "TextTemplates");
+		templates.SetActive(false);
+		Label(templates, "Text", "", font);
+		Label(templates, "Title", "", font).fontStyle = FontStyle.Bold;
+		menu.templatesObject = templates;
+
+		menu.popup = Child(panelObject, "Popup").AddComponent<CanvasGroup>();
+		menu.popup.gameObject.SetActive(false);
+		menu.popupText = Label(menu.popup.gameObject, "Message", "", font);
+		Button yes = PopupButton(menu.popup.gameObject, "YesButton", "", font);
+		menu.yesText = yes.GetComponentInChildren<Text>(true);
+		UnityEventTools.AddVoidPersistentListener(yes.onClick, menu.popupYesClicked);
+		Button no = PopupButton(menu.popup.gameObject, "NoButton", "", font);
+		menu.noText = no.GetComponentInChildren<Text>(true);
+		UnityEventTools.AddVoidPersistentListener(no.onClick, menu.popupNoClicked);
+		return menu;
+	}
+
+	// a sub-panel of the menu, hidden until shown
+	static CanvasGroup Panel(GameObject parent, string name)
+	{
+		CanvasGroup panel = Child(parent, name).AddComponent<CanvasGroup>();
+		panel.gameObject.SetActive(false);
+		return panel;
+	}
+
+	// an on/off setting: a button with its caption and its state ("ON"/"OFF", set by the menu)
+	static Button Switch(GameObject parent, string name, string caption, Font font, out Text state)
+	{
+		Button button = PopupButton(parent, name, caption, font);
+		button.gameObject.AddComponent<Image>();
+		state = Label(button.gameObject, "State", "", font);
+		return button;
+	}
+
+	// a volume slider (0 to 1) with its caption
+	static Slider Volume(GameObject parent, string name, string caption, Font font)
+	{
+		Slider slider = Child(parent, name).AddComponent<Slider>();
+		Label(slider.gameObject, "Caption", caption, font);
+		return slider;
 	}
 }

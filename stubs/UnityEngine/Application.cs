@@ -88,6 +88,9 @@ namespace UnityEngine
 			if (EngineHost.loadLevel != null) EngineHost.loadLevel(index);
 			Engine.levelLoadTime = Engine.time;
 		}
+		/// <summary>Loads the scene that the host registered under that name (EngineHost.scenes) beside the loaded ones, at
+		/// the start of the next frame; null (and an error logged) when there is no such scene.</summary>
+		[Obsolete] public static AsyncOperation LoadLevelAdditiveAsync(string levelName) { return SceneLoads.Queue(levelName); }
 	}
 
 	public struct Resolution

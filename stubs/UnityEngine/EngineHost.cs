@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	/// <summary>
 	/// Host API (not Unity's): the example and the tests drive the engine through it.
-	/// A frame (Step) runs, in order: input changes queued for this frame; WWW requests started before it finish; Start of scripts not yet started;
+	/// A frame (Step) runs, in order: input changes queued for this frame; WWW requests started before it finish; scenes asked for load; Start of scripts not yet started;
 	/// Update; coroutines (yield null / WaitForSeconds / WWW / AsyncOperation / Coroutine); Invoke;
 	/// LateUpdate; the rebuild of UI Graphics marked dirty (meshes, materials); WaitForEndOfFrame coroutines; Destroy calls that are due.
 	/// Prefabs: build them with MakePrefab(new GameObject(..)) BEFORE adding components or children, so none of
@@ -28,8 +28,8 @@ namespace UnityEngine
 		public static List<Exception> exceptions = new List<Exception>();
 
 		/// <summary>Destroys every object now, clears input, time, frame count, hostMap, openedURLs, quitRequested,
-		/// exceptions; puts internetReachability, screen size (1280x720), Time.timeScale and Random (seed 0) back to their
-		/// defaults; reloads PlayerPrefs from the current path.</summary>
+		/// exceptions, the scenes and the scene loads not yet done; puts internetReachability, screen size (1280x720),
+		/// Time.timeScale and Random (seed 0) back to their defaults; reloads PlayerPrefs from the current path.</summary>
 		public static void Reset()
 		{
 			foreach (Transform root in Engine.roots.ToArray()) Engine.DestroyNow(root.gameObject);
@@ -45,6 +45,7 @@ namespace UnityEngine
 			Random.InitState(0);
 			PlayerPrefs.Load();
 			Resources.ClearIndex();
+			SceneLoads.Clear();
 		}
 
 		/// <summary>Application.persistentDataPath (created if missing) and Application.dataPath (where Resources folders are looked for).</summary>
@@ -205,6 +206,10 @@ namespace UnityEngine
 			if (!target.IsLoopback) return null;
 			return new UriBuilder(uri) { Scheme = target.Scheme, Host = target.Host, Port = target.Port }.Uri;
 		}
+
+		/// <summary>The scenes of the build by name, each the code that builds its objects (Application.LoadLevelAdditiveAsync
+		/// loads one at the start of the next frame); cleared by Reset.</summary>
+		public static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 	}
 
 	/// <summary>The scene: every GameObject, the root order, live scripts, and the lifecycle rules.</summary>
@@ -235,6 +240,7 @@ namespace UnityEngine
 			realtime += EngineHost.frameTime;
 			Input.BeginFrame(frameCount);
 			WWW.Settle();
+			SceneLoads.Run();
 
 			MonoBehaviour[] scripts = behaviours.ToArray();
 			foreach (MonoBehaviour mb in scripts)

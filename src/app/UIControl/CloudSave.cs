@@ -32,7 +32,7 @@ public class CloudSave : MonoBehaviour {
 	public static bool isLastCloudSaveSuccessful;
 
 	// remote config (device groups etc.); empty unless something fills it
-	public static IDictionary config = new Hashtable();
+	public static Hashtable config = new Hashtable();
 
 	const string cloudCollection = "saves";
 	const string lockLevelKey = "LockLevel";

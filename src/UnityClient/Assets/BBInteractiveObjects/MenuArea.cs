@@ -66,6 +66,8 @@ public class MenuArea : MercuryMouseActions
 			{
 				if(box.type == DialogBoxType.TurnToBox)
 					turnToTemplate[box.name] = box;
+				else
+					dialogBoxTemplate[box.name] = box;
 			}
 		}
 
@@ -453,7 +455,10 @@ public class MenuArea : MercuryMouseActions
 
 			if(chunkType == "text")
 			{
-				insertTurnTo(chunk);
+				stagingDialogBox = makeNewBox(dialogBoxTemplate[templateName]);
+				stagingDialogBox.handler.relativePosition += new Vector3(0, 99999f);
+				stagingDialogBox.setText(chunk["value"] as string);
+				finishTextBox(chunk);
 			}
 			else if(chunkType == "turnto")
 			{
