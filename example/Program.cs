@@ -10,7 +10,9 @@ using UnityEngine.UI;
 // on the player's input. Options: --data DIR (persistentDataPath; default example/data), --offline,
 // --scene NAME (the scene to load: "portraits", the default, or "illustrated").
 // Input lines: empty or "tap" = a tap on the screen; "key NAME" = a key (Space, Escape, Return, UpArrow...);
-// "quit"; anything else = a click on the active button whose label or name contains it.
+// "touch NAME" = a touch on the screen where the object of that name is (e.g. a hotspot of a scene);
+// "drag NAME to NAME" = a drag from one object to another; "quit"; anything else = a click on the active button
+// whose label or name contains it.
 public static class Program
 {
 	public static int Main(string[] args)
@@ -74,13 +76,26 @@ public static class Program
 	{
 		if (input == "" || input == "tap")
 		{
-			// a tap on the screen lands on the tap catcher behind the content
-			TapInput tapArea = UnityEngine.Object.FindObjectOfType<TapInput>();
-			if (tapArea != null) EngineHost.Click(tapArea.gameObject);
+			// a tap on the screen lands on the topmost tap catcher (the story's, behind the content, or an overlay's)
+			TapInput[] tapAreas = UnityEngine.Object.FindObjectsOfType<TapInput>();
+			if (tapAreas.Length > 0) EngineHost.Click(tapAreas[tapAreas.Length - 1].gameObject);
 		}
 		else if (input == "quit")
 		{
 			EngineHost.Quit();
+		}
+		else if (input.StartsWith("touch "))
+		{
+			GameObject target = GameObject.Find(input.Substring(6).Trim());
+			if (target == null) Console.WriteLine("nothing named " + input.Substring(6).Trim());
+			else if (!EngineHost.Touch(target)) Console.WriteLine("(nothing there responds now)");
+		}
+		else if (input.StartsWith("drag ") && input.Contains(" to "))
+		{
+			string[] ends = input.Substring(5).Split(new[] { " to " }, 2, StringSplitOptions.None);
+			GameObject from = GameObject.Find(ends[0].Trim()), to = GameObject.Find(ends[1].Trim());
+			if (from == null || to == null) Console.WriteLine("nothing named " + (from == null ? ends[0] : ends[1]).Trim());
+			else if (!EngineHost.Drag(from, to)) Console.WriteLine("(that does not drag now)");
 		}
 		else if (input.StartsWith("key "))
 		{

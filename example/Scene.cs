@@ -88,6 +88,7 @@ public static class Scene
 		bootstrapper.postCloudObjects = new GameObject[] { bookObject, game, layout };
 
 		BuildHub(control, fonts.regularFont, book);
+		BuildEpisodes(control, fonts.regularFont);
 
 		// the scene's objects wake once the scene is loaded, with their fields set
 		GameObject creatorObject = new GameObject("ControllerCreator");
@@ -129,6 +130,7 @@ public static class Scene
 		ScreenFader fader = faderObject.AddComponent<ScreenFader>();
 		fader.fadeImage = faderObject.AddComponent<Image>();
 		fader.fadeImage.color = new Color(0, 0, 0, 0);
+		if (!illustrated) BuildDetective(canvas, font);
 		return canvas;
 	}
 
@@ -234,6 +236,493 @@ public static class Scene
 		choice.textLabel = Label(box, "Label", "", font);
 		Size(choice.textLabel.gameObject, 880, 50);
 		return choice;
+	}
+
+	// ---- the detective panels ----
+
+	// The detective's screens over the story, as the game's scene holds them: the main camera (with the image effects
+	// that MissFisherContent drives), the action menu (Move, Talk, Examine, Deduce, Journal) and its panels, the
+	// hidden-object game, the wardrobe, the Miss Fisher overlays (masks, ink, captions, custom objects, particles, the
+	// plane, the credits) and the rate prompt. Each panel starts hidden (alpha 0, no clicks) and is faded in and out by
+	// its handler. The camera sees one world unit a screen pixel, the canvas's centre at the screen's centre, so
+	// positions on the canvas are world positions.
+	static void BuildDetective(GameObject canvas, Font font)
+	{
+		GameObject cameraObject = new GameObject("Main Camera");
+		cameraObject.tag = "MainCamera";
+		cameraObject.transform.position = new Vector3(0, 0, -10);
+		cameraObject.AddComponent<Camera>().orthographicSize = 360;
+		cameraObject.AddComponent<UnityStandardAssets.ImageEffects.NoiseAndScratches>().enabled = false;
+		cameraObject.AddComponent<UnityStandardAssets.CinematicEffects.LensAberrations>().enabled = false;
+		cameraObject.AddComponent<UnityStandardAssets.CinematicEffects.TonemappingColorGrading>().enabled = false;
+
+		ActionPanel action = Panel(canvas, "ActionPanel", 1200, 100).AddComponent<ActionPanel>();
+		action.transform.localPosition = new Vector3(0, -300, 0);
+		action.moveButton = PanelButton(action.gameObject, "MoveButton", "Move", font, new Vector3(-480, 0, 0), action.clickMove);
+		action.talkButton = PanelButton(action.gameObject, "TalkButton", "Talk", font, new Vector3(-240, 0, 0), action.clickTalk);
+		action.examineButton = PanelButton(action.gameObject, "ExamineButton", "Examine", font, new Vector3(0, 0, 0), action.clickExamine);
+		action.deduceButton = PanelButton(action.gameObject, "DeduceButton", "Deduce", font, new Vector3(240, 0, 0), action.clickDeduce);
+		action.movePanel = BuildMove(canvas, font, action);
+		action.talkPanel = BuildTalk(canvas, font, action);
+		action.examinePanel = BuildExamine(canvas, font, action);
+		action.deducePanel = BuildDeduce(canvas, font, action);
+		action.journalPanel = BuildJournal(canvas, font);
+		PanelButton(action.gameObject, "JournalButton", "Journal", font, new Vector3(480, 0, 0), action.journalPanel.activateJournalPanel);
+		BuildHiddenObjects(canvas, font);
+		BuildWardrobe(canvas, font);
+		BuildFisher(canvas, font);
+		BuildCreditsTemplates(canvas, font);
+	}
+
+	// travel: a map card for each location (new, current or unavailable)
+	static MovePanel BuildMove(GameObject canvas, Font font, ActionPanel action)
+	{
+		GameObject panel = Panel(canvas, "MovePanel", 1280, 400);
+		MovePanel move = panel.AddComponent<MovePanel>();
+		move.buttons = new PhotoButton[4];
+		for (int i = 0; i < move.buttons.Length; i++) move.buttons[i] = Photo(panel, "Location" + (i + 1), font, new Vector3(-450 + 300 * i, 0, 0), true, true);
+		move.newLabelColor = new Color(0.95f, 0.75f, 0.2f);
+		move.currentLabelColor = new Color(0.3f, 0.6f, 0.9f);
+		move.disableLabelColor = new Color(0.5f, 0.5f, 0.5f);
+		move.newLocationImage = Sprite.Create(new Texture2D(100, 100) { name = "map_unknown" }, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f));
+		BackButton(panel, "MoveBackButton", font, move.deactivateMovePanel, action);
+		return move;
+	}
+
+	// talk: a portrait card for each character
+	static TalkPanel BuildTalk(GameObject canvas, Font font, ActionPanel action)
+	{
+		GameObject panel = Panel(canvas, "TalkPanel", 1280, 400);
+		TalkPanel talk = panel.AddComponent<TalkPanel>();
+		talk.buttons = new PhotoButton[3];
+		for (int i = 0; i < talk.buttons.Length; i++) talk.buttons[i] = Photo(panel, "Person" + (i + 1), font, new Vector3(-300 + 300 * i, 0, 0), true);
+		BackButton(panel, "TalkBackButton", font, talk.deactivateTalkPanel, action);
+		return talk;
+	}
+
+	// examine: the scene's hotspots (2D colliders named by the book's links) under a full-screen area that takes taps
+	// and drags for the magnifier pointer; the pointer's label names the hotspot it rests on
+	static ExaminePanel BuildExamine(GameObject canvas, Font font, ActionPanel action)
+	{
+		GameObject panel = Panel(canvas, "ExaminePanel", 1280, 720);
+		ExaminePanel examine = panel.AddComponent<ExaminePanel>();
+		GameObject area = Child(panel, "ExamineArea");
+		Size(area, 1280, 720);
+		area.AddComponent<Image>().color = new Color(0, 0, 0, 0);
+		GameObject hotspots = Child(area, "Hotspots");
+		Size(hotspots, 1280, 720);
+		Hotspot(hotspots, "Desk", new Vector3(-350, -120, 0), new Vector2(260, 160));
+		Hotspot(hotspots, "Window", new Vector3(380, 150, 0), new Vector2(220, 260));
+		examine.colliderObject = hotspots;
+		ExaminePointer pointer = Pointer(area, "ExaminePointer", hotspots, false);
+		examine.examinePointer = pointer;
+		GameObject label = Child(panel, "ExamineLabel");
+		label.transform.localPosition = new Vector3(0, 300, 0);
+		examine.examineLabel = label.AddComponent<CanvasGroup>();
+		examine.examineLabelText = Label(label, "Text", "", font);
+		UnityEventTools.AddVoidPersistentListener(pointer.triggerEnter2DEvent, examine.showLabelText);
+		UnityEventTools.AddVoidPersistentListener(pointer.triggerEnter2DEvent, pointer.highlight);
+		UnityEventTools.AddVoidPersistentListener(pointer.triggerExit2DEvent, examine.hideLabelText);
+		UnityEventTools.AddVoidPersistentListener(pointer.triggerExit2DEvent, pointer.unhighlight);
+		UnityEngine.EventSystems.EventTrigger trigger = area.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+		UnityEventTools.AddBoolPersistentListener(Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.PointerClick), examine.activateColliderCallback, true);
+		PointerDrags(trigger, pointer);
+		BackButton(panel, "ExamineBackButton", font, examine.deactivateExaminePanel, action);
+		return examine;
+	}
+
+	static void Hotspot(GameObject parent, string name, Vector3 position, Vector2 size)
+	{
+		GameObject spot = Child(parent, name);
+		Size(spot, size.x, size.y);
+		spot.transform.localPosition = position;
+		BoxCollider2D box = spot.AddComponent<BoxCollider2D>();
+		box.size = size;
+		box.isTrigger = true;
+	}
+
+	// the magnifier: a trigger box on the area, which the area's taps and drags move about (or, in hidden-object mode,
+	// that drags the scene under it); a tap on it is the area's
+	static ExaminePointer Pointer(GameObject parent, string name, GameObject panObject, bool hiddenObjectMode)
+	{
+		GameObject pointerObject = Child(parent, name);
+		Size(pointerObject, 60, 60);
+		BoxCollider2D box = pointerObject.AddComponent<BoxCollider2D>();
+		box.size = new Vector2(40, 40);
+		box.isTrigger = true;
+		ExaminePointer pointer = pointerObject.AddComponent<ExaminePointer>();
+		pointer.hiddenObjectMode = hiddenObjectMode;
+		pointer.imageObject = Child(pointerObject, "Magnifier");
+		pointer.imageObject.AddComponent<Image>();
+		pointer.panObject = panObject;
+		pointer.highlightColor = new Color(1, 0.85f, 0.3f);
+		pointer.highlightAltColor = new Color(1, 1, 0.8f);
+		pointer.highlightCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
+		return pointer;
+	}
+
+	static void PointerDrags(UnityEngine.EventSystems.EventTrigger trigger, ExaminePointer pointer)
+	{
+		UnityEventTools.AddVoidPersistentListener(Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.BeginDrag), pointer.dragEnter);
+		UnityEventTools.AddVoidPersistentListener(Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.Drag), pointer.drag);
+		UnityEventTools.AddVoidPersistentListener(Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.EndDrag), pointer.dragExit);
+	}
+
+	static UnityEngine.EventSystems.EventTrigger.TriggerEvent Trigger(UnityEngine.EventSystems.EventTrigger trigger, UnityEngine.EventSystems.EventTriggerType type)
+	{
+		UnityEngine.EventSystems.EventTrigger.Entry entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = type };
+		trigger.triggers.Add(entry);
+		return entry.callback;
+	}
+
+	// deduce: the location's clues in a list, two slots (A, B) filled by a click on a selected clue or by dragging it
+	// there, the button that makes the deduction; a wrong pair gets the reply box
+	static DeducePanel BuildDeduce(GameObject canvas, Font font, ActionPanel action)
+	{
+		GameObject panel = Panel(canvas, "DeducePanel", 1280, 720);
+		DeducePanel deduce = panel.AddComponent<DeducePanel>();
+		deduce.listTitle = Label(panel, "ListTitle", "", font);
+		deduce.listTitle.transform.localPosition = new Vector3(0, -110, 0);
+		deduce.listObject = List(panel, "ClueList", new Vector3(0, -230, 0), out deduce.scroll);
+		for (int i = 0; i < 5; i++)
+		{
+			PhotoButton clue = Photo(deduce.scroll.content.gameObject, "Clue" + (i + 1), font, new Vector3(-400 + 200 * i, 0, 0), false);
+			UnityEngine.EventSystems.EventTrigger trigger = clue.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+			UnityEventTools.AddVoidPersistentListener(Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.PointerDown), clue.assignTrigger);
+			UnityEventTools.AddPersistentListener(Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.BeginDrag), deduce.passBeginDrag);
+			UnityEngine.EventSystems.EventTrigger.TriggerEvent drag = Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.Drag);
+			UnityEventTools.AddPersistentListener(drag, deduce.passDrag);
+			UnityEventTools.AddStringPersistentListener(drag, deduce.doDrag, "list");
+			UnityEngine.EventSystems.EventTrigger.TriggerEvent end = Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.EndDrag);
+			UnityEventTools.AddPersistentListener(end, deduce.passEndDrag);
+			UnityEventTools.AddStringPersistentListener(end, deduce.doEndDrag, "list");
+			deduce.listButtons.Add(clue);
+		}
+		deduce.infoObject = Info(panel, "ClueInfo", font, out deduce.infoTitle, out deduce.infoDetail, out deduce.infoImage);
+		deduce.infoObject2 = Info(panel, "ClueInfo2", font, out deduce.infoTitle2, out deduce.infoDetail2, out deduce.infoImage2);
+		deduce.deduceItemA = Slot(panel, "SlotA", font, new Vector3(200, 120, 0), deduce);
+		deduce.deduceItemB = Slot(panel, "SlotB", font, new Vector3(450, 120, 0), deduce);
+		deduce.deduceButton = PanelButton(panel, "MakeDeductionButton", "Make the deduction", font, new Vector3(325, -20, 0), deduce.clickDeduce);
+		deduce.emptyClueSprite = Sprite.Create(new Texture2D(100, 100) { name = "clue_empty" }, new Rect(0, 0, 100, 100), new Vector2(0.5f, 0.5f));
+		deduce.particleImage = Child(panel, "DraggedClue").AddComponent<Image>();
+		deduce.particleImage.color = Color.clear;
+		deduce.particleTrail = Child(panel, "ClueTrail").AddComponent<ParticleSystem>();
+		deduce.selectGlow = Child(panel, "SelectGlow").AddComponent<Image>();
+		BackButton(panel, "DeduceBackButton", font, deduce.deactivateDeducePanel, action);
+
+		GameObject replyObject = Child(canvas, "DeduceReply");
+		Size(replyObject, 1000, 200);
+		replyObject.AddComponent<CanvasGroup>().alpha = 0;
+		Handler(replyObject, null);
+		deduce.dialog = replyObject.AddComponent<DialogBox>();
+		deduce.dialog.titleLabel = Label(replyObject, "Title", "", font);
+		deduce.dialog.textLabel = Label(replyObject, "Text", "", font);
+		return deduce;
+	}
+
+	static PhotoButton Slot(GameObject panel, string name, Font font, Vector3 position, DeducePanel deduce)
+	{
+		PhotoButton slot = Photo(panel, name, font, position, false);
+		UnityEngine.EventSystems.EventTrigger trigger = slot.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+		UnityEventTools.AddVoidPersistentListener(Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.PointerDown), slot.assignTrigger);
+		UnityEventTools.AddStringPersistentListener(Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.BeginDrag), deduce.doBeginDrag, "slot");
+		UnityEventTools.AddStringPersistentListener(Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.Drag), deduce.doDrag, "slot");
+		UnityEventTools.AddStringPersistentListener(Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.EndDrag), deduce.doEndDrag, "slot");
+		return slot;
+	}
+
+	// the journal: a tab for each kind of entry (the tab's name less "Tab": Location, Clue, People), the location's entries
+	// of that kind in a list, the chosen one's title, details and photo
+	static JournalPanel BuildJournal(GameObject canvas, Font font)
+	{
+		GameObject panel = Panel(canvas, "JournalPanel", 1280, 720);
+		JournalPanel journal = panel.AddComponent<JournalPanel>();
+		string[] tabs = { "Location", "Clue", "People" };
+		string[] labels = { "Locations", "Clues", "People" };
+		journal.tabButtons = new Button[tabs.Length];
+		for (int i = 0; i < tabs.Length; i++)
+		{
+			journal.tabButtons[i] = PopupButton(panel, tabs[i] + "Tab", labels[i], font);
+			Size(journal.tabButtons[i].gameObject, 200, 60);
+			journal.tabButtons[i].transform.localPosition = new Vector3(-300 + 300 * i, 300, 0);
+			UnityEventTools.AddStringPersistentListener(journal.tabButtons[i].onClick, journal.clickPage, tabs[i]);
+		}
+		journal.listTitle = Label(panel, "ListTitle", "", font);
+		journal.listTitle.transform.localPosition = new Vector3(0, -110, 0);
+		journal.listObject = List(panel, "EntryList", new Vector3(0, -230, 0), out journal.scroll);
+		for (int i = 0; i < 5; i++) journal.listButtons.Add(Photo(journal.scroll.content.gameObject, "Entry" + (i + 1), font, new Vector3(-400 + 200 * i, 0, 0), false));
+		journal.infoObject = Info(panel, "EntryInfo", font, out journal.infoTitle, out journal.infoDetail, out journal.infoImage);
+		journal.infoObject2 = Info(panel, "EntryInfo2", font, out journal.infoTitle2, out journal.infoDetail2, out journal.infoImage2);
+		journal.selectGlow = Child(panel, "SelectGlow").AddComponent<Image>();
+		PanelButton(panel, "ClosePagesButton", "Close", font, new Vector3(500, 300, 0), journal.deactivateJournalPanel);
+		return journal;
+	}
+
+	// a horizontal list (ScrollRect) of cards
+	static GameObject List(GameObject panel, string name, Vector3 position, out ScrollRect scroll)
+	{
+		GameObject list = Child(panel, name);
+		Size(list, 1000, 200);
+		list.transform.localPosition = position;
+		scroll = list.AddComponent<ScrollRect>();
+		scroll.content = Size(Child(list, "Content"), 1000, 200);
+		return list;
+	}
+
+	// an entry's page (title, details, photo), turned by its handler (fade)
+	static GameObjectHandler Info(GameObject panel, string name, Font font, out Text title, out Text detail, out Image photo)
+	{
+		GameObject info = Child(panel, name);
+		Size(info, 500, 300);
+		info.transform.localPosition = new Vector3(-300, 120, 0);
+		info.AddComponent<CanvasGroup>().alpha = 0;
+		GameObjectHandler handler = Handler(info, null);
+		title = Label(info, "Title", "", font);
+		detail = Label(info, "Details", "", font);
+		photo = Child(info, "Photo").AddComponent<Image>();
+		return handler;
+	}
+
+	// the hidden-object game: the items' pictures and their 2D colliders (same names) on a scene that the pointer drags
+	// about, under an area that takes the taps; the list of items to find, the instructions (Start), the give-up
+	// question, and the "found" popup
+	static void BuildHiddenObjects(GameObject canvas, Font font)
+	{
+		GameObject panel = Panel(canvas, "HiddenObjectsPanel", 1280, 720);
+		HiddenObjectsPanel hidden = panel.AddComponent<HiddenObjectsPanel>();
+		GameObject area = Child(panel, "HiddenArea");
+		Size(area, 1280, 720);
+		area.AddComponent<Image>().color = new Color(0, 0, 0, 0);
+		GameObject scene = Child(area, "HiddenScene");
+		Size(scene, 1280, 720);
+		hidden.hiddenObject = Child(scene, "HiddenItems");
+		hidden.colliderObject = Child(scene, "HiddenColliders");
+		string[] items = { "Gloves_1", "Gloves_2", "Key_1", "Locket_1" };
+		Vector3[] places = { new Vector3(-420, 200, 0), new Vector3(300, -60, 0), new Vector3(120, 220, 0), new Vector3(-200, 100, 0) };
+		for (int i = 0; i < items.Length; i++)
+		{
+			GameObject picture = Child(hidden.hiddenObject, items[i]);
+			Size(picture, 80, 80);
+			picture.transform.localPosition = places[i];
+			picture.AddComponent<Image>();
+			Hotspot(hidden.colliderObject, items[i], places[i], new Vector2(80, 80));
+		}
+		hidden.examinePointer = Pointer(area, "HiddenPointer", scene, true);
+		UnityEngine.EventSystems.EventTrigger trigger = area.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+		UnityEventTools.AddBoolPersistentListener(Trigger(trigger, UnityEngine.EventSystems.EventTriggerType.PointerClick), hidden.activateColliderCallback, true);
+		PointerDrags(trigger, hidden.examinePointer);
+
+		hidden.titleLabel = Label(panel, "HiddenTitle", "", font);
+		hidden.titleLabel.transform.localPosition = new Vector3(0, 320, 0);
+		GameObject list = Child(panel, "ItemsToFind");
+		list.transform.localPosition = new Vector3(560, 0, 0);
+		hidden.itemImages = new Image[3];
+		hidden.itemLabels = new Text[3];
+		for (int i = 0; i < 3; i++)
+		{
+			hidden.itemImages[i] = Child(list, "Item" + (i + 1)).AddComponent<Image>();
+			hidden.itemImages[i].transform.localPosition = new Vector3(0, 150 - 150 * i, 0);
+			hidden.itemLabels[i] = Label(hidden.itemImages[i].gameObject, "Label", "", font);
+		}
+		hidden.normalColor = Color.white;
+		hidden.completedColor = new Color(0.4f, 0.9f, 0.4f);
+		hidden.hint = Child(list, "Hint").AddComponent<ParticleSystem>();
+
+		GameObject info = Child(panel, "HiddenInfo");
+		hidden.infoCanvasGroup = info.AddComponent<CanvasGroup>();
+		hidden.infoCanvasGroup.alpha = 0;
+		Label(info, "Instructions", "Find the hidden objects: tap each one you spot.", font);
+		PanelButton(info, "StartSearchButton", "Start searching", font, new Vector3(-150, -100, 0), hidden.hideInfo);
+		PanelButton(info, "GiveUpButton", "Give up", font, new Vector3(150, -100, 0), hidden.showSkip);
+		hidden.infoButton = PanelButton(panel, "HiddenInfoButton", "Instructions", font, new Vector3(-520, 320, 0), hidden.showInfo);
+		GameObject skip = Child(panel, "HiddenSkip");
+		hidden.skipCanvasGroup = skip.AddComponent<CanvasGroup>();
+		hidden.skipCanvasGroup.alpha = 0;
+		Label(skip, "Question", "Stop searching?", font);
+		PanelButton(skip, "StopSearchingButton", "Stop searching", font, new Vector3(-150, -100, 0), hidden.deactivateHiddenObjectsPanel);
+		PanelButton(skip, "KeepLookingButton", "Keep looking", font, new Vector3(150, -100, 0), hidden.hideSkip);
+
+		GameObject popup = Child(panel, "FoundPopup");
+		hidden.popupCanvasGroup = popup.AddComponent<CanvasGroup>();
+		hidden.popupImage = Child(popup, "Found").AddComponent<Image>();
+		hidden.popupTextFound = Label(popup, "FoundText", "Found!", font);
+		hidden.popupTextLeft = Label(popup, "LeftText", "", font);
+		hidden.popupTextCompleted = Label(popup, "CompletedText", "All found!", font);
+		hidden.popupTrail = Child(popup, "Trail").AddComponent<ParticleSystem>();
+	}
+
+	// the wardrobe: a card for each outfit (its lock showing the pieces collected or the store price, a "Wearing" mark), the
+	// chosen outfit's page with Wear; the store's buttons for outfits that are bought (not shown: only their price is)
+	static void BuildWardrobe(GameObject canvas, Font font)
+	{
+		GameObject panel = Panel(canvas, "WardrobePanel", 1280, 720);
+		WardrobePanel wardrobe = panel.AddComponent<WardrobePanel>();
+		GameObject list = Child(panel, "OutfitList");
+		Size(list, 1200, 400);
+		wardrobe.listObject = list.AddComponent<CanvasGroup>();
+		list.AddComponent<ScrollRect>().content = Size(Child(list, "Content"), 1200, 400);
+		wardrobe.buttons = new PhotoButton[4];
+		wardrobe.locks = new GameObject[4];
+		wardrobe.wearing = new GameObject[4];
+		for (int i = 0; i < 4; i++)
+		{
+			wardrobe.buttons[i] = Photo(list.transform.GetChild(0).gameObject, "Outfit" + (i + 1), font, new Vector3(-450 + 300 * i, 0, 0), true);
+			wardrobe.locks[i] = Child(wardrobe.buttons[i].gameObject, "Lock");
+			Label(wardrobe.locks[i], "Text", "", font);
+			wardrobe.wearing[i] = Child(wardrobe.buttons[i].gameObject, "Wearing");
+			Label(wardrobe.wearing[i], "Text", "Wearing", font);
+		}
+		GameObject detail = Child(panel, "OutfitDetail");
+		Size(detail, 1200, 600);
+		wardrobe.detailObject = detail.AddComponent<CanvasGroup>();
+		wardrobe.detailImage = Child(detail, "Image").AddComponent<Image>();
+		wardrobe.detailTitle = Label(detail, "Title", "", font);
+		wardrobe.detailLock = Child(detail, "Lock");
+		Label(wardrobe.detailLock, "Text", "", font);
+		wardrobe.detailDescription = Label(detail, "Description", "", font);
+		wardrobe.detailWear = PanelButton(detail, "WearButton", "Wear this", font, new Vector3(0, -250, 0), wardrobe.clickWear);
+		PanelButton(panel, "WardrobeBackButton", "Back", font, new Vector3(500, 300, 0), wardrobe.clickExit);
+		wardrobe.disableColor = new Color(0.4f, 0.4f, 0.4f);
+		GameObject store = Child(panel, "Store");
+		store.AddComponent<CanvasGroup>().alpha = 0;
+		UnityEngine.Purchasing.IAPButton gown = Child(store, "GownPurchase").AddComponent<UnityEngine.Purchasing.IAPButton>();
+		gown.productId = "gown";
+		gown.priceText = Label(gown.gameObject, "Price", "$0.99", font);
+		wardrobe.iaps = new UnityEngine.Purchasing.IAPButton[] { gown };
+	}
+
+	// Miss Fisher's overlays over the story: the masked overlay and its camera, ink-blot masks, ink splats, the overlay
+	// caption, custom objects, particles, the plane, the credits (tap for Skip), and the rate prompt (RateBox), whose
+	// dismissal goes back to MissFisherContent
+	static void BuildFisher(GameObject canvas, Font font)
+	{
+		GameObject effects = Child(canvas, "Effects");
+		Size(effects, 1280, 720);
+		MissFisherContent fisher = effects.AddComponent<MissFisherContent>();
+		GameObject maskCamera = Child(effects, "MaskCamera");
+		fisher.maskCamera = maskCamera.AddComponent<Camera>();
+		maskCamera.SetActive(false);
+		fisher.maskedOverlay = Overlay(effects, "MaskedOverlay", false);
+		fisher.masks = new SpriteHandler[] { Overlay(effects, "Mask1", true), Overlay(effects, "Mask2", true) };
+		fisher.overlayImages = new SpriteHandler[] { Overlay(effects, "InkSplat1", false), Overlay(effects, "InkSplat2", false) };
+		fisher.overlayText = Label(effects, "OverlayCaption", "", font);
+		fisher.overlayTextOutline = fisher.overlayText.gameObject.AddComponent<Outline>();
+		fisher.overlayText.gameObject.SetActive(false);
+		fisher.referenceRectTransform = effects.GetComponent<RectTransform>();
+		GameObject newspaper = Child(effects, "Newspaper");
+		newspaper.AddComponent<CanvasGroup>().alpha = 0;
+		Label(newspaper, "Headline", "THE MELBOURNE HERALD: PEER FOUND DEAD IN HIS STUDY", font);
+		newspaper.SetActive(false);
+		fisher.customObjects = new CanvasGroup[] { newspaper.GetComponent<CanvasGroup>() };
+		fisher.particleSystems = new ParticleSystem[] { Particles(effects, "Rain"), Particles(effects, "Snow") };
+		fisher.plane = Layer(effects, "Plane", false);
+
+		GameObject credits = Child(effects, "Credits");
+		Size(credits, 1280, 720);
+		credits.AddComponent<CanvasGroup>();
+		credits.AddComponent<Image>().color = new Color(0, 0, 0, 0.9f);
+		credits.AddComponent<TapInput>().notification = "CreditsTap";
+		fisher.creditsObject = credits;
+		fisher.creditsScroll = credits.AddComponent<ScrollRect>();
+		fisher.creditsContent = Child(credits, "CreditsContent");
+		fisher.creditsScroll.content = Size(fisher.creditsContent, 1000, 2000);
+		fisher.skipButton = PanelButton(credits, "SkipCreditsButton", "Skip the credits", font, new Vector3(500, -300, 0), fisher.skipCredits);
+		fisher.skipButton.gameObject.AddComponent<CanvasGroup>();
+		fisher.skipButton.gameObject.SetActive(false);
+
+		PaperPlaneTools.RateBox rateBox = Child(canvas, "RateBox").AddComponent<PaperPlaneTools.RateBox>();
+		rateBox.prompt = Child(rateBox.gameObject, "RatePrompt");
+		rateBox.titleText = Label(rateBox.prompt, "Title", "", font);
+		rateBox.messageText = Label(rateBox.prompt, "Message", "", font);
+		rateBox.rateText = PanelButton(rateBox.prompt, "RateButton", "", font, new Vector3(-250, -100, 0), rateBox.Rate).GetComponentInChildren<Text>(true);
+		rateBox.postponeText = PanelButton(rateBox.prompt, "LaterButton", "", font, new Vector3(0, -100, 0), rateBox.Postpone).GetComponentInChildren<Text>(true);
+		rateBox.rejectText = PanelButton(rateBox.prompt, "NeverButton", "", font, new Vector3(250, -100, 0), rateBox.Reject).GetComponentInChildren<Text>(true);
+		rateBox.rateUrl = "https://example.com/program/rate";
+		UnityEventTools.AddVoidPersistentListener(rateBox.onDismiss, fisher.rateDismissed);
+		rateBox.prompt.SetActive(false);
+	}
+
+	static SpriteHandler Overlay(GameObject parent, string name, bool active)
+	{
+		GameObject overlay = Child(parent, name);
+		Size(overlay, 600, 600);
+		overlay.AddComponent<RawImage>();
+		SpriteHandler handler = overlay.AddComponent<SpriteHandler>();
+		overlay.SetActive(active);
+		return handler;
+	}
+
+	static ParticleSystem Particles(GameObject parent, string name)
+	{
+		GameObject particles = Child(parent, name);
+		particles.SetActive(false);
+		return particles.AddComponent<ParticleSystem>();
+	}
+
+	// The menu's text templates ("Text", "Title": MenuPanel.template), which the credits copy. The menu itself (the
+	// menu panel and its buttons) is the menus issue's: when that one joins the scene, its templates serve instead.
+	static void BuildCreditsTemplates(GameObject canvas, Font font)
+	{
+		GameObject menu = Child(canvas, "Menu");
+		CanvasGroup group = menu.AddComponent<CanvasGroup>();
+		group.alpha = 0;
+		group.interactable = group.blocksRaycasts = false;
+		MenuPanel panel = menu.AddComponent<MenuPanel>();
+		menu.GetComponent<GameObjectHandler>().setAlphaToOneAtStart = false;
+		panel.headerText = Label(menu, "Header", "Menu", font);
+		panel.templatesObject = Child(menu, "Templates");
+		Label(panel.templatesObject, "Text", "", font);
+		Label(panel.templatesObject, "Title", "", font).fontSize = 32;
+		panel.templatesObject.SetActive(false);
+	}
+
+	// a hidden panel: its CanvasGroup at alpha 0 (no clicks), faded in and out by its handler
+	static GameObject Panel(GameObject parent, string name, float width, float height)
+	{
+		GameObject panel = Child(parent, name);
+		Size(panel, width, height);
+		CanvasGroup group = panel.AddComponent<CanvasGroup>();
+		group.alpha = 0;
+		group.interactable = group.blocksRaycasts = false;
+		Handler(panel, null);
+		return panel;
+	}
+
+	static Button PanelButton(GameObject parent, string name, string label, Font font, Vector3 position, UnityAction click)
+	{
+		Button button = PopupButton(parent, name, label, font);
+		Size(button.gameObject, 220, 60);
+		button.transform.localPosition = position;
+		UnityEventTools.AddVoidPersistentListener(button.onClick, click);
+		return button;
+	}
+
+	// a panel's Back: closes it and brings the action menu back
+	static void BackButton(GameObject panel, string name, Font font, UnityAction close, ActionPanel action)
+	{
+		Button back = PanelButton(panel, name, "Back", font, new Vector3(500, 300, 0), close);
+		UnityEventTools.AddVoidPersistentListener(back.onClick, action.activateActionPanel);
+	}
+
+	// a photo card (PhotoButton): its picture, a caption (the card's text when labelled, else left empty), a badge
+	// (sub-label) when asked; a click runs its callback
+	static PhotoButton Photo(GameObject parent, string name, Font font, Vector3 position, bool labelled, bool badge = false)
+	{
+		GameObject card = Child(parent, name);
+		Size(card, 180, 180);
+		card.transform.localPosition = position;
+		PhotoButton photo = card.AddComponent<PhotoButton>();
+		photo.image = card.AddComponent<Image>();
+		photo.button = card.AddComponent<Button>();
+		UnityEventTools.AddVoidPersistentListener(photo.button.onClick, photo.doCallback);
+		Text caption = Label(card, "Caption", "", font);
+		if (labelled) photo.text = caption;
+		if (badge)
+		{
+			photo.subLabelImage = Child(card, "Badge").AddComponent<Image>();
+			photo.subLabelText = Label(photo.subLabelImage.gameObject, "Text", "", font);
+		}
+		return photo;
 	}
 
 	// a story box: its text typed out by the teletype (rich text effects: pulse, shake, wave), and a title
@@ -357,6 +846,32 @@ public static class Scene
 		UnityEventTools.AddVoidPersistentListener(PopupButton(newer, "CloudSaveButton", "Use the cloud save", font).onClick, game.useCloudSave);
 		UnityEventTools.AddVoidPersistentListener(PopupButton(newer, "LocalSaveButton", "Keep this device's save", font).onClick, game.useLocalSave);
 		Popup(hubObject, "NoBookWarning", "The story could not be loaded. Check your connection and try again.", font);
+	}
+
+	// The episode select (HubControl's episode panel, opened by the title's Episodes button): the second episode's
+	// cover, its lock and its store button (IAPButton, with CheckPurchase keeping lock and tint as bought or not)
+	static void BuildEpisodes(GameObject control, Font font)
+	{
+		HubControl hub = control.GetComponentInChildren<HubControl>(true);
+		UnityEventTools.AddVoidPersistentListener(PopupButton(hub.buttonParent, "EpisodesButton", "Episodes", font).onClick, hub.showEpisodeSelect);
+		GameObject episodes = hub.episodeCanvasGroup.gameObject;
+		GameObject episode = Child(episodes, "Episode2");
+		Label(episode, "Name", "Episode 2: The Bell Tower Affair", font);
+		Image cover = Child(episode, "Cover").AddComponent<Image>();
+		GameObject lockObject = Child(episode, "Lock");
+		Label(lockObject, "Text", "Locked", font);
+		Button buy = PopupButton(episode, "BuyEpisode2", "Buy episode 2", font);
+		UnityEngine.Purchasing.IAPButton iap = buy.gameObject.AddComponent<UnityEngine.Purchasing.IAPButton>();
+		iap.productId = "episode2";
+		CheckPurchase check = buy.gameObject.AddComponent<CheckPurchase>();
+		check.targetImage = cover;
+		check.tintColor = new Color(0.4f, 0.4f, 0.4f);
+		check.targetLock = lockObject;
+		check.iapButton = iap;
+		UnityEventTools.AddVoidPersistentListener(buy.onClick, check.startPurchasing);
+		UnityEventTools.AddPersistentListener(iap.onPurchaseComplete, check.onPurchaseSuccessful);
+		UnityEventTools.AddPersistentListener(iap.onPurchaseFailed, check.onPurchaseFailed);
+		UnityEventTools.AddVoidPersistentListener(PopupButton(episodes, "EpisodesBackButton", "Back to the title", font).onClick, hub.hideEpisodeSelect);
 	}
 
 	static GameObject Popup(GameObject parent, string name, string message, Font font)

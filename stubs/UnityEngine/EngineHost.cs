@@ -11,7 +11,7 @@ namespace UnityEngine
 	/// <summary>
 	/// Host API (not Unity's): the example and the tests drive the engine through it.
 	/// A frame (Step) runs, in order: input changes queued for this frame; WWW requests started before it finish; Start of scripts not yet started;
-	/// Update; coroutines (yield null / WaitForSeconds / WWW / AsyncOperation / Coroutine); Invoke;
+	/// 2D trigger messages (Physics2D); Update; coroutines (yield null / WaitForSeconds / WWW / AsyncOperation / Coroutine); Invoke;
 	/// LateUpdate; the rebuild of UI Graphics marked dirty (meshes, materials); WaitForEndOfFrame coroutines; Destroy calls that are due.
 	/// Prefabs: build them with MakePrefab(new GameObject(..)) BEFORE adding components or children, so none of
 	/// their scripts wake; Instantiate of a prefab gives an active clone.
@@ -205,6 +205,74 @@ namespace UnityEngine
 			if (!target.IsLoopback) return null;
 			return new UriBuilder(uri) { Scheme = target.Scheme, Host = target.Host, Port = target.Port }.Uri;
 		}
+
+		/// <summary>A click on the object at its own screen point (Camera.main's view of its position): the mouse moves
+		/// there, then as Click. (What a touch on that spot of the screen gives the object.)</summary>
+		public static bool Touch(GameObject target)
+		{
+			if (!target) return false;
+			Input.SetMousePosition(ScreenPoint(target));
+			return Click(target);
+		}
+
+		/// <summary>
+		/// A drag with the left button from one object to another, as Unity's EventSystem delivers it: the mouse at
+		/// from's screen point, pointer down (from upwards), then the object that takes drags (from upwards) gets
+		/// begin-drag and, over `frames` frames, one drag a frame as the mouse moves in a straight line to to's screen
+		/// point; then drop (to upwards), end-drag and pointer up; no click. False (nothing sent) when from is inactive,
+		/// a CanvasGroup above it blocks raycasts, or nothing above it takes a drag.
+		/// </summary>
+		public static bool Drag(GameObject from, GameObject to, int frames = 5)
+		{
+			if (!from || !from.activeInHierarchy || Handler<IDragHandler>(from) == null || RaycastBlocked(from)) return false;
+			Vector2 start = ScreenPoint(from), end = to ? ScreenPoint(to) : start;
+			Input.SetMousePosition(start);
+			PointerEventData data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = start, pressPosition = start, pointerEnter = from, rawPointerPress = from };
+			bool handled = false;
+			data.pointerPress = Dispatch<IPointerDownHandler>(from, h => h.OnPointerDown(data), ref handled);
+			data.pointerDrag = Handler<IDragHandler>(from);
+			Dispatch<IInitializePotentialDragHandler>(data.pointerDrag, h => h.OnInitializePotentialDrag(data), ref handled);
+			data.dragging = true;
+			Dispatch<IBeginDragHandler>(data.pointerDrag, h => h.OnBeginDrag(data), ref handled);
+			for (int i = 1; i <= frames; i++)
+			{
+				Vector2 p = Vector2.Lerp(start, end, i / (float)frames);
+				data.delta = p - data.position;
+				data.position = p;
+				Input.SetMousePosition(p);
+				if (data.pointerDrag) Dispatch<IDragHandler>(data.pointerDrag, h => h.OnDrag(data), ref handled);
+				Step();
+			}
+			data.pointerEnter = to;
+			if (to && to.activeInHierarchy) Dispatch<IDropHandler>(to, h => h.OnDrop(data), ref handled);
+			if (data.pointerDrag) Dispatch<IEndDragHandler>(data.pointerDrag, h => h.OnEndDrag(data), ref handled);
+			data.dragging = false;
+			Dispatch<IPointerUpHandler>(data.pointerPress ?? from, h => h.OnPointerUp(data), ref handled);
+			return true;
+		}
+
+		// a CanvasGroup above the object (up to one that ignores its parents) blocks raycasts
+		static bool RaycastBlocked(GameObject target)
+		{
+			for (Transform t = target.transform; t != null; t = t.parent)
+			{
+				bool stop = false;
+				foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+				{
+					if (!g.enabled) continue;
+					if (!g.blocksRaycasts) return true;
+					if (g.ignoreParentGroups) stop = true;
+				}
+				if (stop) break;
+			}
+			return false;
+		}
+
+		static Vector2 ScreenPoint(GameObject go)
+		{
+			Camera camera = Camera.main;
+			return camera == null ? (Vector2)go.transform.position : (Vector2)camera.WorldToScreenPoint(go.transform.position);
+		}
 	}
 
 	/// <summary>The scene: every GameObject, the root order, live scripts, and the lifecycle rules.</summary>
@@ -243,6 +311,7 @@ namespace UnityEngine
 					mb.started = true;
 					if (Messages.Call(mb, "Start") is IEnumerator routine && mb.isActiveAndEnabled) mb.StartCoroutine(routine);
 				}
+			Physics2D.Simulate();
 			foreach (MonoBehaviour mb in scripts) if (!mb.destroyed && mb.started && mb.enableCalled) Messages.Call(mb, "Update");
 			Coroutines.Run(false);
 			foreach (Invocation inv in invokes.ToArray())

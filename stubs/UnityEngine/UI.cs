@@ -70,6 +70,8 @@ namespace UnityEditor.Events
 		{
 			unityEvent.m_persistentCalls.Add(new UnityEngine.Events.UnityEventBase.PersistentCall { target = (UnityEngine.Object)call.Target, method = call.Method, arguments = arguments });
 		}
+		public static void AddBoolPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction<bool> call, bool argument) { Add(unityEvent, call, new object[] { argument }); }
+		public static void AddPersistentListener<T0, T1>(UnityEngine.Events.UnityEvent<T0, T1> unityEvent, UnityEngine.Events.UnityAction<T0, T1> call) { Add(unityEvent, call, null); }
 	}
 }
 

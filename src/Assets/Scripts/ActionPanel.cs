@@ -1,4 +1,3 @@
-using BirdsButton;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -385,7 +385,7 @@ public class HubControl : MonoBehaviour
     // CLICKS
 
     /** Set generic popup message */
-    public void showGenericPopup(string message, string button)
+    public void showGenericPopup(string message, string button = null)
     {
         popupText.text = message;
 

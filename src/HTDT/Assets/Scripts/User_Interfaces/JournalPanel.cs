@@ -192,6 +192,7 @@ public class JournalPanel : MercuryMouseActions {
 		} else if(page == "Location"){
 			title = "LOCATIONS";
 		}
+		listTitle.text = title;
 		
 		selectGlow.CrossFadeAlpha(0f, 0.2f, true);
 

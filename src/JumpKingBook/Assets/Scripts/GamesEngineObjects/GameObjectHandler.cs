@@ -344,7 +344,7 @@ public class GameObjectHandler : MercuryMouseActions {
     //The system also allows animations to be toggled on and off by their group, which allows in-editor
     //control of when a given batch of animations are applied to a gameObject...this allows
     //for some elaborate control of animated books. I might have to optimize at some point:
-    public void runAnimations(string group, bool toggleON, bool doCallback = true) {
+    public void runAnimations(string group, bool toggleON = false, bool doCallback = true) {
         runAnimations(group, toggleON, delegate() {}, -1f, doCallback);
     }
     public void runAnimations(string group, bool toggleON, Action completion, float overrideTime = -1f, bool doCallback = true) {
