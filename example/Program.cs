@@ -16,6 +16,8 @@ using UnityEngine.UI;
 // "screen WIDTHxHEIGHT" = the window (the screen) resized; "type TEXT" = typing into the text field that has the focus (or the only one on screen); "slide NAME VALUE" = the
 // slider of that name or caption moved to VALUE (0 to 1); "quit"; anything else = a click on the button whose label
 // or name is it (else contains it), or on the text field of that name (it takes the focus).
+// "touch NAME" = a touch on the screen where the object of that name is (e.g. a hotspot of a scene);
+// "drag NAME to NAME" = a drag from one object to another.
 // The screen is printed as texts, and sliders as [name value].
 public static class Program
 {
@@ -95,9 +97,9 @@ public static class Program
 		}
 		if (input == "" || input == "tap")
 		{
-			// a tap on the screen lands on the tap catcher behind the content
-			TapInput tapArea = UnityEngine.Object.FindObjectOfType<TapInput>();
-			if (tapArea != null) EngineHost.Click(tapArea.gameObject);
+			// a tap on the screen lands on the topmost tap catcher (the story's, behind the content, or an overlay's)
+			TapInput[] tapAreas = UnityEngine.Object.FindObjectsOfType<TapInput>();
+			if (tapAreas.Length > 0) EngineHost.Click(tapAreas[tapAreas.Length - 1].gameObject);
 		}
 		else if (input == "quit")
 		{
@@ -114,6 +116,19 @@ public static class Program
 			&& int.TryParse(size[0], out int width) && int.TryParse(size[1], out int height))
 		{
 			EngineHost.SetScreenSize(width, height);
+		}
+		else if (input.StartsWith("touch "))
+		{
+			GameObject target = GameObject.Find(input.Substring(6).Trim());
+			if (target == null) Console.WriteLine("nothing named " + input.Substring(6).Trim());
+			else if (!EngineHost.Touch(target)) Console.WriteLine("(nothing there responds now)");
+		}
+		else if (input.StartsWith("drag ") && input.Contains(" to "))
+		{
+			string[] ends = input.Substring(5).Split(new[] { " to " }, 2, StringSplitOptions.None);
+			GameObject from = GameObject.Find(ends[0].Trim()), to = GameObject.Find(ends[1].Trim());
+			if (from == null || to == null) Console.WriteLine("nothing named " + (from == null ? ends[0] : ends[1]).Trim());
+			else if (!EngineHost.Drag(from, to)) Console.WriteLine("(that does not drag now)");
 		}
 		else if (input.StartsWith("key "))
 		{

@@ -232,7 +232,8 @@ public class MenuTests : EngineTest
 		EngineHost.Step(2);
 		Assert.True(touch.system.gameObject.activeSelf && touch.system.isPlaying);
 		Vector3 at = touch.system.transform.localPosition;
-		Assert.Equal(new[] { 640 * 10 / 720f, 5f }, new[] { at.x, at.y }, new Near());
+		float unitsAPixel = Camera.main.orthographicSize * 2 / 720f;
+		Assert.Equal(new[] { 640 * unitsAPixel, 360 * unitsAPixel }, new[] { at.x, at.y }, new Near());
 		Assert.True(BBSoundFX.instance.clickPlayer.isPlaying);
 
 		GameObject parent = new GameObject("Parent");

@@ -167,7 +167,7 @@ public class ServicesTests : EngineTest
 		Assert.Contains("Episode two is out", texts);
 		Assert.Contains("Read the blog", texts);
 		Assert.Equal(2, texts.Count(t => t == "new"));
-		Assert.Equal("2", GameObject.Find("Badge").GetComponentInChildren<Text>().text);
+		Assert.Equal("2", GameObject.Find("NewsBadge").GetComponentInChildren<Text>().text);
 
 		Assert.True(EngineHost.Click(Link(bulletin, "Read the blog")));
 		Assert.Equal(new[] { "http://127.0.0.1/blog" }, EngineHost.openedURLs);
@@ -176,7 +176,7 @@ public class ServicesTests : EngineTest
 		Assert.Equal(new[] { "Pong" }, listener.heard);
 		Assert.Equal("episode2", listener.lastArgument);
 		Assert.Equal(0, bulletin.GetComponent<CanvasGroup>().alpha);
-		Assert.False(GameObject.Find("Badge"));
+		Assert.False(GameObject.Find("NewsBadge"));
 		Assert.Equal(Day(-1), PlayerPrefs.GetString("bulletinLastSeen"));
 		NoExceptions();
 	}
@@ -329,7 +329,7 @@ public class ServicesTests : EngineTest
 		Assert.Equal(new[] { "For desktops", "Not for phones", "Already seen", "Also seen" }, items.Select(t => t.Find("Message").GetComponent<Text>().text));
 		Assert.Equal(new[] { true, true, false, false }, items.Select(t => t.Find("NewBadge").gameObject.activeSelf));
 		Assert.Equal(DateTime.Now.Date.AddDays(-2).ToShortDateString(), items[0].Find("Date").GetComponent<Text>().text);
-		Assert.Equal("2", GameObject.Find("Badge").GetComponentInChildren<Text>().text);
+		Assert.Equal("2", GameObject.Find("NewsBadge").GetComponentInChildren<Text>().text);
 		NoExceptions();
 	}
 
@@ -346,7 +346,7 @@ public class ServicesTests : EngineTest
 		Bulletin bulletin = UnityEngine.Object.FindObjectOfType<Bulletin>();
 		EngineHost.RunFor(3);
 		Assert.Equal(0, bulletin.GetComponent<CanvasGroup>().alpha);
-		Assert.False(GameObject.Find("Badge"));
+		Assert.False(GameObject.Find("NewsBadge"));
 
 		NewScene();
 		PlayerPrefs.SetString("bulletinLastOpen", DateTime.Now.AddDays(-8).ToLongDateString());   // a week and more since it was open
