@@ -111,6 +111,17 @@ public abstract class EngineTest : IDisposable
 		if (settle) Settle();
 	}
 
+	// the player answers the first-run font question and the offline note, picks the book; the check popup goes
+	protected void Play(string sections, bool settle = true)
+	{
+		WriteBook(sections);
+		BuildScene();
+		Press("RegularButton");
+		Press("OkayButton");
+		ClickBook(settle);
+		Assert.True(EngineHost.RunUntil(() => Alpha("NewBookCheck") == 0, 2));
+	}
+
 	// The story goes on until it waits for the player: no text has been typed for a few frames.
 	protected static void Settle()
 	{

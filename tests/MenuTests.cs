@@ -7,17 +7,6 @@ using Xunit;
 // job as the player reaches it, through the game's scene as the example builds it (book on disk, offline).
 public class MenuTests : EngineTest
 {
-	// the player answers the first-run font question and the offline note, picks the book; the check popup goes
-	void Play(string sections, bool settle = true)
-	{
-		WriteBook(sections);
-		BuildScene();
-		Press("RegularButton");
-		Press("OkayButton");
-		ClickBook(settle);
-		Assert.True(EngineHost.RunUntil(() => Alpha("NewBookCheck") == 0, 2));
-	}
-
 	// the settings menu (the story's icon button), then its panel of that button's name, once faded in
 	static void OpenMenu(string panelButton = null)
 	{

@@ -8,17 +8,6 @@ using Xunit;
 // the "main" stage's typed text, taps, choices, the hub's popups, the click hint, the screen fader, the stage's images.
 public class StageTests : EngineTest
 {
-	// the player answers the first-run font question and the offline note, picks the book; the check popup goes
-	void Play(string sections, bool settle = true)
-	{
-		WriteBook(sections);
-		BuildScene();
-		Press("RegularButton");
-		Press("OkayButton");
-		ClickBook(settle);
-		Assert.True(EngineHost.RunUntil(() => Alpha("NewBookCheck") == 0, 2));
-	}
-
 	// jobs 53, 51 and 24
 	[Fact]
 	public void SectionTextIsTypedOutAndATapFinishesItThenGoesOn()
