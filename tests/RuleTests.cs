@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using ICSharpCode.SharpZipLib.Zip;
 using UnityEngine;
 using Xunit;
@@ -370,5 +372,25 @@ public class RuleTests : EngineTest
 		BBDownloader.checkInternetConnection(host, () => log.Add("online"), () => log.Add("offline"));
 		Assert.True(EngineHost.RunUntil(() => log.Count == 2, 5));
 		Assert.Equal(new[] { "offline", "online" }, log);
+	}
+
+	// job 14: a server that takes the request and never answers; the frames go on, and the game's own timeout ends it
+	// once 30 s of game time pass without a byte (the game runs 30 times faster: a frame is 1 s of game time)
+	[Fact]
+	public void ADownloadWithNoAnswerBailsAfterThirtySecondsWithoutAByte()
+	{
+		TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+		silent.Start();
+		try
+		{
+			string url = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/book.flat";
+			List<string> log = new List<string>();
+			Time.timeScale = 30;
+			BBDownloader.download(Make<BBNotificationServer>(), url, (id, www) => log.Add(id + " ok"), (id, error) => log.Add(id + " " + error), "book");
+			Assert.False(EngineHost.RunUntil(() => log.Count > 0, 29.5f));
+			Assert.True(EngineHost.RunUntil(() => log.Count > 0, 1.5f));
+			Assert.Equal(new[] { "book URL Load:" + url + "  -->taking too long.. bailed" }, log);
+		}
+		finally { silent.Stop(); }
 	}
 }

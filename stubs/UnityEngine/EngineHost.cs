@@ -10,7 +10,7 @@ namespace UnityEngine
 {
 	/// <summary>
 	/// Host API (not Unity's): the example and the tests drive the engine through it.
-	/// A frame (Step) runs, in order: input changes queued for this frame; WWW requests started before it finish; scenes asked for load; Start of scripts not yet started;
+	/// A frame (Step) runs, in order: input changes queued for this frame; WWW requests whose answer is in become done; scenes asked for load; Start of scripts not yet started;
 	/// 2D trigger messages (Physics2D); Update; coroutines (yield null / WaitForSeconds / WWW / AsyncOperation / Coroutine); Invoke;
 	/// LateUpdate; the rebuild of UI Graphics marked dirty (meshes, materials); WaitForEndOfFrame coroutines; Destroy calls that are due.
 	/// Prefabs: build them with MakePrefab(new GameObject(..)) BEFORE adding components or children, so none of
@@ -28,7 +28,7 @@ namespace UnityEngine
 		public static List<Exception> exceptions = new List<Exception>();
 
 		/// <summary>Destroys every object now, clears input, time, frame count, hostMap, openedURLs, quitRequested,
-		/// exceptions, the scenes and the scene loads not yet done; puts internetReachability, screen size (1280x720),
+		/// exceptions, the scenes, the scene loads and WWW requests not yet done; puts internetReachability, screen size (1280x720),
 		/// Time.timeScale and Random (seed 0) back to their defaults; reloads PlayerPrefs from the current path.</summary>
 		public static void Reset()
 		{
@@ -46,6 +46,7 @@ namespace UnityEngine
 			PlayerPrefs.Load();
 			Resources.ClearIndex();
 			SceneLoads.Clear();
+			WWW.CancelAll();
 		}
 
 		/// <summary>Application.persistentDataPath (created if missing) and Application.dataPath (where Resources folders are looked for).</summary>

@@ -10,23 +10,28 @@ using System.Threading.Tasks;
 namespace UnityEngine
 {
 	/// <summary>
-	/// Fetches on a background task with HttpClient (file:// read from disk). Loopback hosts are fetched as given;
-	/// another host name is looked up in EngineHost.hostMap ("www.google.com" -> "127.0.0.1:8123") and the request
-	/// goes to that address instead (same path and query, http); an unmapped host fails at once with error
-	/// "Cannot resolve destination host" and sends nothing. An HTTP status of 400 or more sets error ("404 Not Found")
-	/// and keeps the body. So that runs repeat, a request becomes done at the start of the next frame: the frame
-	/// waits for it (at most 60 s of real time, then error "Request timeout"). Until then isDone is false, progress
-	/// and bytesDownloaded 0. A coroutine that yields a WWW waits until isDone.
+	/// Fetches on a background task with HttpClient (file:// read from disk), as Unity's WWW downloads while the frames
+	/// go on. Loopback hosts are fetched as given; another host name is looked up in EngineHost.hostMap ("www.google.com"
+	/// -> "127.0.0.1:8123") and the request goes to that address instead (same path and query, http); an unmapped host
+	/// fails at once with error "Cannot resolve destination host" and sends nothing. An HTTP status of 400 or more sets
+	/// error ("404 Not Found") and keeps the body. The stand-in sets no time limit: the caller's own timeout decides.
+	/// At each frame boundary a request whose whole answer is in becomes done (isDone, error, bytes, text,
+	/// responseHeaders); until then bytesDownloaded and progress follow the bytes received so far (progress from
+	/// Content-Length, 0 without it). So that game time does not outrun the network, a frame with requests open waits
+	/// for them at most one frame time of real time (EngineHost.frameTime, as a frame of Unity's lasts), then goes on.
+	/// A coroutine that yields a WWW waits until isDone.
 	/// </summary>
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
-		static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = true });
+		static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseProxy = false, AllowAutoRedirect = true }) { Timeout = Timeout.InfiniteTimeSpan };
 		static readonly List<WWW> inFlight = new List<WWW>();
 
 		readonly string m_url;
 		readonly Task m_task;
 		readonly CancellationTokenSource cancel = new CancellationTokenSource();
 		bool m_isDone;
+		long m_received, m_length; // written by the fetch (bytes so far, Content-Length or 0)
+		int m_bytesSoFar; float m_progress; // what the frame boundary last saw
 		byte[] m_bytes = new byte[0];
 		string m_error;
 		Dictionary<string, string> m_headers = new Dictionary<string, string>();
@@ -48,19 +53,26 @@ namespace UnityEngine
 		{
 			try
 			{
-				if (target.IsFile) { m_bytes = await File.ReadAllBytesAsync(target.LocalPath, cancel.Token); return; }
+				if (target.IsFile) { m_bytes = await File.ReadAllBytesAsync(target.LocalPath, cancel.Token); m_received = m_bytes.Length; return; }
 				HttpRequestMessage req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, target);
 				if (postData != null) req.Content = new ByteArrayContent(postData);
 				if (headers != null)
 					foreach (KeyValuePair<string, string> h in headers)
 						if (!req.Headers.TryAddWithoutValidation(h.Key, h.Value) && req.Content != null) req.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-				using (HttpResponseMessage resp = await client.SendAsync(req, cancel.Token))
+				using (HttpResponseMessage resp = await client.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, cancel.Token))
 				{
 					Dictionary<string, string> hs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) { ["STATUS"] = "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase };
 					foreach (var h in resp.Headers) hs[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
 					foreach (var h in resp.Content.Headers) hs[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
 					m_headers = hs;
-					m_bytes = await resp.Content.ReadAsByteArrayAsync(cancel.Token);
+					Interlocked.Exchange(ref m_length, resp.Content.Headers.ContentLength ?? 0);
+					MemoryStream body = new MemoryStream();
+					using (Stream stream = await resp.Content.ReadAsStreamAsync(cancel.Token))
+					{
+						byte[] buffer = new byte[16384];
+						for (int n; (n = await stream.ReadAsync(buffer, 0, buffer.Length, cancel.Token)) > 0; Interlocked.Add(ref m_received, n)) body.Write(buffer, 0, n);
+					}
+					m_bytes = body.ToArray();
 					if ((int)resp.StatusCode >= 400) m_error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
 				}
 			}
@@ -71,22 +83,31 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Called by the frame loop: requests started before this frame become done.</summary>
+		/// <summary>Called by the frame loop: requests whose answer is in become done; the others show the bytes so far.</summary>
 		internal static void Settle()
 		{
+			if (inFlight.Exists(w => !w.m_task.IsCompleted)) Task.WaitAll(inFlight.ConvertAll(w => w.m_task).ToArray(), TimeSpan.FromSeconds(EngineHost.frameTime));
 			foreach (WWW w in inFlight.ToArray())
 			{
-				if (!w.m_task.Wait(TimeSpan.FromSeconds(60))) { w.cancel.Cancel(); w.m_bytes = new byte[0]; w.m_error = "Request timeout"; }
-				w.m_isDone = true;
-				inFlight.Remove(w);
+				if (w.m_task.IsCompleted) { w.m_isDone = true; inFlight.Remove(w); continue; }
+				long received = Interlocked.Read(ref w.m_received), length = Interlocked.Read(ref w.m_length);
+				w.m_bytesSoFar = (int)received;
+				w.m_progress = length > 0 ? Math.Min(1f, received / (float)length) : 0f;
 			}
+		}
+
+		/// <summary>Called by EngineHost.Reset: requests not yet done are cancelled and forgotten.</summary>
+		internal static void CancelAll()
+		{
+			foreach (WWW w in inFlight) w.cancel.Cancel();
+			inFlight.Clear();
 		}
 
 		public string url { get { return m_url; } }
 		public bool isDone { get { return m_isDone; } }
 		public override bool keepWaiting { get { return !m_isDone; } }
-		public float progress { get { return m_isDone ? 1f : 0f; } }
-		public int bytesDownloaded { get { return m_isDone ? m_bytes.Length : 0; } }
+		public float progress { get { return m_isDone ? 1f : m_progress; } }
+		public int bytesDownloaded { get { return m_isDone ? m_bytes.Length : m_bytesSoFar; } }
 		public string error { get { return m_isDone ? m_error : null; } }
 		public byte[] bytes { get { return m_isDone ? m_bytes : new byte[0]; } }
 		public string text
