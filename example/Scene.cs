@@ -173,7 +173,7 @@ public static class Scene
 
 	// Readers' choices: the dial on the story screen, shown and hidden by the chunk "statistics" and set by the chunk
 	// "choiceStatistics" (its updateValue, as the scene links it); the analytics summary panel with its templates
-	// (text, button, loading, space, dial), shown by the notification TriggerAnalyticsSummaryPanel.
+	// (text, button, loading, space, dial), shown by the notification TriggerAnalyticsSummaryPanel and hidden by its Close.
 	static Action<Dictionary<string, object>> dialAction;
 
 	static void BuildStatistics(GameObject canvas, Font font)
@@ -189,6 +189,8 @@ public static class Scene
 
 		GameObject panelObject = Child(canvas, "AnalyticsSummary");
 		Size(panelObject, 1000, 600);
+		panelObject.AddComponent<CanvasGroup>().alpha = 0;
+		Handler(panelObject, null);
 		AnalyticsSummaryPanel panel = panelObject.AddComponent<AnalyticsSummaryPanel>();
 		panel.content = Child(panelObject, "Content");
 		Size(panel.content, 1000, 600);
@@ -205,7 +207,9 @@ public static class Scene
 		loading.AddComponent<Image>();
 		loading.AddComponent<CanvasGroup>().alpha = 0;
 		Handler(loading, null);
-		Size(Child(templates, "Space"), 1000, 40);
+		GameObject space = Child(templates, "Space");
+		Size(space, 1000, 40);
+		Handler(space, null);
 		GameObject dialObject = Child(templates, "Dial");
 		Size(dialObject, 400, 300);
 		dialObject.AddComponent<CanvasGroup>().alpha = 0;

@@ -171,37 +171,23 @@ public class MenuRuleTests : EngineTest
 		Assert.Equal(Color.red, mood.foreground);
 	}
 
+	// (the config from the cloud document: MenuTests, job 10)
 	[Fact]
-	public void AForcedConfigForADeviceGroupAppliesOnlyOnTheDevicesListedForIt()
+	public void AForcedConfigForAGroupThatTheConfigDoesNotListMatchesNoDevice()
 	{
 		Make<BBNotificationServer>();
 		BBConfigManager config = Make<BBConfigManager>();
-		ForceConfig developers = Make<ForceConfig>();
-		developers.config = "developmentmode";
-		developers.value = "YES";
-		developers.ifMatchDeviceID = true;
-		developers.deviceIDGroup = "developers";
-		ForceConfig testers = Make<ForceConfig>();
-		testers.config = "demo";
-		testers.value = "YES";
-		testers.ifMatchDeviceID = true;
-		testers.deviceIDGroup = "testers";
-		ForceConfig everyone = Make<ForceConfig>();
-		everyone.config = "show back button";
-		everyone.value = "YES";
+		ForceConfig beta = Make<ForceConfig>();
+		beta.config = "beta";
+		beta.value = "YES";
+		beta.ifMatchDeviceID = true;
+		beta.deviceIDGroup = "beta readers";
 		try
 		{
-			CloudSave.config = new Hashtable {
-				{ "DeviceID", new Hashtable { { "dev-anna", SystemInfo.deviceUniqueIdentifier }, { "tester-bob", "another device" } } },
-				{ "developers", new ArrayList { "dev-" } }, { "testers", new ArrayList { "tester-" } } };
+			CloudSave.config = new Hashtable { { "DeviceID", new Hashtable { { "reader-anna", SystemInfo.deviceUniqueIdentifier } } }, { "testers", new ArrayList { "reader-" } } };
 			EngineHost.Step(2);
-			Assert.Equal("YES", config.stringForKey("developmentmode"));
-			Assert.Null(config.stringForKey("demo"));
-			Assert.Equal("YES", config.stringForKey("show back button"));
-
-			CloudSave.config.Remove("developers");                       // a group that is not listed matches no device
-			config.addGameConfigEntryForKey("NO", "developmentmode", true);
-			Assert.Equal("NO", config.stringForKey("developmentmode"));
+			config.addGameConfigEntryForKey("NO", "beta", true);
+			Assert.Equal("NO", config.stringForKey("beta"));
 		}
 		finally
 		{

@@ -1,3 +1,5 @@
+using System.Collections;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -89,6 +91,42 @@ public class MenuTests : EngineTest
 		EngineHost.PressKey(KeyCode.Escape);
 		EngineHost.Step(4);
 		Assert.Equal(1100, Layout.currentSectionID);         // the book never set the back button in section 2
+	}
+
+	// job 10: the remote config comes with the cloud copy (the "config" document of the App42 storage); a value forced
+	// for a group of devices applies on this device (at the next config update) when the group lists it, and another group's does not
+	[Fact]
+	public void AValueForcedForADeviceGroupComesWithTheCloudConfig()
+	{
+		string storage = Path.Combine(docs, "App42", "feardb");
+		Directory.CreateDirectory(storage);
+		File.WriteAllText(Path.Combine(storage, "config.json"), J("[{'docId':'config1','jsonDoc':{'DeviceID':{'reader-anna':'" + SystemInfo.deviceUniqueIdentifier +
+			"','tester-bob':'another device'},'beta readers':['reader-'],'testers':['tester-']}}]"));
+		WriteBook("'1':[{'type':'config','configKey':'location','configValue':'mill'},{'type':'text','value':'a'}]");   // the config updates
+		try
+		{
+			StartScene(Server(out string _));
+			Force("beta", "beta readers");
+			Force("demo", "testers");
+			Assert.True(EngineHost.RunUntil(() => TitleShown && CloudSave.isFirstSaveLoaded, 10));
+			Press("RegularButton");
+			ClickBook();
+			Assert.Equal("YES", BBConfigManager.instance.stringForKey("beta"));
+			Assert.Null(BBConfigManager.instance.stringForKey("demo"));
+		}
+		finally
+		{
+			CloudSave.config = new Hashtable();
+		}
+	}
+
+	static void Force(string key, string group)
+	{
+		ForceConfig force = new GameObject("ForceConfig " + key).AddComponent<ForceConfig>();
+		force.config = key;
+		force.value = "YES";
+		force.ifMatchDeviceID = true;
+		force.deviceIDGroup = group;
 	}
 
 	// job 67

@@ -126,20 +126,36 @@ public class ServicesTests : EngineTest
 		NoExceptions();
 	}
 
-	// job 44
+	// job 44: a section posts the notification; the story is frozen (no choice answers, no autosave) until the panel's Close
 	[Fact]
-	public void TheAnalyticsSummaryPanelShowsFromItsNotification()
+	public void TheAnalyticsSummaryPanelFreezesTheStoryUntilItsCloseButton()
 	{
+		WriteBook("'1':[{'type':'text','value':'a'},{'type':'turnto','value':{'link':'On','sectionID':'2'}}]," +
+			"'2':[{'type':'notification','value':'TriggerAnalyticsSummaryPanel'},{'type':'turnto','value':{'link':'Further','sectionID':'3'}}],'3':[{'type':'text','value':'c'}]");
 		StartScene();
-		WaitForTitle();
-		ServiceListener listener = ServiceListener.Hear("FreezeMainContent");
-		BBNotificationServer.instance.postNotification("TriggerAnalyticsSummaryPanel");
+		PlayBook();
+		ServiceListener listener = ServiceListener.Hear("FreezeMainContent", "UnfreezeMainContent");
+		Assert.True(EngineHost.RunUntil(() => EngineHost.Click(ChoiceButton("On")), 3));
 		EngineHost.RunFor(1);
 
 		Assert.Equal(new[] { "FreezeMainContent" }, listener.heard);
 		Transform content = GameObject.Find("AnalyticsSummary").transform.Find("Content");
-		Assert.Equal(new[] { "Text(Clone)", "Space(Clone)", "Loading(Clone)" }, Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).name));
+		Assert.Equal(new[] { "Text(Clone)", "Space(Clone)", "Loading(Clone)", "Button(Clone)" }, Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).name));
 		Assert.Contains("Checking subscription status. Hang on while I look this up...", EngineHost.VisibleTexts());
+		Assert.False(EngineHost.Click(ChoiceButton("Further")));
+		string save = Path.Combine(docs, "saves", "autosave.sample.json");
+		File.Delete(save);
+
+		Button close = content.GetComponentInChildren<Button>();
+		Assert.Equal("Close", close.GetComponentInChildren<Text>().text);
+		Assert.True(EngineHost.Click(close.gameObject));
+		EngineHost.RunFor(1);
+		Assert.Equal(new[] { "FreezeMainContent", "UnfreezeMainContent" }, listener.heard);
+		Assert.Equal(0, content.childCount);
+		Assert.DoesNotContain("Close", EngineHost.VisibleTexts());
+		Assert.True(EngineHost.Click(ChoiceButton("Further")));
+		Assert.True(EngineHost.RunUntil(() => File.Exists(save), 2));
+		Assert.Equal(3, Layout.currentSectionID);
 
 		bool done = false;
 		AnalyticsSummaryPanel.instance.makeNewDial(0.25f, () => done = true);
@@ -147,6 +163,11 @@ public class ServicesTests : EngineTest
 		Assert.True(done);
 		Assert.Equal(0.25f, content.GetComponentInChildren<Dial>().value, 3);
 		NoExceptions();
+	}
+
+	static GameObject ChoiceButton(string label)
+	{
+		return UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.GetComponentInChildren<Text>()?.text == label)?.gameObject;
 	}
 
 	// job 45
@@ -200,7 +221,6 @@ public class ServicesTests : EngineTest
 		EngineHost.Step(3);
 		Assert.False(SteamManager.Initialized);
 		Assert.False(BBSteamController.instance.steamIsAvailable);
-		BBSteamController.instance.startupSteam();
 		BBSteamController.gainAchievement("ACH_LANTERN_LIT");
 		PlayBook();
 		EngineHost.RunFor(6);
@@ -220,8 +240,6 @@ public class ServicesTests : EngineTest
 		WaitForTitle();
 		Assert.True(SteamManager.Initialized);
 		Assert.True(BBSteamController.instance.steamIsAvailable);
-
-		BBSteamController.instance.startupSteam();
 		EngineHost.Step(2);                                                       // stats received
 		BBSteamController.gainAchievement("ACH_LANTERN_LIT");
 		Assert.Empty(SteamStandIn.storedAchievements);
@@ -370,4 +388,5 @@ public class ServiceListener : MonoBehaviour
 	}
 
 	void FreezeMainContent() { heard.Add("FreezeMainContent"); }
+	void UnfreezeMainContent() { heard.Add("UnfreezeMainContent"); }
 }

@@ -57,11 +57,23 @@ public class AnalyticsSummaryPanel : MonoBehaviour {
     {
         isShowing = true;
         BBNotificationServer.instance.postNotification("FreezeMainContent");
+        handler.runAnimations("Default", true);
 
         clearPanel(() =>
         {
             makeNewText("Checking subscription status. Hang on while I look this up...");
             makeLoading();
+            makeNewButton("Close", closePanel);
+        });
+    }
+
+    void closePanel()
+    {
+        clearPanel(() =>
+        {
+            handler.runAnimations("Default", false);
+            isShowing = false;
+            BBNotificationServer.instance.postNotification("UnfreezeMainContent");
         });
     }
 

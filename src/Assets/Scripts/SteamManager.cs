@@ -74,6 +74,7 @@ private void Awake()
     userAchievementStored = Callback<UserAchievementStored_t>.Create(OnAchievementStored);
 
     BBSteamController.instance.steamIsAvailable = true;
+    BBSteamController.instance.startupSteam();
 }
 
 private void OnEnable()

@@ -9,7 +9,8 @@ using com.shephertz.app42.paas.sdk.csharp.storage;
 // Saves by name. Each save is a JSON file <persistentDataPath>/saves/<name>.json; the cloud copy of all the saves
 // of this device is one document {"deviceID": .., "saves": {name: data}} in the App42 storage collection "saves"
 // (CloudServices). The cloud copy is loaded when the cloud controller is up ("CloudSaveFirstLoadDone") and kept
-// here; LoadFromCloud answers from it, SaveToCloud updates it.
+// here; LoadFromCloud answers from it, SaveToCloud updates it. With it, the remote config (config) is loaded from the
+// first document of the collection "config" in the same storage.
 public class CloudSave : MonoBehaviour {
 	static CloudSave sharedInstance = null;
 
@@ -31,10 +32,11 @@ public class CloudSave : MonoBehaviour {
 	public static bool isFirstSaveLoaded;
 	public static bool isLastCloudSaveSuccessful;
 
-	// remote config (device groups etc.); empty unless something fills it
+	// remote config (device groups etc.), as ForceConfig reads it: {"DeviceID": {name: device id}, group: [name prefix, ..]}
 	public static Hashtable config = new Hashtable();
 
 	const string cloudCollection = "saves";
+	const string configCollection = "config";
 	const string lockLevelKey = "LockLevel";
 
 	static Dictionary<string,object> cloudSaves = new Dictionary<string,object>();
@@ -84,6 +86,15 @@ public class CloudSave : MonoBehaviour {
 			done();
 			return;
 		}
+		CloudServices.getAllJSON(configCollection, delegate(CloudCallback configCallback) {
+			if (configCallback.responseObject != null) {
+				config = configValue(BBJSONParser.JsonDecode(((Storage)configCallback.responseObject).GetJsonDocList()[0].GetJsonDoc())) as Hashtable;
+			}
+			loadSaves(done);
+		});
+	}
+
+	static void loadSaves(Action done) {
 		CloudServices.getJSON("deviceID", SystemInfo.deviceUniqueIdentifier, cloudCollection, delegate(CloudCallback callback) {
 			// not found = the cloud answered: no saves for this device yet
 			bool answered = callback.responseObject != null || callback.responseException is App42NotFoundException;
@@ -102,6 +113,25 @@ public class CloudSave : MonoBehaviour {
 			isLastCloudSaveSuccessful = answered;
 			done();
 		});
+	}
+
+	// tables as Hashtable, lists as ArrayList (the shapes the config's readers take)
+	static object configValue(object value) {
+		if (value is Dictionary<string,object>) {
+			Hashtable table = new Hashtable();
+			foreach (KeyValuePair<string,object> entry in (Dictionary<string,object>)value) {
+				table[entry.Key] = configValue(entry.Value);
+			}
+			return table;
+		}
+		if (value is List<object>) {
+			ArrayList list = new ArrayList();
+			foreach (object item in (List<object>)value) {
+				list.Add(configValue(item));
+			}
+			return list;
+		}
+		return value;
 	}
 
 	static string savePath(string saveName) {
