@@ -291,6 +291,15 @@ public static class Scene
 		stage.backgrounds.Add(Layer(angle, "Background", true));
 		stage.backgrounds.Add(Layer(angle, "BackgroundOverlay", true));
 		stage.backgroundScreen = Layer(stageObject, "BackgroundScreen", true);
+		// a 3D background (blank placeholder art), shown for the book's backgrounds "village_<variation>"
+		GameObject village = Child(angle, "Village");
+		village.SetActive(false);
+		MeshCrossFader village3D = village.AddComponent<MeshCrossFader>();
+		village3D.imagePrefix = "GAML/Images/";
+		GameObject villageMesh = Child(village, "Village");
+		villageMesh.AddComponent<MeshFilter>();
+		villageMesh.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Custom/SpriteCrossFade")) { name = "village" };
+		stage.backgrounds3D.Add(village3D);
 		foreach (string slot in new string[] { "LeftPortrait", "MiddlePortrait", "RightPortrait" })
 		{
 			SpriteCrossFader portrait = Layer(stageObject, slot, false);
@@ -312,9 +321,10 @@ public static class Scene
 
 		GameObject buttons = Child(stageObject, "Buttons");
 		stage.buttons = buttons.AddComponent<CanvasGroup>();
-		GameObject skip = Child(buttons, "SkipButton");
-		skip.AddComponent<CanvasGroup>();
-		stage.skipButtonHandler = Handler(skip, null);
+		Button skip = PopupButton(buttons, "SkipButton", "Skip", font);
+		UnityEventTools.AddVoidPersistentListener(skip.onClick, stage.doSkipToTag);
+		skip.gameObject.AddComponent<CanvasGroup>().alpha = 0;
+		stage.skipButtonHandler = Handler(skip.gameObject, null);
 		stage.handlerScreenShake = Handler(Child(stageObject, "Shake"), null);
 	}
 
@@ -727,7 +737,7 @@ public static class Scene
 		hidden.skipCanvasGroup = skip.AddComponent<CanvasGroup>();
 		hidden.skipCanvasGroup.alpha = 0;
 		Label(skip, "Question", "Stop searching?", font);
-		PanelButton(skip, "StopSearchingButton", "Stop searching", font, new Vector3(-150, -100, 0), hidden.deactivateHiddenObjectsPanel);
+		UnityEventTools.AddVoidPersistentListener(PanelButton(skip, "StopSearchingButton", "Stop searching", font, new Vector3(-150, -100, 0), hidden.deactivateHiddenObjectsPanel).onClick, hidden.hideSkip);
 		PanelButton(skip, "KeepLookingButton", "Keep looking", font, new Vector3(150, -100, 0), hidden.hideSkip);
 
 		GameObject popup = Child(panel, "FoundPopup");
@@ -780,7 +790,7 @@ public static class Scene
 	}
 
 	// Miss Fisher's overlays over the story: the masked overlay and its camera, ink-blot masks, ink splats, the overlay
-	// caption, custom objects, particles, the plane, the credits (tap for Skip), and the rate prompt (RateBox), whose
+	// caption, custom objects, particles, the plane (shown by the chunk "plane"), the credits (tap for Skip), and the rate prompt (RateBox), whose
 	// dismissal goes back to MissFisherContent
 	static void BuildFisher(GameObject canvas, Font font)
 	{
@@ -804,6 +814,11 @@ public static class Scene
 		fisher.customObjects = new CanvasGroup[] { newspaper.GetComponent<CanvasGroup>() };
 		fisher.particleSystems = new ParticleSystem[] { Particles(effects, "Rain"), Particles(effects, "Snow") };
 		fisher.plane = Layer(effects, "Plane", false);
+		GameObjectHandler planeHandler = fisher.plane.GetComponent<GameObjectHandler>();
+		planeHandler.useAbsolutePosition = true;
+		planeHandler.commandName = "plane";
+		fisher.inkCurve = AnimationCurve.EaseInOut(0, 0, 1, 1);
+		fisher.inkCurve2 = Curve(0, 0, 0.5f, 0.75f, 1, 1);
 
 		GameObject credits = Child(effects, "Credits");
 		Size(credits, 1280, 720);
@@ -1016,7 +1031,9 @@ public static class Scene
 		GameObject newer = Popup(hubObject, "NewerSaveWarning", "A newer save was found in the cloud.", font);
 		UnityEventTools.AddVoidPersistentListener(PopupButton(newer, "CloudSaveButton", "Use the cloud save", font).onClick, game.useCloudSave);
 		UnityEventTools.AddVoidPersistentListener(PopupButton(newer, "LocalSaveButton", "Keep this device's save", font).onClick, game.useLocalSave);
-		Popup(hubObject, "NoBookWarning", "The story could not be loaded. Check your connection and try again.", font);
+		Button retry = PopupButton(Popup(hubObject, "NoBookWarning", "The story could not be loaded. Check your connection and try again.", font), "TryAgainButton", "Try again", font);
+		UnityEventTools.AddStringPersistentListener(retry.onClick, hub.hidePopup, "NoBookWarning");
+		UnityEventTools.AddVoidPersistentListener(retry.onClick, control.GetComponentInChildren<BBMasterLayout>(true).reloadBook);
 	}
 
 	// The episode select (HubControl's episode panel, opened by the title's Episodes button): the second episode's
@@ -1205,6 +1222,7 @@ public static class Scene
 		buttonSound.gameObject.AddComponent<BBSoundEffect>();
 		Button hudMenu = IconButton(hud, "HudMenu", font);
 		Button hudSettings = IconButton(hud, "HudSettings", font);
+		UnityEventTools.AddVoidPersistentListener(IconButton(hud, "HudHistory", font).onClick, BBMasterLayout.instance.historyBack);
 
 		MenuArea area = BuildMenuArea(canvas, font);
 		UnityEventTools.AddIntPersistentListener(hudMenu.onClick, area.activatePanel, 1100);

@@ -133,6 +133,7 @@ public class DetectiveRuleTests : DetectiveTest
 		Press("StopSearchingButton");
 		Assert.True(EngineHost.RunUntil(() => Shown.Contains("Done."), 3));
 		Assert.Equal(0, Character.inventoryItemQuantity("prize"));
+		Assert.DoesNotContain("Stop searching?", Shown);
 	}
 
 	// too few pieces: the lock shows the count, the page what is missing, and Wear is off

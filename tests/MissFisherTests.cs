@@ -42,6 +42,9 @@ public class MissFisherTests : DetectiveTest
 		Assert.Equal("base", GameObject.Find("MaskedOverlay").GetComponent<UnityEngine.UI.RawImage>().texture.name);
 		Assert.Equal("blot", GameObject.Find("Mask1").GetComponent<UnityEngine.UI.RawImage>().texture.name);
 		Assert.Equal("splat", GameObject.Find("InkSplat1").GetComponent<UnityEngine.UI.RawImage>().texture.name);
+		EngineHost.RunFor(1);                                  // the ink spreads over ten times the chunk's time
+		Assert.Equal(2f, GameObject.Find("Mask1").GetComponent<UnityEngine.UI.RawImage>().rectTransform.localScale.z, 2);
+		Assert.Equal(1f, GameObject.Find("InkSplat1").GetComponent<UnityEngine.UI.RawImage>().color.a, 2);
 
 		Tap();
 		EngineHost.RunFor(1);
@@ -52,6 +55,18 @@ public class MissFisherTests : DetectiveTest
 		Assert.Null(GameObject.Find("MaskCamera"));
 		Assert.Null(GameObject.Find("InkSplat1"));
 		Assert.Equal(new[] { "Now." }, Shown);
+	}
+
+	// job 58, the plane: shown, it bobs until the book crashes it, then it flies off to its crash place and stays there
+	[Fact]
+	public void ThePlaneBobsUntilItCrashesAway()
+	{
+		Play("'1':[{'type':'plane','toggleON':true},{'type':'animatePlane'},{'type':'text','value':'Flying.'},{'type':'waitForTap'},{'type':'crashPlane'},{'type':'text','value':'Down.'}]");
+		Transform plane = GameObject.Find("Plane").transform;
+		Assert.NotEqual(0f, plane.localPosition.y);
+		Tap();
+		EngineHost.RunFor(6);
+		Assert.Equal(new Vector3(600, -450, 0), plane.localPosition);
 	}
 
 	// job 58, the credits

@@ -177,6 +177,83 @@ public class SaveTests : EngineTest
 		Assert.Equal(1, Layout.currentSectionID);
 	}
 
+	// job 40, the history: the HUD's button goes back a section at a time, where only the chosen choice answers, and the
+	// chosen choices lead forward to the present, where the story goes on
+	[Fact]
+	public void TheHistoryButtonGoesBackAndTheChosenChoicesLeadForwardToThePresent()
+	{
+		Play("'1':[{'type':'text','value':'a'},{'type':'turnto','value':{'link':'To B','sectionID':'2'}}]," +
+			"'2':[{'type':'text','value':'b'},{'type':'turnto','value':{'link':'To C','sectionID':'3'}},{'type':'turnto','value':{'link':'Stay','sectionID':'2'}}]," +
+			"'3':[{'type':'text','value':'c'},{'type':'turnto','value':{'link':'To D','sectionID':'4'}}]," +
+			"'4':[{'type':'text','value':'d'},{'type':'turnto','value':{'link':'To E','sectionID':'5'}}],'5':[{'type':'text','value':'e'}]");
+		Pick("To B", 2);
+		Pick("To C", 3);
+		Pick("To D", 4);
+		Press("HudHistory");
+		Assert.True(EngineHost.RunUntil(() => Layout.currentSectionID == 3 && Shown.Contains("To D"), 3));
+		Press("HudHistory");
+		Assert.True(EngineHost.RunUntil(() => Layout.currentSectionID == 2, 3));
+		Assert.True(EngineHost.RunUntil(() => Shown.Contains("Stay"), 3));      // section 2 again, its choices
+		Assert.Contains("b", Shown);
+		Assert.False(Choice("Stay").interactable);
+		Assert.True(Character.historyMode);
+
+		Pick("To C", 3);
+		Pick("To D", 4);
+		Assert.False(Character.historyMode);
+		Pick("To E", 5);
+		Assert.Contains("e", Shown);
+	}
+
+	void Pick(string label, int section)
+	{
+		Assert.True(EngineHost.RunUntil(() => Object.FindObjectsOfType<UnityEngine.UI.Button>().Any(b => b.GetComponentInChildren<UnityEngine.UI.Text>()?.text == label && b.interactable && EngineHost.Click(b.gameObject)), 3), label);
+		Assert.True(EngineHost.RunUntil(() => Layout.currentSectionID == section, 3), label);
+		Settle();
+	}
+
+	// job 36, a section visited again: it is the one saved and resumed, and going back from it goes to the visit before
+	[Fact]
+	public void ARevisitedSectionIsSavedAndResumedAndGoingBackGoesToTheVisitBefore()
+	{
+		const string loop = "'1':[{'type':'text','value':'a'},{'type':'waitForTap'},{'type':'jumpto','value':'2'}]," +
+			"'2':[{'type':'text','value':'b'},{'type':'waitForTap'},{'type':'jumpto','value':'3'}],'3':[{'type':'text','value':'c'},{'type':'waitForTap'},{'type':'jumpto','value':'2'}]";
+		Play(loop);
+		Tap();
+		Tap();
+		Tap();
+		Assert.Equal(2, Layout.currentSectionID);
+		EngineHost.Quit();
+
+		NewScene();
+		Play(loop);
+		Assert.Equal(2, Layout.currentSectionID);
+		Layout.goBack();
+		EngineHost.Step(3);
+		Assert.Equal(3, Layout.currentSectionID);
+		Layout.goBack();                                       // the section gone back to is not counted again
+		EngineHost.Step(3);
+		Assert.Equal(2, Layout.currentSectionID);
+	}
+
+	// job 41, the story started again: deleting the save deletes its cloud copy too, so that it does not come back
+	[Fact]
+	public void DeletingTheSaveDeletesItsCloudCopyToo()
+	{
+		BookServer server = Server(out string _);
+		WriteBook(ThreeSections);
+		BuildScene(server);
+		Assert.True(EngineHost.RunUntil(() => CloudSave.isFirstSaveLoaded, 2));
+		CloudSave.SaveToCloud(Autosave, Tags("gold"));
+		BBGameController.instance.deleteCloudSave();
+
+		NewScene();
+		BuildScene(server);
+		Assert.True(EngineHost.RunUntil(() => CloudSave.isFirstSaveLoaded, 2));
+		Assert.Null(CloudSave.LoadFromCloud(Autosave));
+		Assert.Null(CloudSave.LoadFromDisk(Autosave));
+	}
+
 	// job 41
 	[Fact]
 	public void ResettingTheCharacterClearsItAndItsStepFiles()

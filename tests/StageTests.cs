@@ -46,6 +46,33 @@ public class StageTests : EngineTest
 		Assert.Equal(new[] { 1, 1, 1, 0 }, new[] { "choicemade", "been_1", "chosen_1_1", "chosen_1_2" }.Select(Character.inventoryItemQuantity));
 	}
 
+	// job 55, skip to a tag: after a tap the stage's Skip button shows; pressed, the story goes on from the tag
+	[Fact]
+	public void TheSkipButtonSkipsToTheTag()
+	{
+		Play("'1':[{'type':'enableSkipButton','value':'end'},{'type':'text','value':'One.'},{'type':'waitForTap'},{'type':'text','value':'Two.'}," +
+			"{'type':'waitForTap'},{'type':'tag','value':'end'},{'type':'disableSkipButton'},{'type':'text','value':'Three.'}]");
+		Tap();
+		Assert.Equal(new[] { "One.", "Skip" }, Shown);
+		Press("SkipButton");
+		Tap();
+		Assert.Equal(new[] { "Three." }, Shown);
+	}
+
+	// job 55, a 3D background: a background named like one shows it (in that variation), another one leaves it
+	[Fact]
+	public void ABackgroundNamedLikeA3DBackgroundShowsItAndAnotherLeavesIt()
+	{
+		Play("'1':[{'type':'backgroundImage','value':'village_night','time':'0.2'},{'type':'text','value':'Night.'},{'type':'waitForTap'}," +
+			"{'type':'backgroundImage','value':'bell_tower','time':'0.2'},{'type':'text','value':'Tower.'}]");
+		EngineHost.RunFor(1);
+		GameObject village = GameObject.Find("Canvas/Stage/Pan/Angle/Village");
+		Assert.Equal("village_night", village.GetComponentInChildren<MeshRenderer>().material.GetTexture("_TexA").name);
+		Tap();
+		EngineHost.RunFor(1);
+		Assert.False(village.activeSelf);
+	}
+
 	// job 26, a section number typed in, and the choices hidden by the book
 	[Fact]
 	public void ASectionInputLoadsTheTypedSectionAndHideOptionsTakesTheChoicesAway()

@@ -70,6 +70,12 @@ public class StartTests : EngineTest
 		EngineHost.Step(3);
 		Assert.Empty(listener.heard);
 		Assert.Null(BBGameController.instance.character);
+
+		WriteBook(OneText);                                   // the book is there now: the warning's button tries again
+		Press("TryAgainButton");
+		Assert.True(EngineHost.RunUntil(() => listener.heard.Count > 0, 5));
+		Assert.Equal(1, Layout.currentSectionID);
+		Assert.True(EngineHost.RunUntil(() => Alpha("NoBookWarning") == 0, 2));
 	}
 
 	string Serve(string folder, string manifest, string firstText)

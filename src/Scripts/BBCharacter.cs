@@ -348,7 +348,7 @@ public class BBCharacter {
 		string tagID =  null ;
 		if(record.ContainsKey("tagID")){
 			tagID = record["tagID"] as string;
-			if (tagIds.ContainsKey(tagID)) {
+			if (tagIds.ContainsKey(tagID) && (tagType != BBConstants.BBITEM_TYPE_SECTION || record["value"] as string == currentSectionID.ToString())) {
 				//should prevent repeated tags from further evaluation
 				return;
 			}

@@ -163,10 +163,11 @@ public class CloudSave : MonoBehaviour {
 		return data;
 	}
 
-	// always saved on disk; also in the cloud unless localOnly (once the cloud copy is loaded). null data deletes.
+	// always saved on disk; also in the cloud unless localOnly (once the cloud copy is loaded). null data deletes, from
+	// the cloud copy too (deleteCloudSave), else the cloud copy would come back as the newer save.
 	public static void SaveToCloud(string saveName, object data, bool localOnly = false) {
 		SaveToDisk(saveName, data);
-		if (localOnly || !cloudCopyLoaded || !cloudIsAvailable()) {
+		if ((localOnly && data != null) || !cloudCopyLoaded || !cloudIsAvailable()) {
 			return;
 		}
 
