@@ -53,7 +53,7 @@ namespace UnityEngine
 		{
 			try
 			{
-				if (target.IsFile) { m_bytes = await File.ReadAllBytesAsync(target.LocalPath, cancel.Token); m_received = m_bytes.Length; return; }
+				if (target.IsFile) { m_bytes = await File.ReadAllBytesAsync(target.LocalPath, cancel.Token); return; }
 				HttpRequestMessage req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, target);
 				if (postData != null) req.Content = new ByteArrayContent(postData);
 				if (headers != null)
