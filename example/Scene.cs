@@ -321,7 +321,7 @@ public static class Scene
 
 		GameObject buttons = Child(stageObject, "Buttons");
 		stage.buttons = buttons.AddComponent<CanvasGroup>();
-		Button skip = PopupButton(buttons, "SkipButton", "Skip", font);
+		Button skip = PopupButton(stageObject, "SkipButton", "Skip", font);
 		UnityEventTools.AddVoidPersistentListener(skip.onClick, stage.doSkipToTag);
 		skip.gameObject.AddComponent<CanvasGroup>().alpha = 0;
 		stage.skipButtonHandler = Handler(skip.gameObject, null);

@@ -50,11 +50,12 @@ public class StageTests : EngineTest
 	[Fact]
 	public void TheSkipButtonSkipsToTheTag()
 	{
-		Play("'1':[{'type':'enableSkipButton','value':'end'},{'type':'text','value':'One.'},{'type':'waitForTap'},{'type':'text','value':'Two.'}," +
-			"{'type':'waitForTap'},{'type':'tag','value':'end'},{'type':'disableSkipButton'},{'type':'text','value':'Three.'}]");
-		Tap();
-		Assert.Equal(new[] { "One.", "Skip" }, Shown);
-		Press("SkipButton");
+		Play("'1':[{'type':'enableSkipButton','value':'end'},{'type':'text','value':'The bell rings high above you, then silence.'},{'type':'waitForTap'}," +
+			"{'type':'text','value':'Two.'},{'type':'waitForTap'},{'type':'tag','value':'end'},{'type':'disableSkipButton'},{'type':'text','value':'Three.'}]", false);
+		Tap(false);
+		Press("SkipButton");                                 // while the text still types
+		Assert.True(Typing);
+		Settle();
 		Tap();
 		Assert.Equal(new[] { "Three." }, Shown);
 	}
