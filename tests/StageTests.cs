@@ -53,6 +53,7 @@ public class StageTests : EngineTest
 		Play("'1':[{'type':'enableSkipButton','value':'end'},{'type':'text','value':'The bell rings high above you, then silence.'},{'type':'waitForTap'}," +
 			"{'type':'text','value':'Two.'},{'type':'waitForTap'},{'type':'tag','value':'end'},{'type':'disableSkipButton'},{'type':'text','value':'Three.'}]", false);
 		Tap(false);
+		Assert.True(EngineHost.RunUntil(() => Shown.Contains("Skip"), 1));
 		Press("SkipButton");                                 // while the text still types
 		Assert.True(Typing);
 		Settle();
