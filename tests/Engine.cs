@@ -222,6 +222,7 @@ public class Listener : MonoBehaviour
 	void BBConfigDidUpdate() { heard.Add("BBConfigDidUpdate"); }
 	void BBCloudControllerDidLoad() { heard.Add("BBCloudControllerDidLoad"); }
 	void BBBootstrapDidFinish() { heard.Add("BBBootstrapDidFinish"); }
+	void BBCloudDownloadDidComplete() { heard.Add("BBCloudDownloadDidComplete"); }
 	void GameAboutToStart() { heard.Add("GameAboutToStart"); }
 	void BBSectionWillChange() { heard.Add("BBSectionWillChange"); }
 	void BBSectionDidChange() { heard.Add("BBSectionDidChange config k=" + BBConfigManager.instance.stringForKey("k")); }

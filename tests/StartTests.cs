@@ -117,6 +117,18 @@ public class StartTests : EngineTest
 		Assert.Equal(new[] { "Version four" }, recorder.seen);
 	}
 
+	// job 12, a set skipped for its language (a two-letter extension in English): the check still completes
+	[Fact]
+	public void ASetSkippedForItsLanguageStillCompletesTheCheck()
+	{
+		BuildScene(Server(out string _));
+		Listener listener = Listener.Hear("BBCloudDownloadDidComplete");
+		BBCloudDownload.instance.checkNewBook("sample.fr");
+		EngineHost.RunFor(1);
+		Assert.Equal(new[] { "BBCloudDownloadDidComplete" }, listener.heard);
+		Assert.Empty(BBCloudDownload.instance.setsBeingProcessed);
+	}
+
 	// job 73
 	[Fact]
 	public void TheScreenSizeIsTrackedInTheConfig()

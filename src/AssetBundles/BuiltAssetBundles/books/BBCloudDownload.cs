@@ -489,7 +489,6 @@ public class BBCloudDownload : MonoBehaviour
 				continue;
 			}
 
-			startProcessing(configSet.bookID);	
 			string[] configExtension = configSet.bookID.Split(new char[]{'.'});
 			if (language == "en")
 			{
@@ -499,9 +498,11 @@ public class BBCloudDownload : MonoBehaviour
 					continue;
 				}
 
+				startProcessing(configSet.bookID);
 				downloadManifestForConfigSet(configSet);
 			} else if (configExtension[configExtension.Length-1] == language)
 			{
+				startProcessing(configSet.bookID);
 				downloadManifestForConfigSet(configSet);
 			}
 
@@ -509,6 +510,11 @@ public class BBCloudDownload : MonoBehaviour
 
 		}
 		
+		// no set to download (all skipped for the language)
+		if (setsBeingProcessed.Count == 0)
+		{
+			processingComplete ();
+		}
 	}
 	
 	public void cancelDownloads()
