@@ -21,11 +21,11 @@ public class BBSystemHelper : MonoBehaviour {
 		string[] pieces = SystemInfo.operatingSystem.Split(" "[0]);
 
 		foreach (string piece in pieces) {
-			if (char.IsDigit(piece, 0) == true) {
+			if (piece.Length > 0 && char.IsDigit(piece, 0) == true) {
 				string[] numbers = piece.Split("."[0]);
 
-				int systemNumber = int.Parse(numbers[0]);
-				if (systemNumber > systemVersion) {
+				int systemNumber;
+				if (int.TryParse(numbers[0], out systemNumber) && systemNumber > systemVersion) {
 					return true;
 				}
 			}
@@ -131,6 +131,9 @@ public class BBSystemHelper : MonoBehaviour {
 			string tempSaveFile = documentsDirectory() + "temporaryAtomicBinarySaveFile";
 			
 			BinaryWriter writer = new BinaryWriter(File.Open(tempSaveFile, FileMode.Create));
+			if (append && File.Exists(filePath)) {
+				writer.Write(File.ReadAllBytes(filePath));
+			}
 			writer.Write(data);
 			writer.Close();
 			
@@ -147,7 +150,10 @@ public class BBSystemHelper : MonoBehaviour {
 	public static bool writeStringToFile(string filePath, string data, bool append ) {
 		try {
 			string tempSaveFile = documentsDirectory() + "temporaryAtomicSaveFile";
-			StreamWriter writer = new StreamWriter(tempSaveFile, append);
+			StreamWriter writer = new StreamWriter(tempSaveFile, false);
+			if (append && File.Exists(filePath)) {
+				writer.Write(File.ReadAllText(filePath));
+			}
 			writer.Write(data);
 			writer.Close();
 

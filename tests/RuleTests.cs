@@ -185,6 +185,14 @@ public class RuleTests : EngineTest
 		Assert.Equal("secret", BBSystemHelper.extractBytesToString(Zip("pw", "s.txt", "secret"), "pw"));
 	}
 
+	// job 78, the system version: only whole numbers count (e.g. "Linux 6.8 64bit": 6, not 64bit)
+	[Fact]
+	public void TheSystemVersionIsTheNumberInTheSystemName()
+	{
+		Assert.True(BBSystemHelper.systemIsHigherThan(1));
+		Assert.False(BBSystemHelper.systemIsHigherThan(1000));
+	}
+
 	// job 79
 	[Fact]
 	public void IdleWorkRunsOneActionAFrameAndTimersFireOnTime()
