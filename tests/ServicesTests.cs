@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using DDBHelper;
 using Steamworks;
+using com.shephertz.app42.paas.sdk.csharp.storage;
 using UnityEngine;
 using UnityEngine.Analytics;
 using UnityEngine.UI;
@@ -168,6 +169,27 @@ public class ServicesTests : EngineTest
 	static GameObject ChoiceButton(string label)
 	{
 		return UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.GetComponentInChildren<Text>()?.text == label)?.gameObject;
+	}
+
+	// job 5: the device record is one App42 document; saving the record again updates it
+	[Fact]
+	public void SavingTheDeviceRecordUpdatesItsDocument()
+	{
+		Make<BBNotificationServer>();
+		CloudServices.startStorageService("feardb");
+		CloudController cloud = Make<CloudController>();
+		cloud.internetIsAvailable = true;
+		cloud.getDeviceRecord();
+		cloud.setUserAttribute("name", "Ann");
+		cloud.saveUserRecord();
+		cloud.setUserAttribute("name", "Bo");
+		cloud.saveUserRecord();
+
+		List<string> records = new List<string>();
+		CloudServices.getAllJSON("device_records", callback => records.AddRange(((Storage)callback.responseObject).GetJsonDocList().Select(d => d.GetJsonDoc())));
+		Assert.Single(records);
+		Assert.Contains("\"name\":\"Bo\"", records[0]);
+		NoExceptions();
 	}
 
 	// job 45

@@ -46,6 +46,9 @@ public class CloudController : MonoBehaviour {
 	public bool fakeNoInternet;
 	public bool useFakeUserID;
 
+	// the App42 document of this device's record, once stored or found (saveUserRecord updates it)
+	string deviceRecordDocID;
+
 	//status flags
 	public bool internetIsAvailable;
 
@@ -137,6 +140,7 @@ public class CloudController : MonoBehaviour {
 			}
 			else {
 				Debug.Log ("successfully stored");
+				deviceRecordDocID = ((com.shephertz.app42.paas.sdk.csharp.storage.Storage)callback.responseObject).GetJsonDocList()[0].GetDocId();
 				PlayerPrefs.SetString("solvedexUserID", userRecord["solvedexUserID"] as string);
 			}
 
@@ -159,16 +163,21 @@ public class CloudController : MonoBehaviour {
 
 		string userRecordJSON = BBJSONParser.JsonEncode(userRecord);	
 		
-		CloudServices.putJSON(userRecordJSON, "device_records",
-		                      delegate(CloudCallback callback) {
+		Action<CloudCallback> completion = delegate(CloudCallback callback) {
 			if (callback.responseObject == null) {
 				Debug.Log("could not set user record in cloud");
 			}
 			else {
 				Debug.Log ("successfully stored");
+				deviceRecordDocID = ((com.shephertz.app42.paas.sdk.csharp.storage.Storage)callback.responseObject).GetJsonDocList()[0].GetDocId();
 				PlayerPrefs.SetString("solvedexUserID", userRecord["solvedexUserID"] as string);
 			}
-		});
+		};
+		if (deviceRecordDocID == null) {
+			CloudServices.putJSON(userRecordJSON, "device_records", completion);
+		} else {
+			CloudServices.updateJSON(deviceRecordDocID, "device_records", userRecordJSON, completion);
+		}
 	}
 
 	public void testCloudCode () {
@@ -226,6 +235,7 @@ public class CloudController : MonoBehaviour {
 				{
 					// parse the record for this user here
 					Dictionary<string, System.Object> thisUserItem = BBJSONParser.JsonDecode(documentList[i].GetJsonDoc()) as Dictionary<string, System.Object>;
+					deviceRecordDocID = documentList[i].GetDocId();
 					
 					string[] keys = new List<string>(thisUserItem.Keys).ToArray();
 					foreach (string key in keys) {
