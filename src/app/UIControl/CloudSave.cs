@@ -42,6 +42,9 @@ public class CloudSave : MonoBehaviour {
 	static Dictionary<string,object> cloudSaves = new Dictionary<string,object>();
 	static string cloudDocumentID;
 	static bool cloudCopyLoaded;
+	// while this device's document is being inserted, the latest record waits here for its id (then it is written)
+	static bool cloudDocumentPending;
+	static string waitingRecordJSON;
 
 	void Awake() {
 		isFirstSaveLoaded = false;
@@ -49,6 +52,8 @@ public class CloudSave : MonoBehaviour {
 		cloudSaves = new Dictionary<string,object>();
 		cloudDocumentID = null;
 		cloudCopyLoaded = false;
+		cloudDocumentPending = false;
+		waitingRecordJSON = null;
 		BBNotificationServer.instance.addObserver(gameObject, "BBCloudControllerDidLoad");
 	}
 
@@ -181,18 +186,29 @@ public class CloudSave : MonoBehaviour {
 		record["deviceID"] = SystemInfo.deviceUniqueIdentifier;
 		record["saves"] = saves;
 		string recordJSON = BBJSONParser.JsonEncode(record);
+		cloudSaves = (BBJSONParser.JsonDecode(recordJSON) as Dictionary<string,object>)["saves"] as Dictionary<string,object>;
 
-		Action<CloudCallback> completion = delegate(CloudCallback callback) {
+		Action<CloudCallback> completion = null;
+		completion = delegate(CloudCallback callback) {
+			cloudDocumentPending = false;
 			isLastCloudSaveSuccessful = callback.responseObject != null;
 			if (callback.responseObject == null) {
 				Debug.Log("CloudSave: could not save " + saveName + " to the cloud: " + callback.responseException);
 				return;
 			}
 			cloudDocumentID = ((Storage)callback.responseObject).GetJsonDocList()[0].GetDocId();
-			cloudSaves = (BBJSONParser.JsonDecode(recordJSON) as Dictionary<string,object>)["saves"] as Dictionary<string,object>;
+			if (waitingRecordJSON != null) {
+				string waiting = waitingRecordJSON;
+				waitingRecordJSON = null;
+				CloudServices.updateJSON(cloudDocumentID, cloudCollection, waiting, completion);
+			}
 		};
 
-		if (cloudDocumentID == null) {
+		if (cloudDocumentPending) {
+			waitingRecordJSON = recordJSON;
+		} else if (cloudDocumentID == null) {
+			cloudDocumentPending = true;
+			waitingRecordJSON = null;
 			CloudServices.putJSON(recordJSON, cloudCollection, completion);
 		} else {
 			CloudServices.updateJSON(cloudDocumentID, cloudCollection, recordJSON, completion);
