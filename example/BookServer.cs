@@ -40,14 +40,18 @@ public sealed class BookServer : IDisposable
 			try { context = listener.GetContext(); } catch (Exception) { return; }
 			string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
 			byte[] body = System.Text.Encoding.UTF8.GetBytes("ok");
-			if (path.StartsWith("/books/"))
+			try
 			{
-				string file = Path.GetFullPath(Path.Combine(booksFolder, path.Substring("/books/".Length)));
-				body = file.StartsWith(booksFolder) && File.Exists(file) ? File.ReadAllBytes(file) : null;
+				if (path.StartsWith("/books/"))
+				{
+					string file = Path.GetFullPath(Path.Combine(booksFolder, path.Substring("/books/".Length)));
+					body = file.StartsWith(booksFolder) && File.Exists(file) ? File.ReadAllBytes(file) : null;
+				}
+				context.Response.StatusCode = body == null ? 404 : 200;
+				if (body != null) context.Response.OutputStream.Write(body, 0, body.Length);
+				context.Response.Close();
 			}
-			context.Response.StatusCode = body == null ? 404 : 200;
-			if (body != null) context.Response.OutputStream.Write(body, 0, body.Length);
-			context.Response.Close();
+			catch (Exception) { context.Response.Abort(); }   // the client gone or the file locked: this request ends, the server goes on
 		}
 	}
 

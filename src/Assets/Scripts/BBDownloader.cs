@@ -52,6 +52,7 @@ public class BBDownloader : MonoBehaviour {
 		}
 		
 		if (didBail) {
+			www.Dispose();
 			errorAction(downloadID, "URL Load:" + URL + "  -->taking too long.. bailed");
 			
 			yield break;
@@ -62,6 +63,7 @@ public class BBDownloader : MonoBehaviour {
 		if (www.error != null) {
 			
 			errorAction(downloadID, "URL Load:" + URL + "  -->ERROR:" + www.error);
+			www.Dispose();
 			
 			yield break;
 
@@ -112,6 +114,7 @@ public class BBDownloader : MonoBehaviour {
 		
 		if (didBail) {
 			//done trying to connect, shut down online services
+			www.Dispose();
 			Debug.Log ("boot: cannot connect to internet, shutting down online services");
 			BBNotificationServer.instance.postNotification ("StartupDidBeginNewStep");
 			
@@ -127,6 +130,7 @@ public class BBDownloader : MonoBehaviour {
 		if (www.error != null) {
 			
 			//done trying to connect, shut down online services
+			www.Dispose();
 			Debug.Log ("boot: cannot connect to internet, shutting down online services");
 			BBNotificationServer.instance.postNotification ("StartupDidBeginNewStep");
 			
@@ -136,6 +140,7 @@ public class BBDownloader : MonoBehaviour {
 			
 		}
 		
+		www.Dispose();
 		Debug.Log ("boot: internet connectivity detected, starting online services");
 		BBNotificationServer.instance.postNotification ("StartupDidBeginNewStep");
 		

@@ -48,7 +48,15 @@ public class Bulletin : MonoBehaviour
         BBDownloader.download(this, feedUrl + "?token=" + DateTime.UtcNow.ToFileTimeUtc(),
             (downloadID, www) =>
             {
-                this.contents = fastJSON.JSON.ToObject<Dictionary<string, object>>(www.text);
+                try
+                {
+                    this.contents = fastJSON.JSON.ToObject<Dictionary<string, object>>(www.text);
+                }
+                catch (Exception)
+                {
+                    onFail();
+                    return;
+                }
                 onSuccess();
             },
             (downloadID, errorMessage) =>
@@ -75,7 +83,7 @@ public class Bulletin : MonoBehaviour
             var lastTime = new DateTime(0);
             if (PlayerPrefs.HasKey("bulletinLastOpen"))
             {
-                lastTime = DateTime.Parse(PlayerPrefs.GetString("bulletinLastOpen"));
+                DateTime.TryParse(PlayerPrefs.GetString("bulletinLastOpen"), out lastTime);
             }
             if ((DateTime.Now - lastTime).Days > showAgainAfterDays)
             {
@@ -102,6 +110,7 @@ public class Bulletin : MonoBehaviour
         {
             Destroy(items[i]);
         }
+        items.Clear();
 
         DateTime lastSeen = new DateTime(0);
         if (PlayerPrefs.HasKey("bulletinLastSeen"))

@@ -278,9 +278,12 @@ public class BBCloudDownload : MonoBehaviour
 				Directory.Delete(configSet.bookFilename + ".temp", true);
 								
 			}
+			
+			fileSavedCallback();
+		} else
+		{
+			finishedProcessing (downloadID);
 		}
-		
-		fileSavedCallback();
 	}
 	
 	
