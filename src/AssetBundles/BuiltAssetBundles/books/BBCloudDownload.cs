@@ -278,9 +278,12 @@ public class BBCloudDownload : MonoBehaviour
 				Directory.Delete(configSet.bookFilename + ".temp", true);
 								
 			}
+			
+			fileSavedCallback();
+		} else
+		{
+			finishedProcessing (downloadID);
 		}
-		
-		fileSavedCallback();
 	}
 	
 	
@@ -489,7 +492,6 @@ public class BBCloudDownload : MonoBehaviour
 				continue;
 			}
 
-			startProcessing(configSet.bookID);	
 			string[] configExtension = configSet.bookID.Split(new char[]{'.'});
 			if (language == "en")
 			{
@@ -499,9 +501,11 @@ public class BBCloudDownload : MonoBehaviour
 					continue;
 				}
 
+				startProcessing(configSet.bookID);
 				downloadManifestForConfigSet(configSet);
 			} else if (configExtension[configExtension.Length-1] == language)
 			{
+				startProcessing(configSet.bookID);
 				downloadManifestForConfigSet(configSet);
 			}
 
@@ -509,6 +513,11 @@ public class BBCloudDownload : MonoBehaviour
 
 		}
 		
+		// no set to download (all skipped for the language)
+		if (setsBeingProcessed.Count == 0)
+		{
+			processingComplete ();
+		}
 	}
 	
 	public void cancelDownloads()
