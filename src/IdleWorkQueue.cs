@@ -58,7 +58,8 @@ public class IdleWorkQueue : MonoBehaviour {
 			return;
 		}
 
-		workQueue[0]();
+		Action action = workQueue[0];
 		workQueue.RemoveAt(0);
+		action();
 	}
 }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class UpdateSectionNumber : MonoBehaviour
+public class UpdateSectionNr : MonoBehaviour
 {
 	public Text text;
 

@@ -102,7 +102,8 @@ public class BBBookController : MonoBehaviour {
 		if(changedBookName != bookName){
 			return; //we don't care
 		}
-		BBBook newBook = BBBookController.bookWithName (changedBookName);
+		BBBook newBook = new BBBook(bookName);
+		books[bookName] = newBook;
 		BBBookController.instance.book = newBook;
 	}
 	

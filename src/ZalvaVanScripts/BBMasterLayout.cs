@@ -185,6 +185,7 @@ public class BBMasterLayout : MonoBehaviour
         BBGameController.instance.character.setExtraState("waitMode", (int)waitMode);
         BBGameController.instance.character.setExtraState("sectionID", BBBookController.instance.currentSection.sectionID);
         BBGameController.instance.character.setExtraState("chunksIndex", chunksIndex);
+        BBGameController.instance.character.setExtraState("chunksWaitingForLayout", new List<object>(chunksWaitingForLayout));
         float totalTimePlayed = BBGameController.instance.character.getExtraStateFloat("totalTime");
         BBGameController.instance.character.setExtraState("totalTime", totalTimePlayed + Time.timeSinceLevelLoad - lastTime);
         lastTime = Time.timeSinceLevelLoad;
@@ -208,7 +209,8 @@ public class BBMasterLayout : MonoBehaviour
         BBGameController.instance.character.currentSectionID = BBBookController.instance.currentSection.sectionID;
         currentSectionID = BBBookController.instance.currentSection.sectionID;
 
-        chunksWaitingForLayout.AddRange(BBBookController.instance.currentSection.contentChunks);
+        List<object> savedChunks = BBGameController.instance.character.getExtraState("chunksWaitingForLayout") as List<object>;
+        chunksWaitingForLayout.AddRange(savedChunks != null ? savedChunks : BBBookController.instance.currentSection.contentChunks);
 
         chunksIndex = BBGameController.instance.character.getExtraStateInt("chunksIndex");
         waitMode = (BBWaitMode)BBGameController.instance.character.getExtraStateInt("waitMode");
@@ -216,6 +218,18 @@ public class BBMasterLayout : MonoBehaviour
         if (waitMode == BBWaitMode.TAP)
         {
             listenForInterrupts(true);
+        }
+        else if (waitMode == BBWaitMode.ACTION)
+        {
+            BBNotificationServer.instance.addObserver(gameObject, "BBActionDidComplete");
+        }
+        else if (waitMode == BBWaitMode.TIME)
+        {
+            if (actionTable.Count == 0)
+            {
+                fillActionTable();
+            }
+            actionTable["waitForTime"](chunksWaitingForLayout[chunksIndex - 1] as Dictionary<string, object>, this);
         }
 
         lastTime = Time.timeSinceLevelLoad;
@@ -618,6 +632,7 @@ public class BBMasterLayout : MonoBehaviour
                 {
                     finishTags();
                     IdleWorkQueue.resume();
+                    BBNotificationServer.instance.postNotification("BBLayoutDidCompleteCurrentBlock");
 				    return;
                 }
             }

@@ -137,6 +137,7 @@ public class OptionsArea : ContentArea {
             for (int i = 0; i < turnTos.Count; i++)
             {
                 Dictionary<string, object> chunk = turnTos[i] as Dictionary<string, object>;
+                BBGameController.instance.character.appendToListExtraState("turnTos", chunk);
                 insertTurnTo(chunk);
             }
         });
@@ -291,6 +292,11 @@ public class OptionsArea : ContentArea {
 				{
 					animatingDialogBox = waitingDialogBoxes.Dequeue();
 					insertInScrollArea();
+				}
+				else
+				{
+					animatingDialogBox = null;
+					BBNotificationServer.instance.postNotification("UnlockTap");
 				}
 				return;
 			}

@@ -37,7 +37,7 @@ public class BBFontController : MonoBehaviour {
 
   static public float pointSize(float characterSize)
   {
-    return characterSize * sharedInstance.baseFontSize / 10.0f;
+    return characterSize * instance.baseFontSize / 10.0f;
   }
 
   public int currentFontSetIndex;
@@ -88,8 +88,8 @@ public class BBFontController : MonoBehaviour {
   }
 
   public void changeFontSize(string sizeFactor) {
-    float value = 1.0f;
-    float.TryParse(sizeFactor, out value);
+    float value;
+    if (!float.TryParse(sizeFactor, out value)) value = 1.0f;
     changeFontSize(value);
   }
 

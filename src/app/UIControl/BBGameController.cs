@@ -149,6 +149,7 @@ public class BBGameController : MonoBehaviour {
    */
 
   public void BBCurrentSectionDidChangeInBook() {
+    if (character == null) return;
     if (character.justLoaded) {
       character.justLoaded = false;
     } else {
@@ -158,7 +159,7 @@ public class BBGameController : MonoBehaviour {
 
   // one time per section trigger to sync current stats to the game save
   public void BBSectionDidChange() {
-    if (syncOnSectionChange == false || disableAutosave || character.historyMode || character.currentSectionID <= 1) return;
+    if (syncOnSectionChange == false || disableAutosave || character == null || character.historyMode || character.currentSectionID <= 1) return;
     BBNotificationServer.instance.postNotification("BBSaveAllData");
   }
 

@@ -409,7 +409,10 @@ public class RichTextComponent : Text
 			modifier.OnPreRebuild();
 		}
 
-		m_Materials = new Dictionary<Texture2D, Material>();
+		if( m_Materials == null )
+		{
+			m_Materials = new Dictionary<Texture2D, Material>();
+		}
 		m_SpriteMeshes = new Dictionary<Material, SpriteMesh>();
 	
 		// Split our text into blocks (usually one or zero). 
@@ -450,7 +453,7 @@ public class RichTextComponent : Text
 
 			TextGenerator textGenerator = new TextGenerator();
 			var subString = lastStartCharacter < m_StrippedText.Length ? m_StrippedText.Substring( lastStartCharacter ) : string.Empty;
-			m_PreferredTextWidth = Mathf.Max( m_PreferredTextWidth, textGenerator.GetPreferredWidth( subString, GetGenerationSettings( Vector2.zero ) ) + prevBlock.PaddingLeft - prevBlock.PaddingRight );
+			m_PreferredTextWidth = Mathf.Max( m_PreferredTextWidth, textGenerator.GetPreferredWidth( subString, GetGenerationSettings( Vector2.zero ) ) + prevBlock.PaddingLeft + prevBlock.PaddingRight );
 			var generateSettings = GetGenerationSettings( extents );
 			generateSettings.verticalOverflow = VerticalWrapMode.Overflow;
 

@@ -299,6 +299,11 @@ public class MenuArea : MercuryMouseActions
 				animatingDialogBox = waitingDialogBoxes.Dequeue();
 				insertInScrollArea();
 			}
+			else
+			{
+				animatingDialogBox = null;
+				BBNotificationServer.instance.postNotification("UnlockTap");
+			}
 			return;
 		}
 

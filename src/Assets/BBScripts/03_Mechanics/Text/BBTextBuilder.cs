@@ -86,7 +86,7 @@ public class BBTextBuilder {
 	public void handleText(string text) {
 		if (lastStringWasAnInsert) {
 			string puncList = ".,()!?\"'";
-			if (!puncList.Contains(text[0].ToString())) {
+			if (!string.IsNullOrEmpty(text) && !puncList.Contains(text[0].ToString())) {
 				content.Append(" ");
 			}
 		} else if (content.Length > 0) {

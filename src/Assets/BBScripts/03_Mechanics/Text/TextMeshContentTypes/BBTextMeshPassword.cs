@@ -8,7 +8,7 @@ public class BBTextMeshPassword : BBTextMesh {
 	public int startCharacterSize = 10;
 	
 	public void refreshWrap() {
-		setContent(theMesh.text);
+		setContent(rawContent);
 	}
 	
     public override void setContent(string content) {

@@ -49,7 +49,7 @@ public class BBTextMeshWordWrap : BBTextMesh{
 			}
 			sb.Append(words[i]);
 			theMesh.text = sb.ToString();
-			if (meshWidth() <= wrapWidth) {
+			if (meshWidth() <= wrapWidth || i == 0) {
 				wrappedLines[currentLine] = theMesh.text;
 			} else {
 				currentLine++;

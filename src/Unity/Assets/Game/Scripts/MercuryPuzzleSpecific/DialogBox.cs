@@ -824,7 +824,7 @@ public class DialogBox : MonoBehaviour
 				if (boxToReturn.button != null) 
 				{
 					boxToReturn.button.colors = boxToReturn.originalTurnToColors;
-					if ( boxToReturn.value.ContainsKey("callback") )
+					if ( boxToReturn.value != null && boxToReturn.value.ContainsKey("callback") )
 					{
 						UnityAction action = boxToReturn.value["callback"] as UnityAction;
 						if ( action != null )
@@ -895,8 +895,8 @@ public class DialogBox : MonoBehaviour
 
         if (command.ToLower() == "textspeed")
         {
-            float speed = 1;
-            float.TryParse(value, out speed);
+            float speed;
+            if (!float.TryParse(value, out speed)) speed = 1;
             changeTeletypeSpeed.Invoke(speed);
         }
         else
