@@ -88,6 +88,65 @@ public class SaveTests : EngineTest
 		Assert.Null(BBConfigManager.instance.stringForKey("mood"));   // dropped before the snapshot
 	}
 
+	// the game saving snapshots, its book on disk: the book picked (a snapshot saved before is restored)
+	Recorder Snapshots(string book)
+	{
+		WriteBook(book);
+		BuildScene();
+		BBGameController.instance.snapshotInsteadOfHistory = true;
+		Recorder recorder = Recorder.Watch("text");
+		ClickBook();
+		return recorder;
+	}
+
+	// job 37, snapshots taken in an included section, in an action wait and in a time wait (no text on screen) resume there
+	[Fact]
+	public void ASnapshotResumesInAnIncludedSectionAndInActionAndTimeWaits()
+	{
+		const string book = "'1':[{'type':'text','value':'a'},{'type':'waitForTap'},{'type':'jumpto','value':'2'}]," +
+			"'2':[{'type':'includeSection','value':'5'},{'type':'hideText','value':'0'},{'type':'waitForAction'},{'type':'waitForTime','value':'2'}," +
+			"{'type':'text','value':'c'}],'5':[{'type':'text','value':'b'},{'type':'waitForTap'},{'type':'text','value':'b2'}]";
+		Snapshots(book);
+		Tap();                                                 // the included section's b, waiting for a tap
+		EngineHost.Quit();
+
+		NewScene();
+		Recorder recorder = Snapshots(book);
+		Tap();
+		Assert.Equal(new[] { "b2" }, recorder.seen);           // then the text hidden, waiting for an action
+		EngineHost.Quit();
+
+		NewScene();
+		Snapshots(book);
+		BBNotificationServer.instance.postNotification("BBActionDidComplete");
+		EngineHost.Step(3);
+		Assert.Equal(BBWaitMode.TIME, Layout.waitMode);        // then waiting 2 s
+		EngineHost.Quit();
+
+		NewScene();
+		recorder = Snapshots(book);
+		EngineHost.RunFor(2.5f);
+		Assert.Equal(new[] { "c" }, recorder.seen);
+	}
+
+	// job 37, the choices on screen are restored with the snapshot, and again from a snapshot taken after that
+	[Fact]
+	public void RestoredChoicesAreKeptInTheNextSnapshot()
+	{
+		const string book = "'1':[{'type':'text','value':'a'},{'type':'waitForTap'},{'type':'jumpto','value':'2'}]," +
+			"'2':[{'type':'text','value':'b'},{'type':'turnto','value':{'link':'To C','sectionID':'3'}}],'3':[{'type':'text','value':'c'}]";
+		Snapshots(book);
+		Tap();
+		Assert.True(EngineHost.RunUntil(() => Shown.Contains("To C"), 3));
+		for (int run = 0; run < 2; run++)
+		{
+			EngineHost.Quit();
+			NewScene();
+			Snapshots(book);
+			Assert.True(EngineHost.RunUntil(() => Shown.Contains("To C"), 3), "run " + run);
+		}
+	}
+
 	static List<object> Tags(params string[] items)
 	{
 		List<object> tags = new List<object>();

@@ -225,11 +225,15 @@ public class BBMasterLayout : MonoBehaviour
         }
         else if (waitMode == BBWaitMode.TIME)
         {
-            if (actionTable.Count == 0)
+            float timeToWait = BBSystemHelper.floatFromHashObject((chunksWaitingForLayout[chunksIndex - 1] as Dictionary<string, object>)["value"]);
+            BBAnimationHelper.playAfterDelay(this, timeToWait, delegate()
             {
-                fillActionTable();
-            }
-            actionTable["waitForTime"](chunksWaitingForLayout[chunksIndex - 1] as Dictionary<string, object>, this);
+                if (waitMode == BBWaitMode.TIME)
+                {
+                    unblockWait();
+                    startDisplayChunksWaitingForAction();
+                }
+            });
         }
 
         lastTime = Time.timeSinceLevelLoad;
