@@ -78,6 +78,17 @@ public class CharacterTests : EngineTest
 		Assert.Null(config.stringForKey("mood"));
 	}
 
+	// a second book: no character is loaded when its section changes, and nothing is recorded or saved for it
+	[Fact]
+	public void ASectionChangeWithNoCharacterLoadedIsLeftAlone()
+	{
+		BBGameController.instance.character = null;
+		EngineHost.Step();                                   // the game controller observes the section changes
+		BBNotificationServer.instance.postNotification("BBCurrentSectionDidChangeInBook");
+		BBNotificationServer.instance.postNotification("BBSectionDidChange");
+		Assert.Empty(EngineHost.exceptions);
+	}
+
 	[Fact]
 	public void TemporaryItemsArePurgedWhenATurnToIsTaken()
 	{

@@ -67,6 +67,8 @@ public class ComponentRuleTests : EngineTest
 	public void ATextMeshTakesTheFontSettingsAndTellsItsObjectOfNewContent()
 	{
 		ComponentTests.Services();
+		UnityEngine.Object.FindObjectOfType<BBFontController>().baseFontSize = 40;
+		Assert.Equal(20f, BBFontController.pointSize(5));   // before anything asked for the font controller
 		Config("font linespacing regular", "1.5");
 		BBFontController.instance.currentFontAdjust = 2;
 		BBTextMesh text = ComponentTests.Text3D<BBTextMesh>("Text");

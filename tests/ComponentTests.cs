@@ -70,6 +70,8 @@ public class ComponentTests : EngineTest
 		password.scaleWidth = 20;
 		password.setContent("secret");
 		Assert.Equal(("******", "secret", 6f), (password.theMesh.text, password.rawContent, password.theMesh.characterSize));
+		password.refreshWrap();                              // masked again from the password itself
+		Assert.Equal(("******", "secret"), (password.theMesh.text, password.rawContent));
 	}
 
 	// job 72

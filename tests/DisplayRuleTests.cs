@@ -101,6 +101,20 @@ public class DisplayRuleTests : EngineTest
 		Assert.Equal(typing + 1, finished, 1);
 	}
 
+	// an inline image keeps its material while an animated modifier rebuilds the text every frame
+	[Fact]
+	public void AnInlineImageKeepsItsMaterialThroughRebuilds()
+	{
+		RichTextComponent rich = RichText("lamp", typeof(InlineImage));
+		typeof(RichTextComponent).GetField("m_InlineSpriteMaterial", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+			.SetValue(rich, new Material((Shader)null));      // as the inspector sets it
+		EngineHost.Step();
+		Material material = rich.canvasRenderer.GetMaterial(1);
+		Assert.NotNull(material);
+		EngineHost.Step(2);
+		Assert.Same(material, rich.canvasRenderer.GetMaterial(1));
+	}
+
 	static bool Playing(string clip)
 	{
 		return BBSoundFX.instance.effectPlayers.Any(p => p.isPlaying && p.clip != null && p.clip.name == clip);
@@ -189,4 +203,12 @@ public class HookLog : RichTextModifier
 	}
 	public override void PostProcessCharacter(int characterIndex, UIVertex[] quad) { Log("post " + characterIndex); }
 	public override void PostProcessAll(List<UIVertex[]> quads) { Log("all " + quads.Count); }
+}
+
+// Draws an image over the text (an inline image); animated, so its text is rebuilt every frame.
+public class InlineImage : RichTextModifier
+{
+	readonly Texture2D image = new Texture2D(2, 2);
+	public override bool IsAnimated { get { return true; } }
+	public override void PostProcessAll(List<UIVertex[]> quads) { RichTextComponent.AddImageRect(image, new Rect(0, 0, 10, 10), new Rect(0, 0, 1, 1), Color.white); }
 }

@@ -58,6 +58,19 @@ public class MenuRuleTests : EngineTest
 	}
 
 	[Fact]
+	public void AMenuPageWhoseChoicesAreHiddenLeavesTheNextPageFree()
+	{
+		Play(story + "'1100':[{'type':'turnto','value':{'link':'Page','sectionID':'1110'}}],'1110':[{'type':'text','value':'Page two.'}]");
+		Area.showTurnTo = false;                             // the choices are not shown
+		Area.activatePanel(1100);
+		EngineHost.RunFor(2);
+		Assert.Empty(Boxes);
+		Area.activatePanel(1110);
+		EngineHost.RunFor(2);
+		Assert.Equal(new[] { "Page two." }, Boxes.Select(box => box.textLabel.text));
+	}
+
+	[Fact]
 	public void AMenuSectionsActionChunksCloseOpenResetRestartAndQuit()
 	{
 		Play(story + "'1100':[{'type':'turnto','value':{'link':'Reset','sectionID':'1101'}},{'type':'turnto','value':{'link':'Restart','sectionID':'1102'}}," +

@@ -202,6 +202,10 @@ public class RuleTests : EngineTest
 		Assert.Equal(new[] { "a" }, log);
 		EngineHost.Step();
 		Assert.Equal(new[] { "a", "b" }, log);
+		IdleWorkQueue.addAction(() => { log.Add("c"); IdleWorkQueue.addActionToFrontOfQueue(() => log.Add("urgent")); });
+		IdleWorkQueue.addAction(() => log.Add("d"));
+		EngineHost.Step(3);
+		Assert.Equal(new[] { "a", "b", "c", "urgent", "d" }, log);   // an action put first while one runs goes next
 
 		BBAnimationHelper helper = Make<BBAnimationHelper>();
 		helper.linear = helper.easeInEaseOut = AnimationCurve.Linear(0, 0, 1, 1);
@@ -347,6 +351,15 @@ public class RuleTests : EngineTest
 		Assert.Equal(2, books.currentSection.sectionID);
 		Assert.Equal(2, PlayerPrefs.GetInt("fr_sample_fr_currentSection"));
 		Assert.Equal(new[] { "BBCurrentSectionDidChangeInBook" }, listener.heard);
+
+		File.WriteAllText(Path.Combine(docs, "fr_sample_external.data"), J("{'sections':{'1':[{'type':'text','value':'Salut'}]}}"));
+		books.bookDidChange("fr_sample");                    // the current book changed on disk: read again
+		Assert.Equal("Salut", (books.book.sectionWithID(1).contentChunks[0] as Dictionary<string, object>)["value"]);
+		PlayerPrefs.SetString("au.com.privivel.language", "en");
+		books.bootstrap();
+		File.WriteAllText(Path.Combine(docs, "sample_external.data"), J("{'sections':{'1':[{'type':'text','value':'Hi'}]}}"));
+		books.bookDidChange("sample");
+		Assert.Equal("Hi", (books.book.sectionWithID(1).contentChunks[0] as Dictionary<string, object>)["value"]);
 	}
 
 	// job 14

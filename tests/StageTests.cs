@@ -94,6 +94,18 @@ public class StageTests : EngineTest
 		Assert.Equal(new[] { "Gone." }, Shown);
 	}
 
+	// job 53, pooled boxes: a box with a button is made again from its pool though it never was a choice
+	[Fact]
+	public void APooledBoxWithAButtonIsMadeAgainThoughItNeverWasAChoice()
+	{
+		BuildScene();
+		DialogBox template = OptionsArea.turnToTemplate["Plain"];
+		Transform content = Object.FindObjectOfType<OptionsArea>().GetComponent<ScrollRect>().content;
+		DialogBox box = template.makeDialogBox(content);
+		box.gameObject.SetActive(false);
+		Assert.Same(box, template.makeDialogBox(content));
+	}
+
 	// job 25
 	[Fact]
 	public void TheTitleAndThePopupsShowAndHideAndABookChunkTogglesOne()
