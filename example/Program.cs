@@ -91,7 +91,8 @@ public static class Program
 	static void Perform(string input)
 	{
 		// a touch on the screen (its middle): taps and clicks alike
-		if (input != "quit" && !input.StartsWith("key ") && !input.StartsWith("type ") && !input.StartsWith("slide "))
+		if (input != "quit" && !input.StartsWith("key ") && !input.StartsWith("type ") && !input.StartsWith("slide ") && !input.StartsWith("screen ")
+			&& !input.StartsWith("push ") && !input.StartsWith("drag "))
 		{
 			EngineHost.MouseTap(new Vector2(Screen.width / 2f, Screen.height / 2f));
 		}

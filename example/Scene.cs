@@ -104,6 +104,11 @@ public static class Scene
 		creatorObject.SetActive(true);
 		GameObject stage = BuildStage(fonts.regularFont, illustrated);
 		BuildStatistics(stage, fonts.regularFont);
+		// the dyslexic font on all the screen's texts (the menus, the detective panels, the statistics)
+		foreach (Text text in stage.GetComponentsInChildren<Text>(true))
+		{
+			text.gameObject.AddComponent<DyslexicFontToggler>();
+		}
 		stage.SetActive(true);
 		return creatorObject;
 	}
@@ -1176,7 +1181,7 @@ public static class Scene
 	// the game's menu: MenuPanel with save info, settings, credits, reset, the section number and a jump to a section),
 	// the backdrop painted in the mood's colours (BackdropControl; a gradient quad behind the camera, BBGradientQuad),
 	// the touch effect (BBScreenTouchEffect: click sound and particles where the screen is touched), the particle
-	// effects (BBParticleController), the event system, and the dyslexic font on the screen's texts (DyslexicFontToggler).
+	// effects (BBParticleController) and the event system.
 	static void BuildMenus(GameObject canvas, Font font)
 	{
 		new GameObject("EventSystem").AddComponent<EventSystem>();
@@ -1193,6 +1198,7 @@ public static class Scene
 		cameraObject.tag = "MainCamera";
 		cameraObject.transform.position = new Vector3(0, 0, -10);
 		Camera camera = cameraObject.AddComponent<Camera>();
+		camera.orthographic = true;
 		camera.orthographicSize = 360;
 		GameObject quad = new GameObject("BackdropQuad");
 		quad.transform.SetParent(cameraObject.transform);
@@ -1230,11 +1236,6 @@ public static class Scene
 		MenuPanel menu = BuildMenuPanel(canvas, font, sound);
 		UnityEventTools.AddVoidPersistentListener(hudSettings.onClick, menu.activatePanel);
 		UnityEventTools.AddVoidPersistentListener(hudSettings.onClick, buttonSound.Play);
-
-		foreach (Text text in canvas.GetComponentsInChildren<Text>(true))
-		{
-			text.gameObject.AddComponent<DyslexicFontToggler>();
-		}
 	}
 
 	// a button showing an icon (its label left empty)

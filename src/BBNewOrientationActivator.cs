@@ -33,7 +33,7 @@ public class BBNewOrientationActivator : MonoBehaviour {
 			if (isLandscape == true) {
 				setState(true);
 			} else {
-				setState(false);
+				setState(activeInPortrait);
 			}
 		} else if (activeInPortrait == true) {
 			if (isLandscape == false) {

@@ -573,6 +573,13 @@ public class ComponentRuleTests : EngineTest
 		across.horizontalNormalizedPosition = 0.6f;
 		EngineHost.Step(3);
 		Assert.Equal(0.6f, across.horizontalNormalizedPosition);
+
+		GameObject list = Rect("List", 300, 10, Rect("ListView", 300, 200));   // a list picked by hand: the middle row left out
+		list.transform.parent.gameObject.AddComponent<ScrollRect>();
+		List<RectTransform> rows = Items(list, (300, 100), (300, 100), (300, 100));
+		list.AddComponent<ScrollContentFitter>().children = new List<RectTransform> { rows[0], rows[2] };
+		EngineHost.Step(2);
+		Assert.Equal(200f, list.GetComponent<RectTransform>().rect.height);
 	}
 
 	[Fact]
@@ -647,6 +654,45 @@ public class ComponentRuleTests : EngineTest
 		Assert.True(angles.All(a => Math.Abs(a) <= 21), string.Join(" ", angles));
 		Assert.True(angles.Min() < -18 && angles.Max() > 18);     // all the way one way, then back
 		Assert.True(angles.Last() != angles[angles.Count - 2]);
+	}
+
+	// ---- showing and hiding (job 25) ----
+
+	// a fade run with a time of its own and cut short: the next one takes the animator's own time again
+	[Fact]
+	public void AnAnimationCutShortLeavesItsOwnTimeToTheNext()
+	{
+		GameObject box = Rect("Box", 100, 100, Rect("Canvas", 800, 600));
+		box.SetActive(false);
+		CanvasGroup group = box.AddComponent<CanvasGroup>();
+		box.AddComponent<FadeObjectAnimator>().time = 0.5f;
+		box.SetActive(true);
+		EngineHost.Step();
+		GameObjectHandler handler = box.GetComponent<GameObjectHandler>();
+		handler.runAnimations("Default", true, null, 5f);
+		EngineHost.RunFor(0.2f);
+		handler.runAnimations("Default", true);
+		EngineHost.RunFor(0.6f);
+		Assert.Equal(1f, group.alpha);
+	}
+
+	// a group shown while a config is on, and taking clicks only then: off from the start, it takes none
+	[Fact]
+	public void AGroupHiddenByItsConfigFromTheStartTakesNoClicks()
+	{
+		Make<BBNotificationServer>();
+		Make<BBConfigManager>();
+		GameObject extras = new GameObject("Extras");
+		extras.AddComponent<CanvasGroup>();
+		Button more = Rect("More", 100, 50, extras).AddComponent<Button>();
+		ShowIfConfig show = extras.AddComponent<ShowIfConfig>();
+		(show.configToWatch, show.modifyInteractable) = ("show extras", true);
+		EngineHost.Step();
+		Assert.Equal(0f, extras.GetComponent<CanvasGroup>().alpha);
+		Assert.False(EngineHost.Click(more.gameObject));
+		Config("show extras", "YES");
+		BBNotificationServer.instance.postNotification("BBConfigDidUpdate");
+		Assert.True(EngineHost.Click(more.gameObject));
 	}
 
 	// ---- utilities (job 80) ----

@@ -70,6 +70,18 @@ public class DetectiveRuleTests : DetectiveTest
 		Assert.Equal(new[] { "studyClue1", "studyClue2" }, Deduce.listButtons.Where(b => b.gameObject.activeSelf).Select(b => b.name).OrderBy(n => n));
 	}
 
+	// with no clue to offer here the panel opens on an empty list
+	[Fact]
+	public void WithNoClueHereTheListIsEmpty()
+	{
+		Play("'1':[{'type':'config','configKey':'location','configValue':'garden'},{'type':'pickup','value':{'gameID':'studyClue1','qty':'1'}}," +
+			"{'type':'text','value':'The garden.'},{'type':'actionPanel','value':'deduce'}]");
+		Press("DeduceButton");
+		EngineHost.RunFor(1);
+		Assert.DoesNotContain(Deduce.listButtons, b => b.gameObject.activeSelf);
+		Assert.Empty(EngineHost.exceptions);
+	}
+
 	// a deduction needs both slots; a clue clicked in its slot goes back, emptying it
 	[Fact]
 	public void ADeductionNeedsTwoCluesAndAClueCanBeTakenBack()

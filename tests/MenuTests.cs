@@ -314,6 +314,8 @@ public class MenuTests : EngineTest
 		Assert.Equal(Mathf.RoundToInt(size * 0.6764706f), story.fontSize);
 		Assert.Same(fonts.dyslexicFont, fonts.defaultFont);
 		Assert.Same(fonts.dyslexicFont, Named<Text>("Header").font);            // the menu's own texts too
+		Assert.Same(fonts.dyslexicFont, Object.FindObjectOfType<DeducePanel>().listTitle.font);   // and the panels' over the story
+		Assert.Same(fonts.dyslexicFont, Object.FindObjectOfType<Dial>().text.font);
 
 		Press("DyslexicSwitch");
 		Assert.Same(fonts.regularFont, story.font);

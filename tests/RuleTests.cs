@@ -240,13 +240,14 @@ public class RuleTests : EngineTest
 	class Handler : MercuryMouseActions
 	{
 		public List<string> log = new List<string>();
+		public bool leaveOnSay;
 		void Awake()
 		{
 			commandName = "say";
 			extraCommands["extra"] = chunk => log.Add("extra");
 			queuedCommands["queued"] = (chunk, inline) => log.Add((chunk["value"] as string) + (inline ? " inline" : ""));
 		}
-		public override void executeCommand(Dictionary<string, object> chunk) { log.Add("say " + chunk["value"]); }
+		public override void executeCommand(Dictionary<string, object> chunk) { log.Add("say " + chunk["value"]); enabled = !leaveOnSay; }
 	}
 
 	static Dictionary<string, object> Chunk(string type, string value, bool inline = false)
@@ -283,6 +284,12 @@ public class RuleTests : EngineTest
 		MercuryMouseActions.doChunk("queued", Chunk("queued", "q4"));
 		Assert.Equal("q4", one.log[one.log.Count - 1]);
 		Assert.Equal(new[] { "say hi", "extra" }, two.log);
+
+		Handler three = Make<Handler>();
+		one.leaveOnSay = true;                               // one's command disables it: the others still get the chunk
+		MercuryMouseActions.doChunk("say", Chunk("say", "bye"));
+		Assert.Equal(new[] { "say bye" }, three.log);
+		Assert.False(one.enabled);
 	}
 
 	[Theory]

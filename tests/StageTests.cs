@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -160,6 +161,13 @@ public class StageTests : EngineTest
 		Assert.Equal(0, fader.color.g);
 		EngineHost.RunFor(1);
 		Assert.Equal(0, fader.color.a);
+
+		CultureInfo culture = CultureInfo.CurrentCulture;   // a device that writes numbers with a decimal comma
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try { MercuryMouseActions.doChunk("fadeOut", new Dictionary<string, object> { { "type", "fadeOut" }, { "value", "0.5" } }); }
+		finally { CultureInfo.CurrentCulture = culture; }
+		EngineHost.RunFor(0.6f);
+		Assert.Equal(1, fader.color.a);
 	}
 
 	// job 57

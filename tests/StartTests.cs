@@ -180,6 +180,25 @@ public class StartTests : EngineTest
 		Assert.Equal("jumpback", Character.lastCheckpoint);
 	}
 
+	// job 71, the kiosk's restart: d-pad left five times in a row, then the right trigger let go
+	[Fact]
+	public void FiveLeftPressesThenTheRightTriggerRestartTheGame()
+	{
+		WriteBook(OneText);
+		BuildScene();
+		ClickBook();
+		EngineHost.RunFor(0.6f);
+		Assert.True(GamepadController.instance.gamepadIsActive);
+		for (int i = 0; i < 5; i++)
+		{
+			EngineHost.PressKey(KeyCode.A);
+			EngineHost.Step(3);
+		}
+		EngineHost.PressKey(KeyCode.C);
+		EngineHost.Step(3);
+		Assert.False(GamepadController.instance.gamepadIsActive);   // Application.LoadLevel(0)
+	}
+
 	AudioSource PlayingEffect(string clip)
 	{
 		return BBSoundFX.instance.effectPlayers.FirstOrDefault(p => p.isPlaying && p.clip != null && p.clip.name == clip);

@@ -35,8 +35,7 @@ public class BBScreenTouchEffect : MonoBehaviour
 
             playEffect(touchPosition);
         }
-
-        if (Input.touchCount > 0)
+        else if (Input.touchCount > 0)
         {
             if (Input.GetTouch(0).phase == TouchPhase.Ended)
             {
@@ -53,7 +52,7 @@ public class BBScreenTouchEffect : MonoBehaviour
     {
         BBSoundFX.instance.PlayClickSound();
         
-        system.transform.localPosition = (camera.ScreenToWorldPoint(touchPosition) - camera.transform.position);
+        system.transform.localPosition = (camera.ScreenToWorldPoint(position) - camera.transform.position);
 
         system.gameObject.SetActive(true);
         system.Play(true);

@@ -58,6 +58,7 @@ public class ClickHint : MonoBehaviour
         if (lastHid > lastShown)
             return;
 
+        CancelInvoke("pulseOnce");
         InvokeRepeating("pulseOnce", 0f, timeBetweenEachPulse);
 
         var start = canvasGroup.alpha;

@@ -76,7 +76,7 @@ public class HubControl : MonoBehaviour
         BBNotificationServer.instance.addObserver(gameObject, "BBCloudDownloadDidComplete");
         BBNotificationServer.instance.addObserver(gameObject, "ShowEpisodeSelectAndBuy");
 
-        if (buttons == null)
+        if (buttons == null || buttons.Length == 0)
         {
             buttons = buttonParent.GetComponentsInChildren<Button>();
         }

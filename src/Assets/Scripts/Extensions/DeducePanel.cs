@@ -340,6 +340,7 @@ public class DeducePanel : MercuryMouseActions
 
 			BBAnimationHelper.playAfterDelay(this, 0.1f, delegate ()
 			{
+				if (currentActive == null) { return; }
 				selectGlow.transform.position = currentActive.transform.position;
 				selectGlow.CrossFadeAlpha(1f, 0.2f, true);
 			});

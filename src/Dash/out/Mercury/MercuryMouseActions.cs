@@ -119,13 +119,13 @@ public class MercuryMouseActions : MonoBehaviour {//All things that respond to m
 		if (commandTable.ContainsKey(type)) {
 			Dictionary<string, object> dict = doSubstitutions(chunk);
 
-			foreach (Action<Dictionary<string, object>> action in commandTable[type]) {
+			foreach (Action<Dictionary<string, object>> action in commandTable[type].ToArray()) {
 				action(dict);
 			}
 		}
 
 		if (queueTable.ContainsKey(type)) {
-			foreach (Action<Dictionary<string, object>> action in queueTable[type]) {
+			foreach (Action<Dictionary<string, object>> action in queueTable[type].ToArray()) {
 				action(chunk);
 			}
 		}
@@ -160,7 +160,7 @@ public class MercuryMouseActions : MonoBehaviour {//All things that respond to m
 				ma = rgx2.Match(val);
 				while (ma.Success) {
 					string stringKey = ma.Value.Substring(2, ma.Value.Length - 4).Split(new char[] {':'})[0];
-					string stringOption = ma.Value.Substring(2, ma.Value.Length - 4).Split(new char[] {':'})[1];
+					string stringOption = ma.Value.Substring(2, ma.Value.Length - 4).Split(new char[] {':'}, 2)[1];
 					string sub = doSubstitution(stringKey, stringOption);
 					val = val.Replace(ma.Value, sub);
 					ma = ma.NextMatch();

@@ -48,7 +48,7 @@ public class MenuPanel : MercuryMouseActions
 	void Awake()
 	{
 		handler = GetComponent<GameObjectHandler>();
-		if(textModifiers == null)
+		if(textModifiers == null || textModifiers.Length == 0)
 			textModifiers = GetComponentsInChildren<RichTextModifier>(true);
 
 		originalHeader = headerText.text;

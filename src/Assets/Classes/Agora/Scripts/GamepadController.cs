@@ -180,7 +180,7 @@ public class GamepadController : MonoBehaviour {
     }
 
     public bool checkForThreeFingerDebug() {
-        if (Input.touchCount > 3) {
+        if (Input.touchCount > 2) {
             threeFingerDownTime -= Time.deltaTime;
             Debug.Log("THREE FINGERS! COUNTDOWN " + threeFingerDownTime);
             ignoreTouch = true;
@@ -356,9 +356,13 @@ public class GamepadController : MonoBehaviour {
             }
         }
 
-        // if we are in the middle of a double press do nothing but countdown
+        // if we are in the middle of a double press do nothing but count the left presses and countdown
         if (lastLeft >= 0) {
             lastLeft -= Time.deltaTime;
+            if (activeDevice.DPadLeft.WasPressed) {
+                dpadLeftCount++;
+                lastLeft = 1.0f;
+            }
 
             if (lastLeft <= 0) {
                 dpadLeftCount = 0;

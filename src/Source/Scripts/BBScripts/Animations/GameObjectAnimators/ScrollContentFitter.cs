@@ -29,6 +29,7 @@ public class ScrollContentFitter : MonoBehaviour
 		scrollRectTransform = scrollRect.GetComponent<RectTransform>();
 
 
+		populateChildren();
 		resize();
 
 		if (fitType == ScrollContentFitterType.VERTICAL)

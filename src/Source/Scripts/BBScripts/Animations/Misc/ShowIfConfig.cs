@@ -19,6 +19,12 @@ public class ShowIfConfig : MonoBehaviour
 
 		storedConfig = BBConfigManager.instance.boolForKey(configToWatch);
 		canvasGroup.alpha = storedConfig ? 1 : 0;
+
+		if (modifyInteractable)
+		{
+			canvasGroup.interactable = storedConfig;
+			canvasGroup.blocksRaycasts = storedConfig;
+		}
 		
 		BBNotificationServer.instance.addObserver(this.gameObject, "BBConfigDidUpdate");
 	}

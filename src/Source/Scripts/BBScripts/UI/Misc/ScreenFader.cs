@@ -22,7 +22,7 @@ public class ScreenFader : MercuryMouseActions
 
 		if (chunk.ContainsKey("value") && chunk["value"] != (object)string.Empty)
 		{
-			time = float.Parse(chunk["value"] as string);
+			time = float.Parse(chunk["value"] as string, CultureInfo.InvariantCulture);
 		}
 
 		if (fadeImage.color.a == 0)
@@ -48,7 +48,7 @@ public class ScreenFader : MercuryMouseActions
 
 		if (chunk.ContainsKey("value") && chunk["value"] != (object)string.Empty)
 		{
-			time = float.Parse(chunk["value"] as string);
+			time = float.Parse(chunk["value"] as string, CultureInfo.InvariantCulture);
 		}
 
 		if (fadeImage.color.a == 1)
@@ -81,7 +81,7 @@ public class ScreenFader : MercuryMouseActions
 
 		if (chunk.ContainsKey("time") && chunk["time"] != (object)string.Empty)
 		{
-			time = float.Parse(chunk["time"] as string);
+			time = float.Parse(chunk["time"] as string, CultureInfo.InvariantCulture);
 		}
 
 		string colorString = BBConfigManager.instance.stringForKey("default flash color");

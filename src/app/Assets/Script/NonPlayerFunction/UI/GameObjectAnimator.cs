@@ -182,6 +182,7 @@ public class GameObjectAnimator : MonoBehaviour {
 
 	public void stopAnimation(bool doCallback=true) {
 		StopAllCoroutines();
+		time = originalTime;
 		if (doCallback && currentCallback != null) {
 			System.Action tempCC = currentCallback;
 			currentCallback = null;
