@@ -91,11 +91,11 @@ public class HiddenObjectsPanel : MercuryMouseActions {
             background = chunk["backgroundImage"] as string;
         }
         //* remove -after if present
-        skippedBG = background.Replace("_after", string.Empty);
+        skippedBG = background != null ? background.Replace("_after", string.Empty) : null;
 
         //get the parts and create GUI for each
-        Dictionary<string,object> parts = null;
-        if(chunk.ContainsKey("parts")) {
+        Dictionary<string,object> parts = new Dictionary<string,object>();
+        if(chunk.ContainsKey("parts") && chunk["parts"] is Dictionary<string,object>) {
             parts = chunk["parts"] as Dictionary<string,object>;
         }
 
