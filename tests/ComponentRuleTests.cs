@@ -26,6 +26,26 @@ public class ComponentRuleTests : EngineTest
 		BBConfigManager.instance.addGameConfigEntryForKey(value, key, false);
 	}
 
+	// ---- scene objects shown by command or config (job 25) ----
+
+	[Fact]
+	public void AHandlerStartedEarlyTakesItsParentAndTogglesItsGroupsWithoutACommand()
+	{
+		GameObject parent = Rect("Parent", 200, 100);
+		GameObject child = Rect("Child", 10, 10, parent);
+		child.transform.localPosition = new Vector3(50, 25, 0);
+		GameObjectHandler handler = child.AddComponent<GameObjectHandler>();
+		handler.forceStart();                                            // before its own Start: the parent is its reference
+		Assert.Equal(new Vector3(0.25f, 0.25f, 0), handler.relativePosition);
+		Assert.Equal(new Vector3(50, 25, 0), child.transform.localPosition);
+
+		handler.executeCommand(null);                                    // no command: no others to hide
+		Assert.True(handler.isGroupToggled("Default"));
+		handler.executeConfig("Intro");                                  // a group named with capitals: on, then off
+		handler.executeConfig("Intro");
+		Assert.False(handler.isGroupToggled("Intro"));
+	}
+
 	// ---- 3D text (job 54) ----
 
 	// hears the message a text mesh sends when its content changes

@@ -165,6 +165,9 @@ public class MenuRuleTests : EngineTest
 		Assert.Equal(Color.blue, mood.getCurrentColor(ColorType.BackgroundBottomLeft));   // not in the preset: kept
 		Assert.Equal(30, mood.fontSize);
 		Assert.Null(mood.font);
+		MoodController later = Make<MoodController>();                   // one that starts in a mood takes its font size
+		EngineHost.Step();
+		Assert.Equal(30, later.fontSize);
 
 		config.resetTempConfig(true);                                    // no mood any more: the last one stays
 		EngineHost.RunFor(1.5f);

@@ -57,6 +57,22 @@ public class MissFisherTests : DetectiveTest
 		Assert.Equal(new[] { "Now." }, Shown);
 	}
 
+	// job 58, effects turned off in the settings and on again: the book's screen effect comes back
+	[Fact]
+	public void AScreenEffectComesBackWhenEffectsAreTurnedOnAgain()
+	{
+		Play("'1':[{'type':'screenEffect','value':'blur','time':'0.2'},{'type':'text','value':'Then.'}]");
+		LensAberrations lens = Camera.main.GetComponent<LensAberrations>();
+		foreach (int vfx in new[] { 0, 1 })
+		{
+			PlayerPrefs.SetInt("vfx", vfx);
+			BBNotificationServer.instance.postNotification("VFXChange");
+			EngineHost.RunFor(1);
+			Assert.Equal(vfx == 1, lens.enabled);
+		}
+		Assert.Equal(1f, lens.vignette.blur, 2);
+	}
+
 	// job 58, the plane: shown, it bobs until the book crashes it, then it flies off to its crash place and stays there
 	[Fact]
 	public void ThePlaneBobsUntilItCrashesAway()

@@ -61,6 +61,69 @@ public class StageTests : EngineTest
 		Assert.Equal(new[] { "Three." }, Shown);
 	}
 
+	// job 55, skip to a tag: the Skip button hides itself after three seconds, and a tap shows it again
+	[Fact]
+	public void TheSkipButtonHidesItselfAndATapShowsItAgain()
+	{
+		Play("'1':[{'type':'enableSkipButton','value':'end'},{'type':'text','value':'One.'},{'type':'waitForTap'},{'type':'text','value':'Two.'}," +
+			"{'type':'waitForTap'},{'type':'tag','value':'end'},{'type':'disableSkipButton'},{'type':'text','value':'Three.'}]");
+		Tap(false);
+		Assert.True(EngineHost.RunUntil(() => Shown.Contains("Skip"), 1));
+		EngineHost.RunFor(4);
+		Assert.Equal(new[] { "One." }, Shown);
+		Tap(false);
+		Assert.True(EngineHost.RunUntil(() => Shown.Contains("Skip"), 1));
+		Assert.Equal("One.", Shown.First());
+		Press("SkipButton");
+		Settle();
+		Tap();
+		Assert.Equal(new[] { "Three." }, Shown);
+	}
+
+	// job 55, names written with capitals: the 3D background and the portrait to flip are found; the background
+	// turns on from the angle it stands at
+	[Fact]
+	public void ImagesNamedWithCapitalsAreFoundAndA3DBackgroundTurnsOnFromItsAngle()
+	{
+		Play("'1':[{'type':'backgroundImage','value':'Village_night','time':'0.2','rotation':'30'},{'type':'portrait','value':'0:Hero'}," +
+			"{'type':'text','value':'Night.'},{'type':'waitForTap'},{'type':'flipPortrait','value':'Hero','time':'0.2'}," +
+			"{'type':'backgroundImage','value':'Village_night','time':'1','rotation':'60'},{'type':'text','value':'Turn.'}]");
+		Transform village = GameObject.Find("Canvas/Stage/Pan/Angle/Village").transform;
+		Assert.Equal(30, village.localEulerAngles.y, 2);
+		Tap(false);
+		EngineHost.RunFor(0.3f);
+		Assert.InRange(village.localEulerAngles.y, 30, 60);
+		EngineHost.RunFor(1);
+		Assert.Equal(60, village.localEulerAngles.y, 2);
+		Assert.True(GameObject.Find("LeftPortrait").GetComponent<SpriteCrossFader>().isFlipped());
+	}
+
+	// job 60: a layer's position reads back as set, in the handler's relative units too; a flip during a fade keeps the new image
+	[Fact]
+	public void ALayersPositionReadsBackAsSetAndAFlipDuringAFadeKeepsTheNewImage()
+	{
+		Play("'1':[{'type':'portrait','value':'0:hero'},{'type':'text','value':'a'}]");
+		SpriteCrossFader cross = GameObject.Find("LeftPortrait").GetComponent<SpriteCrossFader>();
+		cross.setPositionAbsolute(50, -20);                  // the portrait's handler counts in relative units
+		Vector3 relative = cross.getPosition();
+		cross.handler.useAbsolutePosition = true;
+		cross.setPositionAbsolute(50, -20);
+		Assert.Equal(cross.getPosition().x, relative.x, 3);
+		Assert.Equal(cross.getPosition().y, relative.y, 3);
+		cross.handler.useAbsolutePosition = false;
+		cross.setPosition(0.3f, 0.7f);
+		Assert.Equal(0.3f, cross.getPosition().x, 3);
+		Assert.Equal(0.7f, cross.getPosition().y, 3);
+
+		Sprite villain = Resources.Load<Sprite>("villain");
+		cross.fadeTo(villain, 1);
+		EngineHost.RunFor(0.3f);
+		cross.flipHorizontal(0.2f);
+		EngineHost.RunFor(0.5f);
+		Assert.Same(villain.texture, cross.image.material.GetTexture("_TexA"));
+		Assert.True(cross.isFlipped());
+	}
+
 	// job 55, a 3D background: a background named like one shows it (in that variation), another one leaves it
 	[Fact]
 	public void ABackgroundNamedLikeA3DBackgroundShowsItAndAnotherLeavesIt()

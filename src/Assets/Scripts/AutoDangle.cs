@@ -26,6 +26,10 @@ public class AutoDangle : MonoBehaviour
 
 	void Update () 
     {
+        if (maxAngle == 0)
+        {
+            return;
+        }
         float angle;
         angle = Mathf.Abs(transform.localEulerAngles.z);
         if (angle > 180)

@@ -83,7 +83,9 @@ public class BBGradientQuad : MonoBehaviour {
 			Awake();
 		}
 
-		theMesh = new Mesh();
+		if (theMesh == null) {
+			theMesh = new Mesh();
+		}
 
 		theMesh.Clear();
 

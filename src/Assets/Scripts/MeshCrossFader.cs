@@ -92,7 +92,7 @@ public class MeshCrossFader : MonoBehaviour {
         if (rotateCoroutine != null) {
             StopCoroutine(rotateCoroutine);
         }
-		float start = originalImageAngle.y - transform.localEulerAngles.y;
+		float start = Mathf.DeltaAngle(originalImageAngle.y, transform.localEulerAngles.y);
         rotateCoroutine = BBAnimationHelper.lerpMe(this, time, (a) => {
 			Vector3 newEulerAngles = transform.localEulerAngles;
 			newEulerAngles.y = originalImageAngle.y + start + (rotation - start) * a;

@@ -93,7 +93,8 @@ public class MissFisherContent : MercuryMouseActions {
 	
 	public void VFXChange() {
 		
-		Dictionary<string, object> chunk = BBGameController.instance.character.getExtraStateDict ("screenEffect");
+		Dictionary<string, object> state = BBGameController.instance.character.getExtraStateDict ("screenEffect");
+		Dictionary<string, object> chunk = state;
 		if (chunk != null) {
 			chunk = BBJSONParser.JsonDecode(BBJSONParser.JsonEncode(chunk)) as Dictionary<string, object>;
 		} else {
@@ -106,6 +107,9 @@ public class MissFisherContent : MercuryMouseActions {
 		}
 		
 		screenEffect (chunk);
+		if (state != null) {
+			BBGameController.instance.character.setExtraState ("screenEffect", state);
+		}
 	}
 
 	public void screenEffect(Dictionary<string, object> chunk) {
@@ -660,7 +664,7 @@ public class MissFisherContent : MercuryMouseActions {
 			}
 
 			BBAnimationHelper.lerpMe(this, zoomTime, (float i) => {
-				custom.transform.localScale = Vector3.one * i * zoomFactor;
+				custom.transform.localScale = Vector3.one * (1 + (zoomFactor - 1) * i);
 			}, null, BBAnimationHelper.instance.linear);
 		}
 	}

@@ -49,6 +49,7 @@ public class MoodController : MonoBehaviour
         if (tempMood != null && tempMood != string.Empty)
         {
             mood = tempMood;
+            setFont();
         }
         foreground = getMoodColor("foreground",foreground);
         alternateForeground = getMoodColor("alt foreground",alternateForeground);

@@ -41,6 +41,11 @@ public class SpriteCrossFader : MonoBehaviour
 		}
 	}
 
+	void OnDestroy()
+	{
+		Destroy(this.material);
+	}
+
 	void Start()
 	{
 		this.originalImageWidth = this.image.rectTransform.rect.width;
@@ -76,7 +81,7 @@ public class SpriteCrossFader : MonoBehaviour
 	{
 		if (this.handler != null && !this.handler.useAbsolutePosition)
 		{
-			return new Vector3(this.handler.relativePosition.x + 0.5f, this.handler.relativePosition.y - 0.5f);
+			return new Vector3(this.handler.relativePosition.x + 0.5f, this.handler.relativePosition.y + 0.5f);
 		}
 
 		return new Vector3(this.image.rectTransform.localPosition.x / this.originalImageWidth + 0.5f, this.image.rectTransform.localPosition.y / this.originalImageHeight + 0.5f);
@@ -112,7 +117,7 @@ public class SpriteCrossFader : MonoBehaviour
 	{
 		if (this.handler != null && !this.handler.useAbsolutePosition)
 		{
-			this.handler.relativePosition = new Vector3(x / this.originalImageWidth + 0.5f, y / this.originalImageHeight + 0.5f);
+			this.handler.relativePosition = new Vector3(x / this.originalImageWidth, y / this.originalImageHeight);
 		}
 		else
 		{
@@ -170,6 +175,7 @@ public class SpriteCrossFader : MonoBehaviour
 
 		}, () =>
 		{
+			this.material.SetTexture("_TexA", this.image.texture);
 			this.material.SetFloat("_FlipTexA", !flipBool ? 1f : 0f);
 			this.material.SetFloat("_Blend", 0f);
 
@@ -183,6 +189,11 @@ public class SpriteCrossFader : MonoBehaviour
 	public void setFlip(bool flip, System.Action callback = null)
 	{
 		this.material.SetFloat("_FlipTexA", (flip ? 1f : 0f));
+
+		if (callback != null)
+		{
+			callback();
+		}
 	}
 
 	public void fadeTo(Sprite sprite, float time = 1f, bool isFlipped = false, System.Action callback = null)

@@ -390,7 +390,7 @@ public class PortraitsArea : ContentArea
 			MeshCrossFader currentMesh = null;
 			for (int i = 0; i < backgrounds3D.Count; i++)
 			{
-				if (backgrounds3D[i].name.ToLower() == justImageName)
+				if (backgrounds3D[i].name.ToLower() == justImageName.ToLower())
 				{
 					mesh = backgrounds3D[i];
 				}
@@ -1216,7 +1216,7 @@ public class PortraitsArea : ContentArea
 			caption.addText(bit);
 			
 			float strength = 2.0f;
-			if (chunk.ContainsKey("strength") && chunk["strength"] != string.Empty)
+			if (chunk.ContainsKey("strength") && (chunk["strength"] as string) != string.Empty)
 			{
 				strength = float.Parse(chunk["strength"] as string);
 			}
@@ -1544,7 +1544,7 @@ public class PortraitsArea : ContentArea
 				continue;
 			}		
 
-			if (cross.image.texture.name.StartsWith(imageName.ToLower()))
+			if (cross.image.texture.name.ToLower().StartsWith(imageName.ToLower()))
 			{
 				Dictionary<string, object> dict = new Dictionary<string, object>();
 				if (cross.isFlipped())
@@ -1638,7 +1638,7 @@ public class PortraitsArea : ContentArea
 		}
 
 		float strength = 1.0f;
-		if (chunk.ContainsKey("value") && chunk["value"] != string.Empty)
+		if (chunk.ContainsKey("value") && (chunk["value"] as string) != string.Empty)
 		{
 			strength = float.Parse(chunk["value"] as string);
 		}
@@ -1679,7 +1679,7 @@ public class PortraitsArea : ContentArea
 		}
 
 		float strength = 1.0f;
-		if (chunk.ContainsKey("value") && chunk["value"] != string.Empty)
+		if (chunk.ContainsKey("value") && (chunk["value"] as string) != string.Empty)
 		{
 			strength = float.Parse(chunk["value"] as string);
 		}
@@ -1720,13 +1720,13 @@ public class PortraitsArea : ContentArea
 		}
 
 		float strength = 1.0f;
-		if (chunk.ContainsKey("value") && chunk["value"] != string.Empty)
+		if (chunk.ContainsKey("value") && (chunk["value"] as string) != string.Empty)
 		{
 			strength = float.Parse((chunk["value"] as string).Split(new char[]{ '/' })[0]);
 		}
 
 		float time = strength * 0.5f;
-		if (chunk.ContainsKey("value") && chunk["value"] != string.Empty && (chunk["value"] as string).Contains("/"))
+		if (chunk.ContainsKey("value") && (chunk["value"] as string) != string.Empty && (chunk["value"] as string).Contains("/"))
 		{
 			time = float.Parse((chunk["value"] as string).Split(new char[]{ '/' })[1]);
 		}
@@ -1760,7 +1760,7 @@ public class PortraitsArea : ContentArea
 	public void textSpeed(Dictionary<string, object> chunk, bool inline)
 	{
 		float speed = 1.0f;
-		if (chunk.ContainsKey("value") && chunk["value"] != string.Empty)
+		if (chunk.ContainsKey("value") && (chunk["value"] as string) != string.Empty)
 		{
 			speed = float.Parse(chunk["value"] as string);
 		}
@@ -2191,8 +2191,11 @@ public class PortraitsArea : ContentArea
 		skipButton.interactable = false;
 		skipButton.blocksRaycasts = false;
 		skipButtonHandler.runAnimations("default", false, true);
-		skipButtonTag = null;
-		tapAction = null;
+		if (chunk != null)
+		{
+			skipButtonTag = null;
+			tapAction = null;
+		}
 
 		if (!inline)
 		{

@@ -510,7 +510,7 @@ public class IllustrationsArea : ContentArea
 			this.caption.addText(textChunk);
 
 			float strength = 2f;
-			if (chunk.ContainsKey("strength") && chunk["strength"] != string.Empty)
+			if (chunk.ContainsKey("strength") && (chunk["strength"] as string) != string.Empty)
 			{
 				strength = float.Parse(chunk["strength"] as string);
 			}
@@ -758,7 +758,7 @@ public class IllustrationsArea : ContentArea
 	public void textSpeed(Dictionary<string, object> chunk, bool inline)
 	{
 		float textSpeed = 1f;
-		if (chunk.ContainsKey("value") && chunk["value"] != string.Empty)
+		if (chunk.ContainsKey("value") && (chunk["value"] as string) != string.Empty)
 		{
 			textSpeed = float.Parse(chunk["value"] as string);
 		}

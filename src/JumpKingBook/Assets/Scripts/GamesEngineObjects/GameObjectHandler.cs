@@ -257,7 +257,7 @@ public class GameObjectHandler : MercuryMouseActions {
 
         //the editor positions changes, but if the parent's rect position changes, then it should still apjust
         //things to match the editor:
-        if( !useAbsolutePosition && _relativePosition != relativePosition && !ignorePosition ) {
+        if( positionReference != null && !useAbsolutePosition && _relativePosition != relativePosition && !ignorePosition ) {
             relativePosition = _relativePosition;
         }
     }
@@ -266,6 +266,9 @@ public class GameObjectHandler : MercuryMouseActions {
     //pages are done offscreen, so that the pages have time to init themselves for the correct locations
     //and look when the player gets to that page.
     public void forceStart() {
+        if( positionReference == null ) {
+            positionReference = transform.parent.gameObject.GetComponent<RectTransform>();
+        }
         originalPosition = _currentPositionEditor = currentPositionEditor = _relativePosition = relativePosition;
         Start();
     }
@@ -393,7 +396,7 @@ public class GameObjectHandler : MercuryMouseActions {
             toggleON = false;
         } else {
             group = configGroup;
-            toggleON = !toggledAnimationGroups.Contains(group);
+            toggleON = !toggledAnimationGroups.Contains(group.ToLower());
         }
 
         //This is called to make sure things are hidden before transitioning, so for example objects can be
@@ -455,7 +458,7 @@ public class GameObjectHandler : MercuryMouseActions {
         if( chunk != null && chunk.ContainsKey("show") && chunk["show"] != null ) {
             float alpha = (float)chunk["show"];
             //turns other renderers off:
-            if( alpha > 0f && hideOthersInGroup ) {
+            if( alpha > 0f && hideOthersInGroup && !string.IsNullOrEmpty(commandName) && commandTable.ContainsKey(commandName) ) {
                 foreach (string otherValue in commandTable[commandName].Keys) {
                     if (commandValue == otherValue) { //don't send to self
                         continue;
@@ -470,7 +473,7 @@ public class GameObjectHandler : MercuryMouseActions {
 
         //This is called to make sure things are hidden before transitioning, so for example objects can be
         //"un-RolledIn" before transitions.
-        if( toggleON && hideOthersInGroup ) {
+        if( toggleON && hideOthersInGroup && !string.IsNullOrEmpty(commandName) && commandTable.ContainsKey(commandName) ) {
             {
                 {
                     foreach (string otherValue in commandTable[commandName].Keys) {
