@@ -256,6 +256,9 @@ public class SaveTests : EngineTest
 		Assert.Contains("b", Shown);
 		Assert.False(Choice("Stay").interactable);
 		Assert.True(Character.historyMode);
+		Press("HudHistory");                                                     // no section read before: it stays
+		Assert.True(EngineHost.RunUntil(() => Shown.Contains("Stay"), 3));
+		Assert.Equal(2, Layout.currentSectionID);
 
 		Pick("To C", 3);
 		Pick("To D", 4);

@@ -219,6 +219,9 @@ public class BBCharacter {
 		historyLastMoveIsForward = false;
 		sectionHistoryIndex++;
 		if (sectionHistoryIndex > sectionHistoryIndexStack.Length - 1) {
+			// no section read before this one: stay on it
+			sectionHistoryIndex--;
+			if (turnToChosenNumber() == 0) stopHistoryMode();
 			return;
 		}
 		reloadCharacterFromIndex (sectionHistoryIndexStack [sectionHistoryIndex],tagHistoryTemp);
