@@ -1317,7 +1317,7 @@ public static class Scene
 		GameObject main = menu.mainPanel.gameObject;
 		Label(main, "SectionLabel", "Section", font);
 		Text sectionNumber = Label(main, "SectionNumber", "", font);
-		sectionNumber.gameObject.AddComponent<UpdateSectionNr>().text = sectionNumber;
+		sectionNumber.gameObject.AddComponent<UpdateSectionNumber>().text = sectionNumber;
 		JumpToInput jumper = main.AddComponent<JumpToInput>();
 		jumper.inputField = Child(main, "JumpField").AddComponent<InputField>();
 		Button jump = PopupButton(main, "JumpButton", "Jump to section", font);

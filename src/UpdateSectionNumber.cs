@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public class UpdateSectionNr : MonoBehaviour
+public class UpdateSectionNumber : MonoBehaviour
 {
 	public Text text;
 
