@@ -11,9 +11,6 @@ public class BBTextDrifter : MonoBehaviour {
 	public bool fadeOut = true;
     private Transform myTransform;
 	
-	public BBTextDrifter() {
-	}
-	
 	public void drift() {
         this.myTransform = transform;
 		Color newColor = this.GetComponent<Renderer>().material.color;

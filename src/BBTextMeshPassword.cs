@@ -32,7 +32,7 @@ public class BBTextMeshPassword : BBTextMesh {
 		}
 		theMesh.text = sb.ToString();
 		
-		theMesh.characterSize = (float)startCharacterSize;
+		theMesh.characterSize = startCharacterSize;
 		if (scaleWidth > 0) {
 			while (meshWidth() > scaleWidth) theMesh.characterSize = theMesh.characterSize - 1;
 		}

@@ -24,7 +24,7 @@ public class BBTextMeshWordScale : BBTextMesh {
 		}
 		theMesh.text = content;
 		
-		theMesh.characterSize = (float)startCharacterSize;
+		theMesh.characterSize = startCharacterSize;
 		if (scaleWidth > 0) {
 			while (meshWidth() > scaleWidth) {
 				theMesh.characterSize = theMesh.characterSize - 1;

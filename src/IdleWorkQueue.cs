@@ -3,8 +3,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 
-using System.Security.Cryptography;
-
 public class IdleWorkQueue : MonoBehaviour {
 	private static IdleWorkQueue sharedInstance = null;
 

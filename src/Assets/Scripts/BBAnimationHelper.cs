@@ -152,9 +152,9 @@ public class BBAnimationHelper : MonoBehaviour {
 	
 		float diff = end - start;
 
-		float floater = diff * (float)lerpValue; 
+		float offset = diff * lerpValue; 
 		
-		return (float)start + floater;
+		return start + offset;
 
 	}
 
