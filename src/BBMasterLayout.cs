@@ -744,11 +744,11 @@ public class BBMasterLayout : MonoBehaviour
                 if (BBConfigManager.instance.boolForKey("developmentmode"))
                 {
                     Dictionary<string, object> lockCodeSection = new Dictionary<string, object>();
-                    Dictionary<string, object> urlValues2 = new Dictionary<string, object>();
+                    Dictionary<string, object> unlockValues = new Dictionary<string, object>();
 
-                    urlValues2["link"] = "(Dev Mode) Unlock this part";
+                    unlockValues["link"] = "(Dev Mode) Unlock this part";
 
-                    UnityEngine.Events.UnityAction callback2 = delegate ()
+                    UnityEngine.Events.UnityAction unlockCallback = delegate ()
                     {
                         MercuryMouseActions.doChunk("moveOutEverything", null);
 
@@ -759,9 +759,9 @@ public class BBMasterLayout : MonoBehaviour
                         });
                     };
 
-                    urlValues2["callback"] = callback2;
+                    unlockValues["callback"] = unlockCallback;
                     lockCodeSection["type"] = "text";
-                    lockCodeSection["value"] = urlValues2;
+                    lockCodeSection["value"] = unlockValues;
                     MercuryMouseActions.doChunk("turnto", lockCodeSection);
                 }
             }

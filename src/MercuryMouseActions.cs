@@ -30,8 +30,8 @@ public class MercuryMouseActions : MonoBehaviour {//All things that respond to m
 
 	protected Queue<QueuedAction> queuedActions = new Queue<QueuedAction>();
 
-	protected static Regex rgx = new Regex(@"{{[a-zA-Z0-9_ ]+}}");
-	protected static Regex rgx2 = new Regex(@"{{[a-zA-Z0-9_ ]+:[a-zA-Z0-9_ =!,:;…'""‘’“”\*\-\.\?]+}}");
+	protected static Regex substitutionPattern = new Regex(@"{{[a-zA-Z0-9_ ]+}}");
+	protected static Regex optionSubstitutionPattern = new Regex(@"{{[a-zA-Z0-9_ ]+:[a-zA-Z0-9_ =!,:;…'""‘’“”\*\-\.\?]+}}");
 
 	protected void OnEnable() {
 
@@ -147,7 +147,7 @@ public class MercuryMouseActions : MonoBehaviour {//All things that respond to m
 			if (val != null && val != string.Empty) {
 				//!!Matches things like {{YOGURT}}
 
-				Match ma = rgx.Match(val);
+				Match ma = substitutionPattern.Match(val);
 				while (ma.Success) {
 					string stringKey = ma.Value.Substring(2, ma.Value.Length - 4);
 					string sub = doSubstitution(stringKey);
@@ -157,7 +157,7 @@ public class MercuryMouseActions : MonoBehaviour {//All things that respond to m
 
 				//!!Matches things like {{KEY:option}}
 
-				ma = rgx2.Match(val);
+				ma = optionSubstitutionPattern.Match(val);
 				while (ma.Success) {
 					string stringKey = ma.Value.Substring(2, ma.Value.Length - 4).Split(new char[] {':'})[0];
 					string stringOption = ma.Value.Substring(2, ma.Value.Length - 4).Split(new char[] {':'}, 2)[1];

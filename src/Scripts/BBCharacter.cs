@@ -37,7 +37,7 @@ public class BBCharacter {
 	
 	public List<string> dumpTags(){
 		List<string> container = new List<string> ();
-		for (int k=0; k<(int)tagHistory.Count; k++) {
+		for (int k=0; k<tagHistory.Count; k++) {
 			container.Add ("index: " + k + "::" + BBJSONParser.JsonEncode (tagHistory [k]));
 		}
 		return container;
@@ -712,13 +712,13 @@ public class BBCharacter {
 			return;
 		}
 		BBBook book = BBBookController.instance.book;
-		List<string> itemIDs2 = new List<string> ();
+		List<string> temporaryIDs = new List<string> ();
 		foreach (string itemID in inventory.Keys) {
 			if (book.isTemporaryID (itemID)) {
-				itemIDs2.Add (itemID);
+				temporaryIDs.Add (itemID);
 			}
 		}
-		foreach(string itemID in itemIDs2){
+		foreach(string itemID in temporaryIDs){
 			setItemQuantity(itemID,0,false);
 		}
 	}

@@ -41,15 +41,15 @@ public class BBHashTable : Dictionary<string, object> {
 			//not last key, need to continue traversing tables or return null
 			if (table.ContainsKey(pathTokens[0])) {
 				
-				Dictionary<string, object> y = table[pathTokens[0]] as Dictionary<string, object>;
+				Dictionary<string, object> subTable = table[pathTokens[0]] as Dictionary<string, object>;
 				
-				if (y == null) {
+				if (subTable == null) {
 					return null;
 				}
 				
 				pathTokens.RemoveAt(0);
 				
-				return valueForKeyPath (pathTokens, y);
+				return valueForKeyPath (pathTokens, subTable);
 				
 			}
 			

@@ -396,8 +396,8 @@ public class OptionsArea : ContentArea {
 	}
 
 	public void insertSectionInput(Dictionary<string, object> chunk){
-		Dictionary<string, object> chunk2 = chunk["value"] as Dictionary<string, object>;
-		if (chunk2 == null){
+		Dictionary<string, object> inputValue = chunk["value"] as Dictionary<string, object>;
+		if (inputValue == null){
 			return;
 		}
 
@@ -410,7 +410,7 @@ public class OptionsArea : ContentArea {
 			}
         };
         
-		chunk2["inputCallback"] = inputCallback;
+		inputValue["inputCallback"] = inputCallback;
 
 		if (stagingDialogBox != null)
 		{
@@ -420,7 +420,7 @@ public class OptionsArea : ContentArea {
 		string type = "Input";
 		stagingDialogBox = makeNewBox(turnToTemplate[type]);
         stagingDialogBox.handler.relativePosition += new Vector3(0, 99999);
-		stagingDialogBox.setTurnTo(chunk2, turnToNumber++);
+		stagingDialogBox.setTurnTo(inputValue, turnToNumber++);
 		finishTextBox(chunk);
 	}
 		
