@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Job 34: BBCharacter applies story tags (the save is the list of tags it records).
+// BBCharacter applies story tags (the save is the list of tags it records).
 public class CharacterTests : EngineTest
 {
 	readonly BBCharacter character;

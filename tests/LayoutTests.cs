@@ -15,7 +15,6 @@ public class LayoutTests : EngineTest
 		return recorder;
 	}
 
-	// job 16
 	[Fact]
 	public void ASectionAppliesItsLeadingConfigThenLaysItsChunksOut()
 	{
@@ -39,7 +38,6 @@ public class LayoutTests : EngineTest
 		Assert.Equal(2, PlayerPrefs.GetInt("sample_en_currentSection"));
 	}
 
-	// job 18
 	[Fact]
 	public void PlaceholdersInChunksAreSubstituted()
 	{
@@ -50,7 +48,6 @@ public class LayoutTests : EngineTest
 		Assert.Equal(new[] { "Ann has 4 gold, calm mood, Dr. Who.", SystemInfo.deviceUniqueIdentifier }, recorder.seen);
 	}
 
-	// job 19
 	[Fact]
 	public void FiltersSkipChunksUpToTheNextFilter()
 	{
@@ -68,7 +65,6 @@ public class LayoutTests : EngineTest
 		Assert.True(ran);
 	}
 
-	// job 20
 	[Fact]
 	public void IncludeSectionLaysTheSectionOutInPlace()
 	{
@@ -77,7 +73,7 @@ public class LayoutTests : EngineTest
 		Assert.Equal(new[] { "a", "x", "y", "c" }, recorder.seen);
 	}
 
-	// job 20, nothing to include
+	// nothing to include
 	[Fact]
 	public void LayoutGoesOnWhenNothingIsIncluded()
 	{
@@ -86,7 +82,6 @@ public class LayoutTests : EngineTest
 		Assert.Equal(new[] { "a", "b" }, recorder.seen);
 	}
 
-	// job 20
 	[Fact]
 	public void JumpsAndLinksLoadTheirSection()
 	{
@@ -100,7 +95,6 @@ public class LayoutTests : EngineTest
 		Assert.Equal(1, Character.inventoryItemQuantity("been_3"));
 	}
 
-	// job 21
 	[Fact]
 	public void ALockedPartStopsTheStoryAndRecordsTheLockLevel()
 	{
@@ -121,7 +115,6 @@ public class LayoutTests : EngineTest
 		Assert.Equal("unlocked", recorder.seen.Last());
 	}
 
-	// job 22
 	[Fact]
 	public void WaitsHoldTheLayoutUntilATapATimeOrAnAction()
 	{
@@ -145,7 +138,6 @@ public class LayoutTests : EngineTest
 		Assert.Equal(new[] { "a", "b", "c", "d" }, recorder.seen);
 	}
 
-	// job 23
 	[Fact]
 	public void BookChunksSetConfigPostNotificationsRollDiceAndSetEnemies()
 	{

@@ -25,7 +25,6 @@ public class SaveTests : EngineTest
 		return recorder;
 	}
 
-	// job 36
 	[Fact]
 	public void TheHistoryIsSavedAtEachSectionAndResumedInANewScene()
 	{
@@ -43,7 +42,7 @@ public class SaveTests : EngineTest
 		Assert.Equal(1, Character.inventoryItemQuantity("key"));    // the section's pickup is replayed once
 	}
 
-	// job 36, frozen content and local-only saves
+	// frozen content and local-only saves
 	[Fact]
 	public void FrozenContentIsNotAutosavedAndALocalSaveStaysOffTheCloud()
 	{
@@ -60,7 +59,6 @@ public class SaveTests : EngineTest
 		Assert.Null(CloudSave.LoadFromCloud(Autosave));
 	}
 
-	// job 37
 	[Fact]
 	public void ASnapshotRestoresTheExactPlaceInANewScene()
 	{
@@ -99,7 +97,7 @@ public class SaveTests : EngineTest
 		return recorder;
 	}
 
-	// job 37, snapshots taken in an included section, in an action wait and in a time wait (no text on screen) resume there
+	// snapshots taken in an included section, in an action wait and in a time wait (no text on screen) resume there
 	[Fact]
 	public void ASnapshotResumesInAnIncludedSectionAndInActionAndTimeWaits()
 	{
@@ -129,7 +127,7 @@ public class SaveTests : EngineTest
 		Assert.Equal(new[] { "c" }, recorder.seen);
 	}
 
-	// job 37, the choices on screen are restored with the snapshot, and again from a snapshot taken after that
+	// the choices on screen are restored with the snapshot, and again from a snapshot taken after that
 	[Fact]
 	public void RestoredChoicesAreKeptInTheNextSnapshot()
 	{
@@ -155,7 +153,6 @@ public class SaveTests : EngineTest
 		return tags;
 	}
 
-	// job 38
 	[Fact]
 	public void ANewerCloudSaveIsOfferedAtTheTitleAndCanReplaceTheLocalOne()
 	{
@@ -181,7 +178,6 @@ public class SaveTests : EngineTest
 		Assert.Equal(1, Character.inventoryItemQuantity("gem"));
 	}
 
-	// job 39
 	[Fact]
 	public void LoadingACheckpointRewindsTheCharacterAndItsSection()
 	{
@@ -198,7 +194,7 @@ public class SaveTests : EngineTest
 		Assert.Equal(0, Character.inventoryItemQuantity("coin"));
 	}
 
-	// job 39, death
+	// death
 	[Fact]
 	public void UndeathRewindsToTheLastDeathpoint()
 	{
@@ -215,7 +211,6 @@ public class SaveTests : EngineTest
 		Assert.Equal(0, Character.inventoryItemQuantity("coin"));
 	}
 
-	// job 40
 	[Fact]
 	public void GoingBackReloadsThePreviousSection()
 	{
@@ -236,7 +231,7 @@ public class SaveTests : EngineTest
 		Assert.Equal(1, Layout.currentSectionID);
 	}
 
-	// job 40, the history: the HUD's button goes back a section at a time, where only the chosen choice answers, and the
+	// the history: the HUD's button goes back a section at a time, where only the chosen choice answers, and the
 	// chosen choices lead forward to the present, where the story goes on
 	[Fact]
 	public void TheHistoryButtonGoesBackAndTheChosenChoicesLeadForwardToThePresent()
@@ -271,7 +266,7 @@ public class SaveTests : EngineTest
 		Settle();
 	}
 
-	// job 36, a section visited again: it is the one saved and resumed, and going back from it goes to the visit before
+	// a section visited again: it is the one saved and resumed, and going back from it goes to the visit before
 	[Fact]
 	public void ARevisitedSectionIsSavedAndResumedAndGoingBackGoesToTheVisitBefore()
 	{
@@ -295,7 +290,7 @@ public class SaveTests : EngineTest
 		Assert.Equal(2, Layout.currentSectionID);
 	}
 
-	// job 41, the story started again: deleting the save deletes its cloud copy too, so that it does not come back
+	// the story started again: deleting the save deletes its cloud copy too, so that it does not come back
 	[Fact]
 	public void DeletingTheSaveDeletesItsCloudCopyToo()
 	{
@@ -313,7 +308,6 @@ public class SaveTests : EngineTest
 		Assert.Null(CloudSave.LoadFromDisk(Autosave));
 	}
 
-	// job 41
 	[Fact]
 	public void ResettingTheCharacterClearsItAndItsStepFiles()
 	{
