@@ -536,7 +536,7 @@ public class DeducePanel : MercuryMouseActions
 		particleImage.transform.position = mousePos;
 
 		var dy = particleImage.transform.localPosition.y - dragStartPos.y;
-		if ((Mathf.Abs(dy) < (float)(listButtons[0].image.rectTransform.rect.height / 2f)))
+		if (Mathf.Abs(dy) < listButtons[0].image.rectTransform.rect.height / 2f)
 		{
 			scroll.OnDrag(data as PointerEventData);
 		}
@@ -564,7 +564,7 @@ public class DeducePanel : MercuryMouseActions
 		if (!listDragBegun && sourceType == "list")
 		{
 			var dy = particleImage.transform.localPosition.y - dragStartPos.y;
-			if (Mathf.Abs(dy) > (float)(listButtons[0].image.rectTransform.rect.height / 2f))
+			if (Mathf.Abs(dy) > listButtons[0].image.rectTransform.rect.height / 2f)
 			{
 				listDragBegun = true;
 				doBeginDrag("list");

@@ -20,8 +20,8 @@ public class ExaminePanel : MercuryMouseActions {
 
 	private void Awake() {
 		handler = GetComponent<GameObjectHandler>();
-		extraCommands["examinePanel"] = new System.Action<Dictionary<string, object>>(this.examinePanel);
-		extraCommands["returnToExaminePanel"] = new System.Action<Dictionary<string, object>>(this.returnToExaminePanel);
+		extraCommands["examinePanel"] = examinePanel;
+		extraCommands["returnToExaminePanel"] = returnToExaminePanel;
 		
 		foreach (Collider2D col in colliderObject.GetComponentsInChildren<Collider2D>(true)) {
 			col.gameObject.SetActive(false);
