@@ -2,9 +2,6 @@ using UnityEngine;
 
 public class BBOrientationAnimation : MonoBehaviour {
 
-	public BBOrientationAnimation() {
-	}
-
 	void Awake() {
 		BBOrientationController.registerMover(this);
 		setupAnimation();
