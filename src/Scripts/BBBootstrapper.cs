@@ -8,7 +8,7 @@ public class BBBootstrapper : MonoBehaviour {
 	public GameObject buildTimeConfig;
 	
 	void Start () {
-		Screen.sleepTimeout = (int) SleepTimeout.NeverSleep;
+		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		Instantiate (buildTimeConfig);
 		
 		BBNotificationServer.instance.addObserver (gameObject, "BBCloudControllerDidLoad");
@@ -25,6 +25,6 @@ public class BBBootstrapper : MonoBehaviour {
 			postCloudObjects[i].SendMessage("bootstrap",SendMessageOptions.DontRequireReceiver);
 		}
 		BBNotificationServer.instance.postNotification ("BBBootstrapDidFinish");
-		Screen.sleepTimeout = -2;
+		Screen.sleepTimeout = SleepTimeout.SystemSetting;
 	}
 }
