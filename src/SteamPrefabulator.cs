@@ -5,8 +5,6 @@ public class SteamPrefabulator : MonoBehaviour
 	public GameObject steamPrefab;
 	public GameObject nosteamPrefab;
 
-	public SteamPrefabulator() {
-	}
 	public void bootstrap() {
 		GameObject prefab = this.nosteamPrefab;
 		if (BBConfigManager.instance.boolForKey("steamworksIsAvailable")) {
