@@ -284,11 +284,9 @@ public class BBSystemHelper : MonoBehaviour {
 		}
 
 		if (unknownType.GetType() == typeof(int)) {
-			return (float)(int)(unknownType);
+			return (int)unknownType;
 		} else if (unknownType.GetType() == typeof(double)) {
-			double theDouble = (double)unknownType;
-			float theFloat = (float)theDouble;
-			return theFloat;
+			return (float)(double)unknownType;
 		}
 
 		return BBConfigManager.parseFloat(unknownType.ToString());

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
@@ -57,8 +56,6 @@ public class MercuryAnalytics : MercuryMouseActions {
 
 		Dictionary<string, object> data = new Dictionary<string, object>();
 
-		Hashtable theData = new Hashtable();
-
 		string[] split = triggerName.Split('.');
 
 		string stringIntPattern = @"([A-Za-z_]+)([-+]?[0-9]+)";
@@ -68,14 +65,12 @@ public class MercuryAnalytics : MercuryMouseActions {
 				string key = m.Groups[1].Value;
 				int val = int.Parse(m.Groups[2].Value);
 				data[key] = val;
-				
-				theData[key] = val;
 			}
 		}
 
 		Dictionary<string, string> tableParams = getTableParams(triggerName);
 
-		AnalyticsResult ar = Analytics.CustomEvent(split[0], data);
+		Analytics.CustomEvent(split[0], data);
 	
 		if (split[0] == "LevelFinished" && tableParams.ContainsKey("Arc") && tableParams.ContainsKey("Branch")) {
 			string device = SystemInfo.deviceUniqueIdentifier;

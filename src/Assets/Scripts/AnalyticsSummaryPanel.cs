@@ -89,10 +89,9 @@ public class AnalyticsSummaryPanel : MonoBehaviour {
         int finishingCount = handlers.Length;
         foreach (GameObjectHandler goHandler in handlers)
         {
-            GameObjectHandler goHandler2 = goHandler;
-            goHandler2.runAnimations("Default", false, () =>
+            goHandler.runAnimations("Default", false, () =>
             {
-                Destroy(goHandler2.gameObject);
+                Destroy(goHandler.gameObject);
                 finishingCount--;
                 if (finishingCount == 0 && callback != null)
                 {
@@ -104,7 +103,7 @@ public class AnalyticsSummaryPanel : MonoBehaviour {
 
     public void makeNewText(string message, System.Action callback = null)
     {
-        GameObject newTextObject = (GameObject)Instantiate(((Component)textTemplate).gameObject);
+        GameObject newTextObject = (GameObject)Instantiate(textTemplate.gameObject);
 
         newTextObject.transform.SetParent(content.transform);
         newTextObject.transform.localPosition = Vector3.zero;
@@ -162,7 +161,7 @@ public class AnalyticsSummaryPanel : MonoBehaviour {
 
     public void makeNewButton(string message, UnityAction action)
     {
-        GameObject newButtonObject = (GameObject)Instantiate(((Component)buttonTemplate).gameObject);
+        GameObject newButtonObject = (GameObject)Instantiate(buttonTemplate.gameObject);
 
         newButtonObject.transform.SetParent(content.transform);
         newButtonObject.transform.localPosition = Vector3.zero;
@@ -184,7 +183,7 @@ public class AnalyticsSummaryPanel : MonoBehaviour {
 
     public void makeNewDial(float value, System.Action action)
     {
-        GameObject newDialObject = (GameObject)Instantiate(((Component)dialTemplate).gameObject);
+        GameObject newDialObject = (GameObject)Instantiate(dialTemplate.gameObject);
 
         newDialObject.transform.SetParent(content.transform);
         newDialObject.transform.localPosition = Vector3.zero;
