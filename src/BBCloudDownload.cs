@@ -2,11 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Security.Cryptography;
 
 using UnityEngine;
-using Ionic.Zlib;
-using Ionic.Zip;
 using CielaSpike;
 using fastJSON;
 
@@ -396,7 +393,7 @@ public class BBCloudDownload : MonoBehaviour
 	
 	}
 	
-	public IEnumerator encryptDownloadedBook (string filename, byte[] bytes, Action callback)
+	public IEnumerator unzipDownloadedBook (string filename, byte[] bytes, Action callback)
 	{
 		yield return this.StartCoroutineAsync (BBSystemHelper.extractZipFileFromBytesAsync (bytes, 
 		                                                                                    "ZIP_PASSWORD_PLACEHOLDER", 

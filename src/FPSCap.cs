@@ -1,11 +1,5 @@
 using UnityEngine;
 
-using System.Security.Cryptography;
-
-
-using SimpleJSON;
-
-
 public class FPSCap : MonoBehaviour {
 	private float oldTime;
 	private float theDeltaTime;
