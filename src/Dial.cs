@@ -125,8 +125,8 @@ public class Dial : MonoBehaviour
 			// compare to other users of this app
 			text.text = "Downloading statistical data...";
 			
-			string section = attributes["Arc"];
-			string theBranch = attributes["Branch"];
+			string arc = attributes["Arc"];
+			string branch = attributes["Branch"];
 			
 			string tableName = MercuryAnalytics.tableNamePrefix;
 			if ( attributes.ContainsKey("Game") )
@@ -136,7 +136,7 @@ public class Dial : MonoBehaviour
 
 			currentTime = Time.timeSinceLevelLoad;
 		    
-		    DBWorker.Instance.QueryCount( tableName, "Arc-index", "Arc", section, "Branch", theBranch, ((int scanned, int count, System.Exception e) => queryComplete(scanned, count, e)), false );
+		    DBWorker.Instance.QueryCount( tableName, "Arc-index", "Arc", arc, "Branch", branch, ((int scanned, int count, System.Exception e) => queryComplete(scanned, count, e)), false );
 		}
 	}
 
