@@ -168,7 +168,6 @@ public class RuleTests : EngineTest
 		return bytes.ToArray();
 	}
 
-	// job 78
 	[Fact]
 	public void ZipsExtractIntoTheirFolderOnly()
 	{
@@ -185,7 +184,7 @@ public class RuleTests : EngineTest
 		Assert.Equal("secret", BBSystemHelper.extractBytesToString(Zip("pw", "s.txt", "secret"), "pw"));
 	}
 
-	// job 78, the system version: only whole numbers count (e.g. "Linux 6.8 64bit": 6, not 64bit)
+	// the system version: only whole numbers count (e.g. "Linux 6.8 64bit": 6, not 64bit)
 	[Fact]
 	public void TheSystemVersionIsTheNumberInTheSystemName()
 	{
@@ -340,7 +339,6 @@ public class RuleTests : EngineTest
 		Assert.True(loaded.isTemporaryID("torch"));
 	}
 
-	// job 15
 	[Fact]
 	public void BooksLoadPerLanguageAreCachedAndTrackTheSection()
 	{
@@ -377,7 +375,6 @@ public class RuleTests : EngineTest
 		Assert.Equal("Hi", (books.book.sectionWithID(1).contentChunks[0] as Dictionary<string, object>)["value"]);
 	}
 
-	// job 14
 	[Fact]
 	public void DownloadsAndTheInternetCheckReportSuccessOrError()
 	{
@@ -402,7 +399,7 @@ public class RuleTests : EngineTest
 		Assert.Equal(new[] { "offline", "online" }, log);
 	}
 
-	// job 14: a server that takes the request and never answers; the frames go on, and the game's own timeout ends it
+	// a server that takes the request and never answers; the frames go on, and the game's own timeout ends it
 	// once 30 s of game time pass without a byte (the game runs 30 times faster: a frame is 1 s of game time)
 	[Fact]
 	public void ADownloadWithNoAnswerBailsAfterThirtySecondsWithoutAByte()

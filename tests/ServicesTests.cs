@@ -59,7 +59,6 @@ public class ServicesTests : EngineTest
 
 	static Dial StageDial { get { return GameObject.Find("Statistics").GetComponent<Dial>(); } }
 
-	// job 11
 	[Fact]
 	public void ThePlatformPrefabFollowsTheConfigAndTheFrameRateIsCapped()
 	{
@@ -86,7 +85,6 @@ public class ServicesTests : EngineTest
 		NoExceptions();
 	}
 
-	// job 42
 	[Fact]
 	public void AnAnalyticsChunkRecordsTheEventAndWritesTheChoice()
 	{
@@ -107,7 +105,6 @@ public class ServicesTests : EngineTest
 		NoExceptions();
 	}
 
-	// job 43
 	[Fact]
 	public void TheDialShowsTheShareCountedFromStoredChoices()
 	{
@@ -127,7 +124,7 @@ public class ServicesTests : EngineTest
 		NoExceptions();
 	}
 
-	// job 44: a section posts the notification; the story is frozen (no choice answers, no autosave) until the panel's Close
+	// a section posts the notification; the story is frozen (no choice answers, no autosave) until the panel's Close
 	[Fact]
 	public void TheAnalyticsSummaryPanelFreezesTheStoryUntilItsCloseButton()
 	{
@@ -171,7 +168,7 @@ public class ServicesTests : EngineTest
 		return UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.GetComponentInChildren<Text>()?.text == label)?.gameObject;
 	}
 
-	// job 5: the device record is one App42 document; saving the record again updates it
+	// the device record is one App42 document; saving the record again updates it
 	[Fact]
 	public void SavingTheDeviceRecordUpdatesItsDocument()
 	{
@@ -192,7 +189,6 @@ public class ServicesTests : EngineTest
 		NoExceptions();
 	}
 
-	// job 45
 	[Fact]
 	public void TheBulletinShowsTheFeedWithNewBadgesAndPostsALinksGameCommand()
 	{
@@ -234,7 +230,6 @@ public class ServicesTests : EngineTest
 
 	static string Day(int days) { return DateTime.Now.Date.AddDays(days).ToString("yyyy-MM-dd"); }
 
-	// job 46
 	[Fact]
 	public void WithoutASteamClientTheGameGoesOn()
 	{
@@ -252,7 +247,6 @@ public class ServicesTests : EngineTest
 		NoExceptions();
 	}
 
-	// job 46
 	[Fact]
 	public void WithASteamClientAnAchievementIsSetAndStored()
 	{
@@ -271,7 +265,6 @@ public class ServicesTests : EngineTest
 		NoExceptions();
 	}
 
-	// job 47
 	[Fact]
 	public void APushCarryingABookStartsThatBook()
 	{

@@ -9,7 +9,6 @@ public class StartTests : EngineTest
 {
 	const string OneText = "'1':[{'type':'text','value':'Once upon a time'}]";
 
-	// job 3
 	[Fact]
 	public void TheControllerCreatorMakesTheSceneControlOnce()
 	{
@@ -27,7 +26,6 @@ public class StartTests : EngineTest
 		Assert.Single(UnityEngine.Object.FindObjectsOfType<BBConfigManager>());
 	}
 
-	// job 2
 	[Fact]
 	public void TheBootstrapperStartsPreCloudThenPostCloudObjects()
 	{
@@ -42,7 +40,6 @@ public class StartTests : EngineTest
 		Assert.Empty(EngineHost.exceptions);
 	}
 
-	// job 8
 	[Fact]
 	public void ChoosingTheBookStartsPlayAtSectionOne()
 	{
@@ -58,7 +55,7 @@ public class StartTests : EngineTest
 		Assert.Empty(EngineHost.exceptions);
 	}
 
-	// job 8, no book on disk
+	// no book on disk
 	[Fact]
 	public void WithoutABookTheGameWarnsAndDoesNotStart()
 	{
@@ -87,7 +84,6 @@ public class StartTests : EngineTest
 		return flat;
 	}
 
-	// job 12
 	[Fact]
 	public void ANewerBookOnTheServerIsDownloadedOnce()
 	{
@@ -117,7 +113,7 @@ public class StartTests : EngineTest
 		Assert.Equal(new[] { "Version four" }, recorder.seen);
 	}
 
-	// job 12, a set skipped for its language (a two-letter extension in English): the check still completes
+	// a set skipped for its language (a two-letter extension in English): the check still completes
 	[Fact]
 	public void ASetSkippedForItsLanguageStillCompletesTheCheck()
 	{
@@ -129,7 +125,6 @@ public class StartTests : EngineTest
 		Assert.Empty(BBCloudDownload.instance.setsBeingProcessed);
 	}
 
-	// job 73
 	[Fact]
 	public void TheScreenSizeIsTrackedInTheConfig()
 	{
@@ -149,7 +144,6 @@ public class StartTests : EngineTest
 		Assert.False(Screen.fullScreen);
 	}
 
-	// job 77
 	[Fact]
 	public void TheBookChangesTheFontAndItsSize()
 	{
@@ -169,7 +163,6 @@ public class StartTests : EngineTest
 		Assert.Same(fonts.regularFont, fonts.fontWithName("NoSuchFont"));
 	}
 
-	// job 71
 	[Fact]
 	public void GamepadAndKeysDriveTheLayout()
 	{
@@ -192,7 +185,7 @@ public class StartTests : EngineTest
 		Assert.Equal("jumpback", Character.lastCheckpoint);
 	}
 
-	// job 71, the kiosk's restart: d-pad left five times in a row, then the right trigger let go
+	// the kiosk's restart: d-pad left five times in a row, then the right trigger let go
 	[Fact]
 	public void FiveLeftPressesThenTheRightTriggerRestartTheGame()
 	{
@@ -216,7 +209,6 @@ public class StartTests : EngineTest
 		return BBSoundFX.instance.effectPlayers.FirstOrDefault(p => p.isPlaying && p.clip != null && p.clip.name == clip);
 	}
 
-	// jobs 68 and 70
 	[Fact]
 	public void SoundEffectsPlayUntilTheBookTurnsSoundOff()
 	{
@@ -236,7 +228,6 @@ public class StartTests : EngineTest
 		Assert.Empty(EngineHost.exceptions);
 	}
 
-	// job 69
 	[Fact]
 	public void ConfigMusicPlaysAndTheBookStopsIt()
 	{
