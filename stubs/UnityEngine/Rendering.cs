@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine Camera, ParticleSystem, Material, Shader, Mesh, Renderer, UnityEngine.Sprites, UnityEngine.Assertions): state that callers set and read; nothing is drawn. Not the real engine; see README.
+// Stand-in for the Unity engine (UnityEngine Camera, ParticleSystem, Material, Shader, Mesh, Renderer, UnityEngine.Sprites): state that callers set and read; nothing is drawn. Not the real engine; see README.
 using System;
 using System.Collections.Generic;
 
@@ -337,27 +337,5 @@ namespace UnityEngine.Sprites
 			Rect r = sprite.textureRect;
 			return new Vector4(r.xMin / t.width, r.yMin / t.height, r.xMax / t.width, r.yMax / t.height);
 		}
-	}
-}
-
-namespace UnityEngine.Assertions
-{
-	/// <summary>Failed assertions are logged as errors (Unity's default when raiseExceptions is off).</summary>
-	public static class Assert
-	{
-		public static bool raiseExceptions = false;
-		public static void IsTrue(bool condition) { IsTrue(condition, null); }
-		public static void IsTrue(bool condition, string message)
-		{
-			if (condition) return;
-			if (raiseExceptions) throw new AssertionException("Assertion failure. Value was False", message);
-			Debug.LogError("Assertion failure. Value was False" + (message == null ? "" : "\n" + message));
-		}
-		public static void IsFalse(bool condition) { IsTrue(!condition, null); }
-		public static void IsFalse(bool condition, string message) { IsTrue(!condition, message); }
-	}
-	public class AssertionException : Exception
-	{
-		public AssertionException(string message, string userMessage) : base(userMessage == null ? message : message + "\n" + userMessage) { }
 	}
 }
