@@ -47,7 +47,7 @@ public class IllustrationsArea : ContentArea
 
 	private void Awake()
 	{
-		this.rectTransform = base.GetComponent<RectTransform>();
+		this.rectTransform = GetComponent<RectTransform>();
 
 		if (this.background != null)
 		{
@@ -67,41 +67,41 @@ public class IllustrationsArea : ContentArea
 			this.currentCross = this.crossFaders[0];
 		}
 
-		this.queuedCommands["sfx"] = new Action<Dictionary<string, object>, bool>(this.doSfx);
-		this.queuedCommands["bgm"] = new Action<Dictionary<string, object>, bool>(this.doBgm);
-		this.queuedCommands["bgmFadeOut"] = new Action<Dictionary<string, object>, bool>(this.doBgmFadeOut);
-		this.queuedCommands["amb"] = new Action<Dictionary<string, object>, bool>(this.doAmbience);
-		this.queuedCommands["ambFadeOut"] = new Action<Dictionary<string, object>, bool>(this.doAmbienceFadeOut);
-		this.queuedCommands["hideText"] = new Action<Dictionary<string, object>, bool>(this.hideText);
-		this.queuedCommands["text"] = new Action<Dictionary<string, object>, bool>(this.setText);
-		this.queuedCommands["title"] = new Action<Dictionary<string, object>, bool>(this.setTitle);		
-		this.queuedCommands["portrait"] = new Action<Dictionary<string, object>, bool>(this.setPortrait);
-		this.queuedCommands["flipPortrait"] = new Action<Dictionary<string, object>, bool>(this.flipPortrait);
+		this.queuedCommands["sfx"] = this.doSfx;
+		this.queuedCommands["bgm"] = this.doBgm;
+		this.queuedCommands["bgmFadeOut"] = this.doBgmFadeOut;
+		this.queuedCommands["amb"] = this.doAmbience;
+		this.queuedCommands["ambFadeOut"] = this.doAmbienceFadeOut;
+		this.queuedCommands["hideText"] = this.hideText;
+		this.queuedCommands["text"] = this.setText;
+		this.queuedCommands["title"] = this.setTitle;		
+		this.queuedCommands["portrait"] = this.setPortrait;
+		this.queuedCommands["flipPortrait"] = this.flipPortrait;
 
-		this.queuedCommands["hideCaption"] = new Action<Dictionary<string, object>, bool>(this.hideCaption);
-		this.queuedCommands["captionType"] = new Action<Dictionary<string, object>, bool>(this.captionType);
-		this.queuedCommands["captionShake"] = new Action<Dictionary<string, object>, bool>(this.captionShake);
+		this.queuedCommands["hideCaption"] = this.hideCaption;
+		this.queuedCommands["captionType"] = this.captionType;
+		this.queuedCommands["captionShake"] = this.captionShake;
 		
-		this.queuedCommands["conditionalText"] = new Action<Dictionary<string, object>, bool>(this.setText);
-		this.queuedCommands["itemQuantity"] = new Action<Dictionary<string, object>, bool>(this.setText);
-		this.queuedCommands["playerName"] = new Action<Dictionary<string, object>, bool>(this.setText);
-		this.queuedCommands["playerFullName"] = new Action<Dictionary<string, object>, bool>(this.setText);
-		this.queuedCommands["waitForTap"] = new Action<Dictionary<string, object>, bool>(this.waitForTap);
-		this.queuedCommands["waitForTime"] = new Action<Dictionary<string, object>, bool>(this.waitForTime);
-		this.queuedCommands["parabreak"] = new Action<Dictionary<string, object>, bool>(this.finishTextBox);
-		this.queuedCommands["preset"] = new Action<Dictionary<string, object>, bool>(this.setPreset);
+		this.queuedCommands["conditionalText"] = this.setText;
+		this.queuedCommands["itemQuantity"] = this.setText;
+		this.queuedCommands["playerName"] = this.setText;
+		this.queuedCommands["playerFullName"] = this.setText;
+		this.queuedCommands["waitForTap"] = this.waitForTap;
+		this.queuedCommands["waitForTime"] = this.waitForTime;
+		this.queuedCommands["parabreak"] = this.finishTextBox;
+		this.queuedCommands["preset"] = this.setPreset;
 
-		this.queuedCommands["backgroundImage"] = new Action<Dictionary<string, object>, bool>(this.backgroundImage);
-		this.queuedCommands["backgroundFadeOut"] = new Action<Dictionary<string, object>, bool>(this.backgroundFadeOut);
-		this.queuedCommands["backgroundFadeIn"] = new Action<Dictionary<string, object>, bool>(this.backgroundFadeIn);
-		this.queuedCommands["skyImage"] = new Action<Dictionary<string, object>, bool>(this.skyImage);
-		this.queuedCommands["skyFadeOut"] = new Action<Dictionary<string, object>, bool>(this.skyFadeOut);
-		this.queuedCommands["skyFadeIn"] = new Action<Dictionary<string, object>, bool>(this.skyFadeIn);
+		this.queuedCommands["backgroundImage"] = this.backgroundImage;
+		this.queuedCommands["backgroundFadeOut"] = this.backgroundFadeOut;
+		this.queuedCommands["backgroundFadeIn"] = this.backgroundFadeIn;
+		this.queuedCommands["skyImage"] = this.skyImage;
+		this.queuedCommands["skyFadeOut"] = this.skyFadeOut;
+		this.queuedCommands["skyFadeIn"] = this.skyFadeIn;
 
 
-		this.queuedCommands["pan"] = new Action<Dictionary<string, object>, bool>(this.doPan);
-		this.queuedCommands["zoom"] = new Action<Dictionary<string, object>, bool>(this.doZoom);
-		this.queuedCommands["textSpeed"] = new Action<Dictionary<string, object>, bool>(this.textSpeed);
+		this.queuedCommands["pan"] = this.doPan;
+		this.queuedCommands["zoom"] = this.doZoom;
+		this.queuedCommands["textSpeed"] = this.textSpeed;
 
 		BBNotificationServer.instance.addObserver(this.gameObject, "BBSectionDidChange");
 		BBNotificationServer.instance.addObserver(this.gameObject, "BBAdjustToNewResolution");
@@ -907,10 +907,9 @@ public class IllustrationsArea : ContentArea
 
 	public void BBSectionDidChange()
 	{
-		QueuedAction newAction;
-		newAction = new QueuedAction();
+		QueuedAction newAction = new QueuedAction();
 		newAction.chunk = null;
-		newAction.action = new Action<Dictionary<string, object>, bool>(this.sectionChange);
+		newAction.action = this.sectionChange;
 		this.queuedActions.Enqueue(newAction);
 		
 		if (!this.isRunningQueuedAction)
