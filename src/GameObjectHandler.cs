@@ -1,8 +1,6 @@
 using UnityEngine;
-using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 //GameObjectHandlers are used to control a game object in response to a Ptah command.
 //Possible uses include toggling animations when a word is linked, or changing the

@@ -1,6 +1,4 @@
-using UnityEngine.Events;
 using UnityEngine.UI;
-using fastJSON;
 using UnityEngine;
 
 [ExecuteInEditMode]

@@ -1,4 +1,3 @@
-using UnityEngine;
 using System.Collections.Generic;
 
 // A MercuryMouseActions that shows the story's content (text, portraits, choices) in a named area. Panels that
