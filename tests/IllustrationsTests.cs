@@ -58,7 +58,6 @@ public class IllustrationsTests : EngineTest
 		Assert.EndsWith(text, Dialog);
 	}
 
-	// job 56
 	[Fact]
 	public void TheIllustratedBookIsTypedOutTapByTapWithItsPictures()
 	{

@@ -7,7 +7,6 @@ using Xunit;
 // custom objects, particles and the credits, each from the book's chunks.
 public class MissFisherTests : DetectiveTest
 {
-	// job 49
 	[Fact]
 	public void TheRatePromptHoldsTheStoryUntilItIsDismissed()
 	{
@@ -22,7 +21,6 @@ public class MissFisherTests : DetectiveTest
 		Assert.Equal(new[] { "After." }, Shown);
 	}
 
-	// job 58
 	[Fact]
 	public void ScreenEffectsMasksInkCaptionsAndParticlesComeAndGoAsTheBookSays()
 	{
@@ -57,7 +55,7 @@ public class MissFisherTests : DetectiveTest
 		Assert.Equal(new[] { "Now." }, Shown);
 	}
 
-	// job 58, effects turned off in the settings and on again: the book's screen effect comes back
+	// effects turned off in the settings and on again: the book's screen effect comes back
 	[Fact]
 	public void AScreenEffectComesBackWhenEffectsAreTurnedOnAgain()
 	{
@@ -73,7 +71,7 @@ public class MissFisherTests : DetectiveTest
 		Assert.Equal(1f, lens.vignette.blur, 2);
 	}
 
-	// job 58, the plane: shown, it bobs until the book crashes it, then it flies off to its crash place and stays there
+	// the plane: shown, it bobs until the book crashes it, then it flies off to its crash place and stays there
 	[Fact]
 	public void ThePlaneBobsUntilItCrashesAway()
 	{
@@ -85,7 +83,7 @@ public class MissFisherTests : DetectiveTest
 		Assert.Equal(new Vector3(600, -450, 0), plane.localPosition);
 	}
 
-	// job 58, the credits
+	// the credits
 	[Fact]
 	public void TheCreditsRollTheCreditsSectionAndATapOffersToSkipThem()
 	{

@@ -9,7 +9,6 @@ using Xunit;
 // the "main" stage's typed text, taps, choices, the hub's popups, the click hint, the screen fader, the stage's images.
 public class StageTests : EngineTest
 {
-	// jobs 53, 51 and 24
 	[Fact]
 	public void SectionTextIsTypedOutAndATapFinishesItThenGoesOn()
 	{
@@ -30,7 +29,6 @@ public class StageTests : EngineTest
 		Assert.Equal(new[] { "The lamps are lit." }, Shown);
 	}
 
-	// jobs 26 and 27
 	[Fact]
 	public void ChoicesAppearAndAClickLoadsTheirSectionAndRecordsTheChoice()
 	{
@@ -47,7 +45,7 @@ public class StageTests : EngineTest
 		Assert.Equal(new[] { 1, 1, 1, 0 }, new[] { "choicemade", "been_1", "chosen_1_1", "chosen_1_2" }.Select(Character.inventoryItemQuantity));
 	}
 
-	// job 55, skip to a tag: after a tap the stage's Skip button shows; pressed, the story goes on from the tag
+	// skip to a tag: after a tap the stage's Skip button shows; pressed, the story goes on from the tag
 	[Fact]
 	public void TheSkipButtonSkipsToTheTag()
 	{
@@ -62,7 +60,7 @@ public class StageTests : EngineTest
 		Assert.Equal(new[] { "Three." }, Shown);
 	}
 
-	// job 55, skip to a tag: the Skip button hides itself after three seconds, and a tap shows it again
+	// skip to a tag: the Skip button hides itself after three seconds, and a tap shows it again
 	[Fact]
 	public void TheSkipButtonHidesItselfAndATapShowsItAgain()
 	{
@@ -81,7 +79,7 @@ public class StageTests : EngineTest
 		Assert.Equal(new[] { "Three." }, Shown);
 	}
 
-	// job 55, names written with capitals: the 3D background and the portrait to flip are found; the background
+	// names written with capitals: the 3D background and the portrait to flip are found; the background
 	// turns on from the angle it stands at
 	[Fact]
 	public void ImagesNamedWithCapitalsAreFoundAndA3DBackgroundTurnsOnFromItsAngle()
@@ -99,7 +97,7 @@ public class StageTests : EngineTest
 		Assert.True(GameObject.Find("LeftPortrait").GetComponent<SpriteCrossFader>().isFlipped());
 	}
 
-	// job 60: a layer's position reads back as set, in the handler's relative units too; a flip during a fade keeps the new image
+	// a layer's position reads back as set, in the handler's relative units too; a flip during a fade keeps the new image
 	[Fact]
 	public void ALayersPositionReadsBackAsSetAndAFlipDuringAFadeKeepsTheNewImage()
 	{
@@ -125,7 +123,7 @@ public class StageTests : EngineTest
 		Assert.True(cross.isFlipped());
 	}
 
-	// job 55, a 3D background: a background named like one shows it (in that variation), another one leaves it
+	// a 3D background: a background named like one shows it (in that variation), another one leaves it
 	[Fact]
 	public void ABackgroundNamedLikeA3DBackgroundShowsItAndAnotherLeavesIt()
 	{
@@ -139,7 +137,7 @@ public class StageTests : EngineTest
 		Assert.False(village.activeSelf);
 	}
 
-	// job 26, a section number typed in, and the choices hidden by the book
+	// a section number typed in, and the choices hidden by the book
 	[Fact]
 	public void ASectionInputLoadsTheTypedSectionAndHideOptionsTakesTheChoicesAway()
 	{
@@ -158,7 +156,7 @@ public class StageTests : EngineTest
 		Assert.Equal(new[] { "Gone." }, Shown);
 	}
 
-	// job 53, pooled boxes: a box with a button is made again from its pool though it never was a choice
+	// pooled boxes: a box with a button is made again from its pool though it never was a choice
 	[Fact]
 	public void APooledBoxWithAButtonIsMadeAgainThoughItNeverWasAChoice()
 	{
@@ -170,7 +168,6 @@ public class StageTests : EngineTest
 		Assert.Same(box, template.makeDialogBox(content));
 	}
 
-	// job 25
 	[Fact]
 	public void TheTitleAndThePopupsShowAndHideAndABookChunkTogglesOne()
 	{
@@ -200,7 +197,6 @@ public class StageTests : EngineTest
 		Assert.DoesNotContain(warning, Shown);
 	}
 
-	// job 62
 	[Fact]
 	public void TheClickHintShowsWhileTheStoryWaitsForATapAndGoesOnTheTap()
 	{
@@ -217,7 +213,6 @@ public class StageTests : EngineTest
 		Assert.Equal(0, Alpha("ClickHint"));
 	}
 
-	// job 59
 	[Fact]
 	public void TheScreenFadesOutAndInAndFlashesItsColour()
 	{
@@ -245,7 +240,6 @@ public class StageTests : EngineTest
 		Assert.Equal(1, fader.color.a);
 	}
 
-	// job 57
 	[Fact]
 	public void APausedStageIgnoresTapsAndAHiddenOneHidesItsText()
 	{
@@ -265,7 +259,6 @@ public class StageTests : EngineTest
 		Assert.Equal(new[] { "b" }, Shown);
 	}
 
-	// job 35
 	[Fact]
 	public void InsertsShowTheVariantTheQuantityAndThePlayersName()
 	{
@@ -289,7 +282,6 @@ public class StageTests : EngineTest
 		return shown ? cross.image.texture.name : null;
 	}
 
-	// jobs 55 and 60
 	[Fact]
 	public void TheStageShowsBackgroundsPortraitsInTheirSlotsAndMovesTheCamera()
 	{
@@ -312,7 +304,6 @@ public class StageTests : EngineTest
 		Assert.Equal(new[] { null, null, "hero" }, new[] { "LeftPortrait", "MiddlePortrait", "RightPortrait" }.Select(Showing));
 	}
 
-	// jobs 50 and 52
 	[Fact]
 	public void MarkedUpGlyphsMoveWhileEffectsAreOnAndTheOthersStay()
 	{
