@@ -124,8 +124,6 @@ public class SpriteHandler : MonoBehaviour
 
 	public void flipHorizontal(float time = 1f, System.Action callback = null)
 	{
-		var isFlipped = baseScale.x < 0;
-
 		var startScale = this.image.rectTransform.localScale;
 		var targetScale = startScale;
 		targetScale.x = -startScale.x;

@@ -1239,21 +1239,18 @@ public class PortraitsArea : ContentArea
 
 	public void setMiddlePortrait(Dictionary<string, object> chunk, bool inline)
 	{
-		string imageName = chunk["value"] as string;
 		chunk["position"] = "0.5,0.5";
 		setPortrait(chunk, inline);
 	}
 
 	public void setSoloLeftPortrait(Dictionary<string, object> chunk, bool inline)
 	{
-		string imageName = chunk["value"] as string;
 		chunk["position"] = "0.3,0.5";
 		setPortrait(chunk, inline);
 	}
 
 	public void setSoloRightPortrait(Dictionary<string, object> chunk, bool inline)
 	{
-		string imageName = chunk["value"] as string;
 		chunk["position"] = "0.7,0.5";
 		if (chunk.ContainsKey("flip") && (chunk["flip"] as string) == "YES")
 		{
@@ -1268,14 +1265,12 @@ public class PortraitsArea : ContentArea
 
 	public void setMiddleLeftPortrait(Dictionary<string, object> chunk, bool inline)
 	{
-		string imageName = chunk["value"] as string;
 		chunk["position"] = "0.39,0.5";
 		setPortrait(chunk, inline);
 	}
 	
 	public void setMiddleRightPortrait(Dictionary<string, object> chunk, bool inline)
 	{
-		string imageName = chunk["value"] as string;
 		chunk["position"] = "0.61,0.5";
 		if (chunk.ContainsKey("flip") && (chunk["flip"] as string) == "YES")
 		{
@@ -1290,14 +1285,12 @@ public class PortraitsArea : ContentArea
 	
 	public void setLeftPortrait(Dictionary<string, object> chunk, bool inline)
 	{
-		string imageName = chunk["value"] as string;
 		chunk["position"] = "0.25,0.5";
 		setPortrait(chunk, inline);
 	}
 	
 	public void setRightPortrait(Dictionary<string, object> chunk, bool inline)
 	{
-		string imageName = chunk["value"] as string;
 		chunk["position"] = "0.75,0.5";
 		if (chunk.ContainsKey("flip") && (chunk["flip"] as string) == "YES")
 		{
