@@ -26,7 +26,7 @@ public class ComponentRuleTests : EngineTest
 		BBConfigManager.instance.addGameConfigEntryForKey(value, key, false);
 	}
 
-	// ---- scene objects shown by command or config (job 25) ----
+	// ---- scene objects shown by command or config ----
 
 	[Fact]
 	public void AHandlerStartedEarlyTakesItsParentAndTogglesItsGroupsWithoutACommand()
@@ -46,7 +46,7 @@ public class ComponentRuleTests : EngineTest
 		Assert.False(handler.isGroupToggled("Intro"));
 	}
 
-	// ---- 3D text (job 54) ----
+	// ---- 3D text ----
 
 	// hears the message a text mesh sends when its content changes
 	public class MeshDisplay : MonoBehaviour
@@ -160,7 +160,7 @@ public class ComponentRuleTests : EngineTest
 		Assert.Same(textObject, ended);
 	}
 
-	// ---- gamepad (job 72) ----
+	// ---- gamepad ----
 
 	// the scene as the example builds it, with the question and its two choices on screen
 	void Choices()
@@ -295,7 +295,7 @@ public class ComponentRuleTests : EngineTest
 		Assert.Equal(new Vector3(1, 1, 0), follower.rightFlipCursor.transform.localPosition);
 	}
 
-	// ---- screen fitting (job 74) ----
+	// ---- screen fitting ----
 
 	[Fact]
 	public void FittingLetterboxesAndFillingCrops()
@@ -371,7 +371,7 @@ public class ComponentRuleTests : EngineTest
 		Assert.Equal(new Vector3(120, 80, 1), quad.transform.localScale);
 	}
 
-	// ---- orientation (job 75) ----
+	// ---- orientation ----
 
 	public class Mover : BBOrientationAnimation
 	{
@@ -500,7 +500,7 @@ public class ComponentRuleTests : EngineTest
 		Assert.True(portraitArt.activeSelf);
 	}
 
-	// ---- layout helpers (job 76) ----
+	// ---- layout helpers ----
 
 	static List<RectTransform> Items(GameObject parent, params (float, float)[] sizes)
 	{
@@ -678,7 +678,7 @@ public class ComponentRuleTests : EngineTest
 		Assert.True(angles.Last() != angles[angles.Count - 2]);
 	}
 
-	// ---- showing and hiding (job 25) ----
+	// ---- showing and hiding ----
 
 	// a fade run with a time of its own and cut short: the next one takes the animator's own time again
 	[Fact]
@@ -717,7 +717,7 @@ public class ComponentRuleTests : EngineTest
 		Assert.True(EngineHost.Click(more.gameObject));
 	}
 
-	// ---- utilities (job 80) ----
+	// ---- utilities ----
 
 	[Fact]
 	public void AHashTableFollowsKeyPaths()

@@ -49,7 +49,6 @@ public class ComponentTests : EngineTest
 		EngineHost.RunFor(1);                                // the choices slide in
 	}
 
-	// job 54
 	[Fact]
 	public void TextMeshesWrapShrinkAndMaskTheirText()
 	{
@@ -74,7 +73,6 @@ public class ComponentTests : EngineTest
 		Assert.Equal(("******", "secret"), (password.theMesh.text, password.rawContent));
 	}
 
-	// job 72
 	[Fact]
 	public void TheGamepadMovesTheFocusAmongTheChoicesAndAPressesTheFocusedOne()
 	{
@@ -97,7 +95,6 @@ public class ComponentTests : EngineTest
 		Assert.Equal(new[] { 1, 0, 1 }, new[] { "been_1", "chosen_1_1", "chosen_1_2" }.Select(Character.inventoryItemQuantity));
 	}
 
-	// job 74
 	[Fact]
 	public void TheStageFitsTheScreenAndItsBackgroundsFillItWhenTheResolutionChanges()
 	{
@@ -117,7 +114,6 @@ public class ComponentTests : EngineTest
 		Assert.Equal(new Vector3(1, 1, 1), backgrounds.localScale);
 	}
 
-	// job 75
 	[Fact]
 	public void TheRotateHintShowsOnlyOnAPortraitScreen()
 	{
@@ -135,7 +131,6 @@ public class ComponentTests : EngineTest
 		Assert.False(hint.activeSelf);
 	}
 
-	// job 76
 	[Fact]
 	public void AContentLayoutStacksItsChildrenAndScalesToItsRect()
 	{
@@ -157,7 +152,6 @@ public class ComponentTests : EngineTest
 		Assert.Equal(list.transform.localScale.y, list.transform.localScale.x);
 	}
 
-	// job 80
 	[Fact]
 	public void AnArrayListDeepCopyIsEqualButSeparate()
 	{

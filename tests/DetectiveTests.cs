@@ -21,7 +21,6 @@ public class DetectiveTests : DetectiveTest
 		"{'type':'actionPanel','value':'deduce'}]," +
 		"'2':[{'type':'text','value':'The garden.'}],'3':[{'type':'text','value':'The butler bows.'}],'4':[{'type':'text','value':'A drawer.'}]";
 
-	// job 28
 	[Fact]
 	public void TheActionMenuOffersTheActionsThatTheSectionsTurnTosGive()
 	{
@@ -32,7 +31,6 @@ public class DetectiveTests : DetectiveTest
 		Assert.DoesNotContain("The garden", Shown);         // the turn-tos are the actions' now, not choices
 	}
 
-	// job 29
 	[Fact]
 	public void MovingShowsTheMapCardsAndTravelsToThePickedLocation()
 	{
@@ -51,7 +49,6 @@ public class DetectiveTests : DetectiveTest
 		Assert.Equal(0, Alpha("MovePanel"));
 	}
 
-	// job 30
 	[Fact]
 	public void TalkingToACharacterLoadsTheirSection()
 	{
@@ -66,7 +63,6 @@ public class DetectiveTests : DetectiveTest
 		Assert.Equal(new[] { "The butler bows." }, Shown);
 	}
 
-	// job 31
 	[Fact]
 	public void ExaminingZoomsInShowsTheHotspotUnderThePointerAndATapOnItLoadsItsSection()
 	{
@@ -88,7 +84,6 @@ public class DetectiveTests : DetectiveTest
 		Assert.Equal(1f, Zoom, 2);
 	}
 
-	// job 32
 	[Fact]
 	public void TwoCluesThatBelongTogetherGiveTheirSectionAWrongPairGetsTheReply()
 	{
@@ -117,7 +112,6 @@ public class DetectiveTests : DetectiveTest
 		Assert.Equal(1, Character.getExtraStateInt("savedSection"));
 	}
 
-	// job 33
 	[Fact]
 	public void HiddenObjectsAreFoundAndCountedAndAllFoundGivesTheItemAndGoesOn()
 	{
@@ -143,7 +137,6 @@ public class DetectiveTests : DetectiveTest
 		Assert.Equal(1f, Zoom, 2);
 	}
 
-	// job 65
 	[Fact]
 	public void TheJournalShowsTheLocationsEntriesTabByTab()
 	{
@@ -169,7 +162,6 @@ public class DetectiveTests : DetectiveTest
 		Assert.Contains("The study.", Shown);
 	}
 
-	// job 66
 	[Fact]
 	public void ACollectedOutfitIsWornALockedOneAsksTheStore()
 	{

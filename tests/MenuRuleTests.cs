@@ -187,7 +187,7 @@ public class MenuRuleTests : EngineTest
 		Assert.Equal(Color.red, mood.foreground);
 	}
 
-	// (the config from the cloud document: MenuTests, job 10)
+	// (the config from the cloud document: MenuTests)
 	[Fact]
 	public void AForcedConfigForAGroupThatTheConfigDoesNotListMatchesNoDevice()
 	{

@@ -38,7 +38,6 @@ public class MenuTests : EngineTest
 		public int GetHashCode(float f) { return 0; }
 	}
 
-	// job 1
 	[Fact]
 	public void TheLoadingSceneLoadsTheMainSceneByNameAndFadesOutOnceTheTitleIsUp()
 	{
@@ -58,7 +57,6 @@ public class MenuTests : EngineTest
 		Assert.True(TitleShown);
 	}
 
-	// job 9
 	[Fact]
 	public void TheProgressBarShowsWhileTheBookIsFetchedThenFillsAndHides()
 	{
@@ -75,7 +73,6 @@ public class MenuTests : EngineTest
 		Assert.True(EngineHost.RunUntil(() => Shown.Contains("a"), 3));
 	}
 
-	// job 10
 	[Fact]
 	public void TheBackButtonIsForcedOnSoEscapeOpensTheMenuSectionAnywhere()
 	{
@@ -93,7 +90,7 @@ public class MenuTests : EngineTest
 		Assert.Equal(1100, Layout.currentSectionID);         // the book never set the back button in section 2
 	}
 
-	// job 10: the remote config comes with the cloud copy (the "config" document of the App42 storage); a value forced
+	// the remote config comes with the cloud copy (the "config" document of the App42 storage); a value forced
 	// for a group of devices applies on this device (at the next config update) when the group lists it, and another group's does not
 	[Fact]
 	public void AValueForcedForADeviceGroupComesWithTheCloudConfig()
@@ -129,7 +126,6 @@ public class MenuTests : EngineTest
 		force.deviceIDGroup = group;
 	}
 
-	// job 67
 	[Fact]
 	public void TheDeviceIDButtonShowsThisDevicesIDUntilClosed()
 	{
@@ -145,7 +141,6 @@ public class MenuTests : EngineTest
 		Assert.Contains("Read the sample book", Shown);
 	}
 
-	// job 63
 	[Fact]
 	public void TheMenuPausesTheStoryShowsItsPanelsAndTheCreditsAndClosesAgain()
 	{
@@ -170,7 +165,6 @@ public class MenuTests : EngineTest
 		Assert.Equal(new[] { "b" }, Shown);
 	}
 
-	// job 64
 	[Fact]
 	public void TheMenuButtonShowsTheMenuSectionAsAPageWhoseChoicesTurnItsPages()
 	{
@@ -195,7 +189,6 @@ public class MenuTests : EngineTest
 		Assert.Equal(new[] { "b" }, Shown);
 	}
 
-	// job 41
 	[Fact]
 	public void ResetGameFromTheMenuAsksThenStartsTheBookAgainWithANewCharacter()
 	{
@@ -220,7 +213,6 @@ public class MenuTests : EngineTest
 		Assert.Equal("NO", PlayerPrefs.GetString("GameWasReloaded"));
 	}
 
-	// job 61
 	[Fact]
 	public void TheBooksMoodTurnsTheThemeColoursAndTheBackdropToItsPreset()
 	{
@@ -247,7 +239,6 @@ public class MenuTests : EngineTest
 		for (int i = 0; i < 4; i++) SameColor(painted[i], colors[i]);
 	}
 
-	// job 62
 	[Fact]
 	public void ATouchPlaysTheClickAndTheParticlesWhereTheScreenWasTouched()
 	{
@@ -270,7 +261,6 @@ public class MenuTests : EngineTest
 		Assert.True(smoke.gameObject.activeInHierarchy && smoke.isPlaying);
 	}
 
-	// job 70
 	[Fact]
 	public void TheVolumeSlidersSetTheLevelsOfTheMusicAndTheSoundEffects()
 	{
@@ -297,7 +287,6 @@ public class MenuTests : EngineTest
 		Assert.Equal(1f, parent.GetComponentsInChildren<AudioSource>()[1].volume);
 	}
 
-	// job 77
 	[Fact]
 	public void TheDyslexicFontSettingSwitchesTheStorysTextsAndBack()
 	{
@@ -323,7 +312,6 @@ public class MenuTests : EngineTest
 		Assert.Equal(1f, fonts.fontSizeFactor);
 	}
 
-	// job 80
 	[Fact]
 	public void TheMenuShowsTheSectionNumberAndJumpsToATypedSection()
 	{

@@ -24,7 +24,6 @@ public class PurchaseTests : DetectiveTest
 		EngineHost.RunFor(0.6f);
 	}
 
-	// job 48
 	[Fact]
 	public void AnEpisodePurchaseFailsUnpaidAndTheLockStays()
 	{

@@ -192,7 +192,6 @@ public class RuleTests : EngineTest
 		Assert.False(BBSystemHelper.systemIsHigherThan(1000));
 	}
 
-	// job 79
 	[Fact]
 	public void IdleWorkRunsOneActionAFrameAndTimersFireOnTime()
 	{
@@ -268,7 +267,6 @@ public class RuleTests : EngineTest
 		return chunk;
 	}
 
-	// job 17
 	[Fact]
 	public void ChunksReachEveryHandlerAndQueuedOnesRunInTurn()
 	{
