@@ -126,22 +126,21 @@ public class GameObjectAnimator : MonoBehaviour {
 				}
 				continue;
 			}
-			GameObjectAnimator anim2 = anim;
-			anim2.stopAnimation(doCallback);
-			anim2.currentCallback = delegate() {
-				anim2.currentCallback = null;
+			anim.stopAnimation(doCallback);
+			anim.currentCallback = delegate() {
+				anim.currentCallback = null;
 				cis.count -= 1;
 				if (cis.count == 0 && cis.completion != null) { 
 					cis.completion(); 
 				}
 			};
-			BBAnimationHelper.playAfterDelay(anim2, anim2.startDelay, delegate() {
+			BBAnimationHelper.playAfterDelay(anim, anim.startDelay, delegate() {
 				if (cis.overrideTime >= 0f) {
-					anim2.time = cis.overrideTime;
+					anim.time = cis.overrideTime;
 				}
-				anim2.animate(delegate() {
-					anim2.time = anim2.originalTime;
-					anim2.currentCallback();
+				anim.animate(delegate() {
+					anim.time = anim.originalTime;
+					anim.currentCallback();
 				});
 			});
 		}
