@@ -136,14 +136,8 @@ public class BBCloudDownload : MonoBehaviour
 		{
 			string url = manifestURL (configSet) + "?p=" + System.DateTime.UtcNow.Ticks;
 			
-			Action<string, string> errorAction = (downloadID, errorContent) => 
-			{
-				downloadManifestError (downloadID, errorContent);
-			};
-			Action<string,WWW> successAction = (downloadID,www) =>
-			{			
-				downloadManifestSucess (downloadID, www);
-			};
+			Action<string, string> errorAction = downloadManifestError;
+			Action<string,WWW> successAction = downloadManifestSucess;
 
 			BBDownloader.download (this, url, successAction, errorAction, configSet.bookID, null);
 		} else
@@ -168,15 +162,9 @@ public class BBCloudDownload : MonoBehaviour
 				url = newBookURL + "?story=" + configSet.bookID + "&version=" + savedManifest;						
 			}
 
-			Action<string, string> errorAction = (downloadID, errorContent) => 
-			{
-				downloadPatchError (downloadID,errorContent);
-			};
+			Action<string, string> errorAction = downloadPatchError;
 			
-			Action<string,WWW> successAction = (downloadID,www) =>
-			{			
-				downloadPatchSuccess (downloadID, www);
-			};
+			Action<string,WWW> successAction = downloadPatchSuccess;
 
 			BBDownloader.download (this, url, successAction, errorAction, configSet.bookID, null);
 
@@ -292,15 +280,9 @@ public class BBCloudDownload : MonoBehaviour
 	
 	public void downloadManifestSucess(string bookID, WWW www)
 	{		
-		Action<string,string> errorAction = (downloadID, errorContent) => 
-		{
-			downloadJSONError (downloadID,errorContent);
-		};
+		Action<string,string> errorAction = downloadJSONError;
 		
-		Action<string,WWW> successAction = (downloadID,wwwObj) =>
-		{			
-			downloadJSONSucess (downloadID, wwwObj);
-		};
+		Action<string,WWW> successAction = downloadJSONSucess;
 		
 		/// code to determine if manifest says we need to re-download.
 		
@@ -530,8 +512,7 @@ public class BBCloudDownload : MonoBehaviour
 	{
 		string[] manifestParts = manifest.Split (new char[]{'_'});
 		
-		int version = BBSystemHelper.intFromHashObject(manifestParts[0]);
-		return version;
+		return BBSystemHelper.intFromHashObject(manifestParts[0]);
 	}
 	
 	public bool needToLoadBookWithManifest(string manifest, CloudConfigSet configSet)
@@ -589,18 +570,13 @@ public class BBCloudDownload : MonoBehaviour
 			bookLabel = language + "_" + bookLabel;
 		}
 
-		string fileName = directory + "/" + bookLabel + BBConfigManager.instance.externalFileCode + suffix;		
-		return fileName;
+		return directory + "/" + bookLabel + BBConfigManager.instance.externalFileCode + suffix;		
 	}
 	
 	
 	public string manifestURL(CloudConfigSet configSet)
 	{		
-		string bookID = configSet.bookID;
-		
-		string info = bookURL + bookID  + "/manifest.txt";
-		
-		return info;
+		return bookURL + configSet.bookID + "/manifest.txt";
 	}
 
 	

@@ -1,4 +1,3 @@
-using UnityEngine;
 using System;
 
 // One downloadable book as set in the inspector (BBCloudDownload.bookConfigSets).

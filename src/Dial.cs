@@ -136,7 +136,7 @@ public class Dial : MonoBehaviour
 
 			currentTime = Time.timeSinceLevelLoad;
 		    
-		    DBWorker.Instance.QueryCount( tableName, "Arc-index", "Arc", arc, "Branch", branch, ((int scanned, int count, System.Exception e) => queryComplete(scanned, count, e)), false );
+		    DBWorker.Instance.QueryCount( tableName, "Arc-index", "Arc", arc, "Branch", branch, queryComplete, false );
 		}
 	}
 

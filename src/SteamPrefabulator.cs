@@ -11,7 +11,7 @@ public class SteamPrefabulator : MonoBehaviour
 			prefab = steamPrefab;
 		}
 		//create the instance.
-		GameObject theInstance = GameObject.Instantiate(prefab) as GameObject;
+		GameObject theInstance = GameObject.Instantiate(prefab);
 		theInstance.transform.parent = this.transform.parent;//parent it to whatever you set - could be null;
 	}
 }

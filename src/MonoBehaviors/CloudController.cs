@@ -1,7 +1,5 @@
 using UnityEngine;
-using System.Collections;
 using System;
-using SimpleJSON;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 

@@ -1,8 +1,5 @@
 using UnityEngine;
-using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 
 public class BBBookController : MonoBehaviour {
 	public string bookName;
@@ -62,14 +59,14 @@ public class BBBookController : MonoBehaviour {
 
 	public static BBBook bookWithName(string bookName){
 		BBBookController bookController = BBBookController.instance;
-		string localized = PlayerPrefs.GetString("au.com.privivel.language","en");
-		if(!localized.Equals("en")){
-			bookController.bookName = localized + "_" + bookName;
+		string language = PlayerPrefs.GetString("au.com.privivel.language","en");
+		if(!language.Equals("en")){
+			bookController.bookName = language + "_" + bookName;
 		}
 		else{
 			bookController.bookName = bookName;
 		}
-		bookController.language = localized;
+		bookController.language = language;
 		if(!bookController.books.ContainsKey(bookController.bookName)){
 			Debug.Log ("Cannot find book in cache. Loading new book from disk:" + bookController.bookName);
 			BBBook newBook = new BBBook(bookController.bookName);

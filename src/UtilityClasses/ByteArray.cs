@@ -1,4 +1,3 @@
-using UnityEngine;
 using System.IO;
 
 public class ByteArray

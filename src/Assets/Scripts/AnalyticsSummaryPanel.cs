@@ -103,7 +103,7 @@ public class AnalyticsSummaryPanel : MonoBehaviour {
 
     public void makeNewText(string message, System.Action callback = null)
     {
-        GameObject newTextObject = (GameObject)Instantiate(textTemplate.gameObject);
+        GameObject newTextObject = Instantiate(textTemplate.gameObject);
 
         newTextObject.transform.SetParent(content.transform);
         newTextObject.transform.localPosition = Vector3.zero;
@@ -128,7 +128,7 @@ public class AnalyticsSummaryPanel : MonoBehaviour {
 
     public void makeSpace()
     {
-        GameObject newTextObject = (GameObject)Instantiate(spaceTemplate.gameObject);
+        GameObject newTextObject = Instantiate(spaceTemplate.gameObject);
         newTextObject.transform.SetParent(content.transform);
         newTextObject.transform.localPosition = Vector3.zero;
         newTextObject.transform.localScale = Vector3.one;
@@ -139,7 +139,7 @@ public class AnalyticsSummaryPanel : MonoBehaviour {
     {
         makeSpace();
 
-        GameObject newTextObject = (GameObject)Instantiate(loadingTemplate);
+        GameObject newTextObject = Instantiate(loadingTemplate);
 
         newTextObject.transform.SetParent(content.transform);
         newTextObject.transform.localPosition = Vector3.zero;
@@ -161,7 +161,7 @@ public class AnalyticsSummaryPanel : MonoBehaviour {
 
     public void makeNewButton(string message, UnityAction action)
     {
-        GameObject newButtonObject = (GameObject)Instantiate(buttonTemplate.gameObject);
+        GameObject newButtonObject = Instantiate(buttonTemplate.gameObject);
 
         newButtonObject.transform.SetParent(content.transform);
         newButtonObject.transform.localPosition = Vector3.zero;
@@ -183,7 +183,7 @@ public class AnalyticsSummaryPanel : MonoBehaviour {
 
     public void makeNewDial(float value, System.Action action)
     {
-        GameObject newDialObject = (GameObject)Instantiate(dialTemplate.gameObject);
+        GameObject newDialObject = Instantiate(dialTemplate.gameObject);
 
         newDialObject.transform.SetParent(content.transform);
         newDialObject.transform.localPosition = Vector3.zero;

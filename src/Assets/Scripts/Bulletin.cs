@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using System.Linq;
 using System.Collections.Generic;
 
 public class Bulletin : MonoBehaviour
@@ -210,7 +209,7 @@ public class Bulletin : MonoBehaviour
             
 
 
-            GameObject newItem = (GameObject)Instantiate(templateObject);
+            GameObject newItem = Instantiate(templateObject);
             newItem.SetActive(true);
             newItem.transform.SetParent(contentObject.transform);
             newItem.transform.localPosition = Vector3.zero;
@@ -224,7 +223,6 @@ public class Bulletin : MonoBehaviour
 
             GameObject newBadge = newItem.transform.Find("NewBadge").gameObject;
 
-            messageText.text = message;
             Button linkButton = newItem.transform.Find("Link").GetComponent<Button>();
             if (linkUrl == null && linkAction == null)
                 linkButton.gameObject.SetActive(false);

@@ -1,4 +1,3 @@
-using System;
 using Steamworks;
 using System.Text;
 using UnityEngine;

@@ -17,7 +17,7 @@ public class BBControllerCreator : MonoBehaviour {
       }
     }
 
-		GameObject sceneControl = (GameObject) Instantiate(sceneControlPrefab);
+		GameObject sceneControl = Instantiate(sceneControlPrefab);
 		sceneControl.name = "_SCENE_CONTROL";
   }
 
