@@ -62,7 +62,7 @@ public class BBParticleController : MonoBehaviour
 		
 		if(effect==null) return;
 		
-		GameObject newObject=Instantiate (effect) as GameObject;
+		GameObject newObject=Instantiate (effect);
 		newObject.transform.parent=parent;
 		
 		newObject.transform.localPosition=effect.transform.localPosition;

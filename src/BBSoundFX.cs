@@ -194,9 +194,7 @@ public class BBSoundFX : MercuryMouseActions
 	void bootstrap ()
 	{
 		//Setup the lastCrossfade to act as a generic fadeout function
-		lastCrossfade=()=>{
-			crossfadeToBackground();
-		};
+		lastCrossfade=crossfadeToBackground;
 
 		soundPrefsDidUpdate();
 
@@ -736,9 +734,7 @@ public class BBSoundFX : MercuryMouseActions
 			musicSourceBackground.fadeToLow (1,0);
 		}
 		
-		lastCrossfade=()=>{
-			crossfadeToBackground();
-		};
+		lastCrossfade=crossfadeToBackground;
 	}
 
 	public void crossfadeToCombat()
@@ -759,9 +755,7 @@ public class BBSoundFX : MercuryMouseActions
 			musicSourceCombat.fadeToLow (1,0);
 		}
 		
-		lastCrossfade=()=>{
-			crossfadeToCombat();
-		};
+		lastCrossfade=crossfadeToCombat;
 	}
 	public void crossfadeToIntro()
 	{
@@ -782,9 +776,7 @@ public class BBSoundFX : MercuryMouseActions
 			musicSourceIntro.fadeToLow (1,0);
 		}
 		
-		lastCrossfade=()=>{
-			crossfadeToIntro();
-		};
+		lastCrossfade=crossfadeToIntro;
 	}
 	public void crossfadeToResults()
 	{
@@ -805,8 +797,6 @@ public class BBSoundFX : MercuryMouseActions
 			musicSourceResults.fadeToLow (1,0);
 		}
 		
-		lastCrossfade=()=>{
-			crossfadeToResults();
-		};
+		lastCrossfade=crossfadeToResults;
 	}
 }

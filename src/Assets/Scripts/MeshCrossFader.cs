@@ -62,12 +62,12 @@ public class MeshCrossFader : MonoBehaviour {
 
 		foreach (string meshName in materials.Keys) {
 			Material mat = materials[meshName];
-            Sprite tex = Resources.Load<Sprite>(imagePrefix + textureNames[meshName] + "_" + postfix);
-            if (tex == null) {
-                tex = Resources.Load<Sprite>(imagePrefix + textureNames[meshName]);
+            Sprite sprite = Resources.Load<Sprite>(imagePrefix + textureNames[meshName] + "_" + postfix);
+            if (sprite == null) {
+                sprite = Resources.Load<Sprite>(imagePrefix + textureNames[meshName]);
             }
-            if (tex != null) {
-                mat.mainTexture = tex.texture;
+            if (sprite != null) {
+                mat.mainTexture = sprite.texture;
             }
 		}
 		

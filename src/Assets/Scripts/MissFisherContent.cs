@@ -916,13 +916,13 @@ public class MissFisherContent : MercuryMouseActions {
 			BBSection section = BBBookController.instance.book.sectionWithID (0);
 
 			for (int i=0; i<6; ++i) {
-				GameObject chunk = Instantiate (MenuPanel.template["Text"].gameObject) as GameObject;
-				chunk.SetActive (true);
-				chunk.GetComponent<Text>().text = string.Empty;
-				chunk.transform.SetParent (creditsContent.transform);
-				chunk.transform.localPosition = Vector3.zero;
-				chunk.transform.localEulerAngles = Vector3.zero;
-				chunk.transform.localScale = Vector3.one;
+				GameObject line = Instantiate (MenuPanel.template["Text"].gameObject);
+				line.SetActive (true);
+				line.GetComponent<Text>().text = string.Empty;
+				line.transform.SetParent (creditsContent.transform);
+				line.transform.localPosition = Vector3.zero;
+				line.transform.localEulerAngles = Vector3.zero;
+				line.transform.localScale = Vector3.one;
 			}
 
 			for (int chunkId = 0; chunkId < section.contentChunks.Count; ++chunkId) {
@@ -938,7 +938,7 @@ public class MissFisherContent : MercuryMouseActions {
 				Text template;
 
 				if (text.StartsWith ("{{emph:")) {
-					GameObject line = Instantiate (MenuPanel.template["Text"].gameObject) as GameObject;
+					GameObject line = Instantiate (MenuPanel.template["Text"].gameObject);
 					line.SetActive (true);
 					line.GetComponent<Text>().text = string.Empty;
 					line.transform.SetParent(creditsContent.transform);
@@ -958,7 +958,7 @@ public class MissFisherContent : MercuryMouseActions {
 				text = text.Replace("<b>", string.Empty);
 				text = text.Replace("</b>", string.Empty);
 
-				GameObject go = Instantiate (template.gameObject) as GameObject;
+				GameObject go = Instantiate (template.gameObject);
 				go.SetActive (true);
 				Text newText = go.GetComponent<Text>();
 
@@ -973,13 +973,13 @@ public class MissFisherContent : MercuryMouseActions {
 
 
 			for (int i=0; i<6; ++i) {
-				GameObject chunk = Instantiate (MenuPanel.template["Text"].gameObject) as GameObject;
-				chunk.SetActive (true);
-				chunk.GetComponent<Text>().text = string.Empty;
-				chunk.transform.SetParent (creditsContent.transform);
-				chunk.transform.localPosition = Vector3.zero;
-				chunk.transform.localEulerAngles = Vector3.zero;
-				chunk.transform.localScale = Vector3.one;
+				GameObject line = Instantiate (MenuPanel.template["Text"].gameObject);
+				line.SetActive (true);
+				line.GetComponent<Text>().text = string.Empty;
+				line.transform.SetParent (creditsContent.transform);
+				line.transform.localPosition = Vector3.zero;
+				line.transform.localEulerAngles = Vector3.zero;
+				line.transform.localScale = Vector3.one;
 			}
 		});
 
@@ -1016,7 +1016,7 @@ public class MissFisherContent : MercuryMouseActions {
 		});
 	}
 
-	public void returnToTitle(Dictionary<string, object> a ) {
+	public void returnToTitle(Dictionary<string, object> chunk ) {
 		HubControl.instance.showTitle ();
 	}
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using System.Linq;
 using System.Collections.Generic;
 
 public class PortraitsArea : ContentArea
@@ -763,12 +762,12 @@ public class PortraitsArea : ContentArea
 		
 		for (int i = 0; i < focii.Length; i++)
 		{
-			string focus2 = focii[i].Trim();
+			string focusName = focii[i].Trim();
 			
 			bool negate = false;
-			if (focus2.StartsWith("!"))
+			if (focusName.StartsWith("!"))
 			{
-				focus2 = focus2.Substring(1);
+				focusName = focusName.Substring(1);
 				negate = true;
 			}
 
@@ -780,7 +779,7 @@ public class PortraitsArea : ContentArea
 					continue;
 				}
 				
-				if (cross.image.texture.name.ToLower().StartsWith(focus2))
+				if (cross.image.texture.name.ToLower().StartsWith(focusName))
 				{
 					cross.transform.SetAsLastSibling();
 					if (!negate)
@@ -792,10 +791,10 @@ public class PortraitsArea : ContentArea
 						{
 							float factor = Mathf.Clamp(((cross.getPosition().x-.25f)/.5f - 0.5f)*2, -1.0f, 1.0f);
 
-							Dictionary<string, object> chunk2 = new Dictionary<string, object>();
-							chunk2["value"] = (factor * -autoFocusAngleAmount).ToString();
-							chunk2["time"] = "1";
-							doAngle(chunk2, true);
+							Dictionary<string, object> angleChunk = new Dictionary<string, object>();
+							angleChunk["value"] = (factor * -autoFocusAngleAmount).ToString();
+							angleChunk["time"] = "1";
+							doAngle(angleChunk, true);
 						}
 					}
 
@@ -1328,10 +1327,10 @@ public class PortraitsArea : ContentArea
 			currentCross = portraits[layerNumber];
 			BBGameController.instance.character.mergeDictExtraState("portraits/" + portrait.ToLower(), chunk);
 
-			float time2 = 0.5f;
+			float time = 0.5f;
 			if (chunk != null && chunk.ContainsKey("time"))
 			{
-				time2 = float.Parse(chunk["time"] as string);
+				time = float.Parse(chunk["time"] as string);
 			}
 			
 			for (int i = 0; i < portraits.Count; i++)
@@ -1339,7 +1338,7 @@ public class PortraitsArea : ContentArea
 				SpriteCrossFader cross = portraits[i];
 				if (cross != currentCross && cross.image.texture != null && cross.image.texture.name.ToLower().StartsWith(workingPortrait))
 				{
-					cross.handler.runAnimations("Default", false, null, time2);
+					cross.handler.runAnimations("Default", false, null, time);
 				}
 			}
 		}
