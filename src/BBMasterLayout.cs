@@ -3,8 +3,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UnityEngine.UI;
-using UnityEngine.Purchasing;
 
 public enum BBWaitMode
 {
@@ -446,9 +444,7 @@ public class BBMasterLayout : MonoBehaviour
             type = chunk["type"] as string;
         }
 
-        bool indeed = BBFilter.checkFilter(chunk);
-
-        if (indeed)
+        if (BBFilter.checkFilter(chunk))
         {
             filterChunks();
         }
@@ -511,18 +507,18 @@ public class BBMasterLayout : MonoBehaviour
 
             if (chunkType == type)
             {
-                bool indeed = (value == null);
+                bool found = (value == null);
                 if (value != null)
                 {
                     if (chunk.ContainsKey("value"))
                     {
                         if ((chunk["value"] as string) == value)
                         {
-                            indeed = true;
+                            found = true;
                         }
                     }
                 }
-                return indeed;
+                return found;
             }
             chunksIndex++;
         }
@@ -600,10 +596,7 @@ public class BBMasterLayout : MonoBehaviour
         {
             frameDelay--;
 
-            BBAnimationHelper.playOnNextFrame(this, delegate()
-            {
-                layoutNextChunk();
-            });
+            BBAnimationHelper.playOnNextFrame(this, layoutNextChunk);
             return;
         }
 
@@ -626,8 +619,7 @@ public class BBMasterLayout : MonoBehaviour
 
         if (type == "filter" || type == "f")
         {
-            bool indeed = BBFilter.checkFilter(chunk);
-            if (indeed)
+            if (BBFilter.checkFilter(chunk))
             {
 				// skip filter
 				filterChunks();
@@ -718,10 +710,7 @@ public class BBMasterLayout : MonoBehaviour
                     {
                         urlValues["link"] = chunk["link"] as string;
                     }
-                    UnityEngine.Events.UnityAction callback = delegate () 
-                    {
-                        reloadBook();
-                    };
+                    UnityEngine.Events.UnityAction callback = reloadBook;
 
                     urlValues["callback"] = callback;
                     hubChunk["type"] = "text";
@@ -931,10 +920,7 @@ public class BBMasterLayout : MonoBehaviour
 
     public void autoUntap(float delay = 0.3f)
     {
-        BBAnimationHelper.playAfterDelay(this, delay, delegate ()
-        {
-            UnlockTap();
-        });
+        BBAnimationHelper.playAfterDelay(this, delay, UnlockTap);
     }
 
     public void doTap()
@@ -1068,11 +1054,11 @@ public class BBMasterLayout : MonoBehaviour
     {
         string key = "named section checkpointareyousure";
 
-        Dictionary<string, object> chunk1 = new Dictionary<string, object>();
-        chunk1["configKey"] = "checkpoint to load";
-        chunk1["configValue"] = checkpointName;
-        chunk1["type"] = "pickupConfig";
-        BBGameController.instance.character.applyTag(chunk1, true);
+        Dictionary<string, object> checkpointTag = new Dictionary<string, object>();
+        checkpointTag["configKey"] = "checkpoint to load";
+        checkpointTag["configValue"] = checkpointName;
+        checkpointTag["type"] = "pickupConfig";
+        BBGameController.instance.character.applyTag(checkpointTag, true);
 
         int sectionID = BBConfigManager.instance.intForKey(key);
 
@@ -1083,18 +1069,18 @@ public class BBMasterLayout : MonoBehaviour
     {
         string key = "named section checkpointareyousure";
 
-        Dictionary<string, object> chunk1 = new Dictionary<string, object>();
-        chunk1["configKey"] = "shortcut to load";
-        chunk1["configValue"] = shortcutID;
-        chunk1["type"] = "pickupConfig";
+        Dictionary<string, object> shortcutIDTag = new Dictionary<string, object>();
+        shortcutIDTag["configKey"] = "shortcut to load";
+        shortcutIDTag["configValue"] = shortcutID;
+        shortcutIDTag["type"] = "pickupConfig";
 
-        Dictionary<string, object> chunk2 = new Dictionary<string, object>();
-        chunk2["configKey"] = "shortcut name";
-        chunk2["configValue"] = shortcutName;
-        chunk2["type"] = "pickupConfig";
+        Dictionary<string, object> shortcutNameTag = new Dictionary<string, object>();
+        shortcutNameTag["configKey"] = "shortcut name";
+        shortcutNameTag["configValue"] = shortcutName;
+        shortcutNameTag["type"] = "pickupConfig";
 
-        BBGameController.instance.character.applyTag(chunk1, true);
-        BBGameController.instance.character.applyTag(chunk2, true);
+        BBGameController.instance.character.applyTag(shortcutIDTag, true);
+        BBGameController.instance.character.applyTag(shortcutNameTag, true);
 
         int sectionID = BBConfigManager.instance.intForKey(key);
 

@@ -1,7 +1,5 @@
-using UnityEngine;
 using System.Collections.Generic;
 using System.Text;
-using System;
 
 public class BBTextBuilder {
 	private StringBuilder content = new StringBuilder();
@@ -18,8 +16,6 @@ public class BBTextBuilder {
 	public void recordWordCount() {
 		if (wordsReported) return;
 		wordsReported = true;
-
-		string[] words = content.ToString().Split(" "[0]);
 	}
 
 

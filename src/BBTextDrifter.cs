@@ -17,9 +17,7 @@ public class BBTextDrifter : MonoBehaviour {
 		newColor.a = 1f;
 		this.GetComponent<Renderer>().material.color = newColor;
 
-		BBAnimationHelper.playAfterDelay(this, driftStartDelay, () => {
-			beginDrift();
-		});
+		BBAnimationHelper.playAfterDelay(this, driftStartDelay, beginDrift);
 	}
 	
 	private void beginDrift() {

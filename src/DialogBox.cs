@@ -292,15 +292,15 @@ public class DialogBox : MonoBehaviour
 		// in history mode look at the current turnToChosenNumber - if it's the same as this one set it to 
 		if ( BBGameController.instance.character.historyMode && !BBConfigManager.instance.boolForKey("in menu") )
 		{
-			ColorBlock disabledColor = button.colors;
+			ColorBlock colors = button.colors;
 			int current = BBGameController.instance.character.turnToChosenNumber(false);
 			button.interactable = false;
 			if (current == turnToNumber)
 			{
-				disabledColor.disabledColor = disabledColor.highlightedColor;
+				colors.disabledColor = colors.highlightedColor;
 				button.interactable = true;
 			}
-			button.colors = disabledColor;
+			button.colors = colors;
 		}
 		else
 		{
@@ -553,7 +553,6 @@ public class DialogBox : MonoBehaviour
 			originalHeight = textRectTransform.rect.height;
         }
 
-        int index = 0;
         textLabel.text = leftoverText;
         leftoverText = string.Empty;
 
@@ -843,7 +842,7 @@ public class DialogBox : MonoBehaviour
         // if there are no free textboxes, we create one
         if (boxToReturn == null)
         {
-            newPopup = Instantiate(gameObject) as GameObject;
+            newPopup = Instantiate(gameObject);
             boxToReturn = newPopup.GetComponent<DialogBox>();
 			boxToReturn.setWidth(getWidth());
             pool.Add(boxToReturn);

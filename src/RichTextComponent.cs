@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Sprites;
 using System.Collections.Generic;
-using System;
 
 public class RichTextComponent : Text
 {
@@ -315,14 +314,14 @@ public class RichTextComponent : Text
 	{
 		bool isRebuildNeeded = ( text != m_RecentText );
 		bool isGeometryDirty = false;
-		foreach( RichTextModifier modifer in m_TextModifiers )
+		foreach( RichTextModifier modifier in m_TextModifiers )
 		{
-			if( modifer.IsAnimated )
+			if( modifier.IsAnimated )
 			{
 				if( Application.isPlaying ||
-					( m_EditorSelected && modifer.CanAnimateInEditor ) )
+					( m_EditorSelected && modifier.CanAnimateInEditor ) )
 				{
-					modifer.UpdateModifier();
+					modifier.UpdateModifier();
 					isGeometryDirty = true;
 				}
 				isRebuildNeeded = true;
@@ -442,7 +441,7 @@ public class RichTextComponent : Text
 		{
 			prevBlock = m_Blocks[ m_Blocks.Count - 1 ];
 
-			var stripedLines = new List<StrippedLine>();
+			var strippedLines = new List<StrippedLine>();
 
 			var vertices = new List<UIVertex>();
 
@@ -477,12 +476,12 @@ public class RichTextComponent : Text
 			float startLineTop = 0.0f;
 			for( int i = 0; i < textGenerator.lineCount && !allCharsFound; ++i )
 			{
-				StrippedLine stripedLine = new StrippedLine();
-				stripedLine.StartIndex = textGenerator.lines[i].startCharIdx;
-				stripedLine.EndIndex = ( i < textGenerator.lineCount - 1 ) ? textGenerator.lines[i+1].startCharIdx : textGenerator.characterCount;
-				stripedLine.Height = textGenerator.lines[i].height;
-				stripedLine.TopY = textGenerator.lines[ i ].topY + preferredHeightOffset;
-				stripedLine.TextStateInfos = new List<TextStateInfo>();
+				StrippedLine strippedLine = new StrippedLine();
+				strippedLine.StartIndex = textGenerator.lines[i].startCharIdx;
+				strippedLine.EndIndex = ( i < textGenerator.lineCount - 1 ) ? textGenerator.lines[i+1].startCharIdx : textGenerator.characterCount;
+				strippedLine.Height = textGenerator.lines[i].height;
+				strippedLine.TopY = textGenerator.lines[ i ].topY + preferredHeightOffset;
+				strippedLine.TextStateInfos = new List<TextStateInfo>();
 
 				if( !startLineTopSet )
 				{
@@ -490,7 +489,7 @@ public class RichTextComponent : Text
 					startLineTop = textGenerator.lines[ i ].topY;
 				}
 
-				for( charactersPrinted = stripedLine.StartIndex; charactersPrinted < stripedLine.EndIndex && !allCharsFound; ++charactersPrinted )
+				for( charactersPrinted = strippedLine.StartIndex; charactersPrinted < strippedLine.EndIndex && !allCharsFound; ++charactersPrinted )
 				{
 					char character = ( charactersPrinted < subString.Length ) ? subString[charactersPrinted] : '\0';
 					bool isVisibleChar = textGenerator.characters[charactersPrinted].charWidth > 0.0f;
@@ -520,14 +519,14 @@ public class RichTextComponent : Text
 						foreach( var state in stateInfo.MarkupInfos )
 						{
 							// Update our quads
-							isVisibleChar &= ( state.ParentModifier.OnBuildCharacter( m_TotalNumberCharacters, character, state, quad, stateInfo, stripedLine, preferredHeightOffset ) == RichTextModifier.ProcessCharacterResult.AddQuad );
+							isVisibleChar &= ( state.ParentModifier.OnBuildCharacter( m_TotalNumberCharacters, character, state, quad, stateInfo, strippedLine, preferredHeightOffset ) == RichTextModifier.ProcessCharacterResult.AddQuad );
 						}
 					}
 
 					if( isVisibleChar )
 					{
 						vertices.AddRange( quad );
-						stripedLine.TextStateInfos.Add( stateInfo );
+						strippedLine.TextStateInfos.Add( stateInfo );
 						m_TotalNumberCharacters++;
 						numberChars++;
 					}
@@ -539,7 +538,7 @@ public class RichTextComponent : Text
 					}
 				}
 
-				stripedLine.EndIndex = charactersPrinted - 1;
+				strippedLine.EndIndex = charactersPrinted - 1;
 
 				// If only a certain number of lines are allowed for this block
 				if( prevBlock.NumberLines > 0 && i >= prevBlock.NumberLines - 1 )
@@ -550,17 +549,17 @@ public class RichTextComponent : Text
 					AddBlock( BlockInfo.Create( this ) );
 				}
 
-				if( !allCharsFound || stripedLine.TextStateInfos.Count > 0 )
+				if( !allCharsFound || strippedLine.TextStateInfos.Count > 0 )
 				{
-					stripedLines.Add( stripedLine );
+					strippedLines.Add( strippedLine );
 				}
 			}
 
 			lastStartCharacter += charactersPrinted;
 
-			if( numberChars > 0 && stripedLines.Count > 0 )
+			if( numberChars > 0 && strippedLines.Count > 0 )
 			{
-				prevBlock.SetLines( textGenerator, stripedLines.ToArray(), vertices.ToArray(), preferredHeightOffset );
+				prevBlock.SetLines( textGenerator, strippedLines.ToArray(), vertices.ToArray(), preferredHeightOffset );
 
 				if( !prevBlock.IgnoreLayout )
 				{
@@ -932,7 +931,7 @@ public class RichTextComponent : Text
 
 		base.UpdateGeometry();
 
-		if( m_InlineSpriteMaterial as Material  )
+		if( m_InlineSpriteMaterial )
 		{
 			Mesh combinedMesh = FinalizeMesh( workerMesh );
 			canvasRenderer.SetMesh( combinedMesh );
@@ -944,7 +943,7 @@ public class RichTextComponent : Text
 	{
 		base.UpdateMaterial();
 
-		if( m_InlineSpriteMaterial as Material )
+		if( m_InlineSpriteMaterial )
 		{
 			// Needs to be called after texture is updated as CanvasRenderer checks material hash
 			int materialIndex = 0;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 public class RichTextModifierWave : RichTextModifier
 {
@@ -14,7 +13,7 @@ public class RichTextModifierWave : RichTextModifier
     [SerializeField]
     bool m_PreviewInEditor = false;
     
-    bool m_HasWobbleTag = false;
+    bool m_HasWaveTag = false;
 
     [Header("Default settings")]
     [SerializeField]
@@ -27,7 +26,7 @@ public class RichTextModifierWave : RichTextModifier
     public override bool IsAnimated
     {
         // If it's always used, or custom markup was found this frame
-        get { return m_ApplyTo == ApplyTo.Everything || m_HasWobbleTag; }
+        get { return m_ApplyTo == ApplyTo.Everything || m_HasWaveTag; }
     }
 
 
@@ -41,7 +40,7 @@ public class RichTextModifierWave : RichTextModifier
     {
         base.OnPreParse();
         // Clean up for next frame
-        m_HasWobbleTag = false;
+        m_HasWaveTag = false;
     }
 
 
@@ -85,7 +84,7 @@ public class RichTextModifierWave : RichTextModifier
         }
 
 
-        m_HasWobbleTag = true;
+        m_HasWaveTag = true;
 
         var markupinfo = new RichTextMarkupWaveInfo(this, tag);
         RichTextComponent.PushMarkupInfo(markupinfo);

@@ -535,11 +535,11 @@ public class BBCharacter {
 	void handleBlock(string raw){
 		string[] lines = raw.Split ("\n"[0]);
 		for(int k=0;k<lines.Length;k++){
-			string trimmedLine = lines[k];
-			if(trimmedLine.Length < 1){
+			string line = lines[k];
+			if(line.Length < 1){
 				continue;
 			}
-			handleEquals(trimmedLine);
+			handleEquals(line);
 		}
 	}
 	
@@ -610,8 +610,7 @@ public class BBCharacter {
 
 	public int maxForTrimmedGameID(string trimmedID){
 		if (inventory.ContainsKey (maxID (trimmedID))) {
-			int max = inventory [maxID (trimmedID)];
-			return max;
+			return inventory [maxID (trimmedID)];
 		}
 		return -1; //infinite
 	}
@@ -622,8 +621,7 @@ public class BBCharacter {
 	
 	public int minForTrimmedGameID(string trimmedID){
 		if (inventory.ContainsKey (minID (trimmedID))) {
-			int min = inventory [minID (trimmedID)];
-			return min;
+			return inventory [minID (trimmedID)];
 		}
 		return 0;
 	}

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using UnityEngine.UI;
-using System.Collections.Generic;
 
 public class BBAnimationHelper : MonoBehaviour {
 	

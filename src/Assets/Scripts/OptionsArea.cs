@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections;
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
@@ -167,18 +166,18 @@ public class OptionsArea : ContentArea {
 			totalHeight = size;
 		}
         contentRectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, totalHeight + _paddingBottomScreen * 2);
-        bool first2 = true;
+        bool firstBox = true;
 		float height = 0;
 		foreach (DialogBox box in showingDialogBoxes)
 		{
 			ElementSpacing edges = box.fitter.getEdges();
 			height += (edges.up-edges.down);
-			if (!first2)
+			if (!firstBox)
 			{
                 height += spaceBetweenTextBox;
 			}
 			else{
-				first2 = false;
+				firstBox = false;
 			}
 			Vector3 pt = box.handler.relativePosition;
 			if (doFromTop)
@@ -367,8 +366,8 @@ public class OptionsArea : ContentArea {
     private int turnToNumber = 1;
 	public void insertTurnTo(Dictionary<string, object> chunk){
 
-		Dictionary<string, object> saveToPanel = chunk["value"] as Dictionary<string, object>;
-		if (saveToPanel == null){
+		Dictionary<string, object> turnToValue = chunk["value"] as Dictionary<string, object>;
+		if (turnToValue == null){
 			return;
 		}
 
@@ -383,7 +382,7 @@ public class OptionsArea : ContentArea {
 		}
 		stagingDialogBox = makeNewBox(turnToTemplate[type]);
         stagingDialogBox.handler.relativePosition += new Vector3(0, 99999);
-		stagingDialogBox.setTurnTo(saveToPanel, turnToNumber++);
+		stagingDialogBox.setTurnTo(turnToValue, turnToNumber++);
         if (onlyShowFiltered && !stagingDialogBox.button.interactable)
 		{
 			stagingDialogBox.gameObject.SetActive(false);
@@ -417,8 +416,7 @@ public class OptionsArea : ContentArea {
 			finishTextBox(chunk);
 		}
 
-		string type = "Input";
-		stagingDialogBox = makeNewBox(turnToTemplate[type]);
+		stagingDialogBox = makeNewBox(turnToTemplate["Input"]);
         stagingDialogBox.handler.relativePosition += new Vector3(0, 99999);
 		stagingDialogBox.setTurnTo(inputValue, turnToNumber++);
 		finishTextBox(chunk);

@@ -9,7 +9,7 @@ public class BBFilter {
     if (evaluator == null) {
       evaluator = new BBLogicEvaluator();
     }
-    int result = evaluator.evaluateString(raw, new Func<string, int>((string theToken) => {
+    return evaluator.evaluateString(raw, (string theToken) => {
       if (BBGameController.instance == null) { return 0; }
       if (BBGameController.instance.character == null) { return 0; }
       int quantity = BBGameController.instance.character.inventoryItemQuantity(theToken);
@@ -23,8 +23,7 @@ public class BBFilter {
         quantity = PlayerPrefs.GetInt(theToken);
       }
       return quantity;
-    }));
-    return result;
+    });
   }
 
   public static bool checkFilter(Dictionary<string, object> record) {

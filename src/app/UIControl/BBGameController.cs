@@ -237,9 +237,9 @@ public class BBGameController : MonoBehaviour {
     if (character == null || character.historyMode || character.currentSectionID <= 1 || (!overrideSave && lastSectionSaved == character.currentSectionID)) { return; }
     if (BBConfigManager.instance.boolForKey("in menu")) return;
     List<object> localTags = character.archiveRepresentation();
-    List<object> cloudSave = CloudSave.LoadFromDisk(autosaveFullName) as List<object>;
-    if (localTags != null && cloudSave != null && localTags.Count == cloudSave.Count) { return; }
-    System.Action saveAction = new System.Action(() => {
+    List<object> localSave = CloudSave.LoadFromDisk(autosaveFullName) as List<object>;
+    if (localTags != null && localSave != null && localTags.Count == localSave.Count) { return; }
+    System.Action saveAction = () => {
       lastSectionSaved = character.currentSectionID;
       lastChunkIndexSaved = BBMasterLayout.instance.chunksIndex;
       if (autoCloudSync) {
@@ -247,7 +247,7 @@ public class BBGameController : MonoBehaviour {
       } else {
         CloudSave.SaveToDisk(autosaveFullName, localTags);
       }
-    });
+    };
     IdleWorkQueue.addAction(saveAction);
   }
 
