@@ -22,7 +22,6 @@ public class BBNewOrientationActivator : MonoBehaviour {
 	bool isLandscape = false;
 
 	public void CheckOrientation() {
-		bool angleChanged = isLandscape;
 		if (Screen.height > Screen.width) {
 			isLandscape = false;
 		} else {

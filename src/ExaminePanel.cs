@@ -76,30 +76,28 @@ public class ExaminePanel : MercuryMouseActions {
 			}
 			else {
 				Dictionary<string, object> chunk = examineList[i];
-				UnityAction completion = delegate() {
-					deactivateExaminePanel();
-				};
+				UnityAction completion = deactivateExaminePanel;
 				dict["callback"] = completion;
 
 				doChunk("turnto", chunk);
 			}
 		}
 
-		Dictionary<string, object> chunk2 = new Dictionary<string, object>();
-		chunk2["type"] = "zoom";
-		chunk2["value"] = "1.5";
-		chunk2["time"] = "0.5";
-		doChunk("zoom", chunk2);
+		Dictionary<string, object> cameraChunk = new Dictionary<string, object>();
+		cameraChunk["type"] = "zoom";
+		cameraChunk["value"] = "1.5";
+		cameraChunk["time"] = "0.5";
+		doChunk("zoom", cameraChunk);
 
-		chunk2["type"] = "pan";
-		chunk2["value"] = "0.5,0.5";
-		chunk2["time"] = "0.5";
-		doChunk("pan", chunk2);
+		cameraChunk["type"] = "pan";
+		cameraChunk["value"] = "0.5,0.5";
+		cameraChunk["time"] = "0.5";
+		doChunk("pan", cameraChunk);
 
-		chunk2["type"] = "angle";
-		chunk2["value"] = "0";
-		chunk2["time"] = "0.5";
-		doChunk("angle", chunk2);
+		cameraChunk["type"] = "angle";
+		cameraChunk["value"] = "0";
+		cameraChunk["time"] = "0.5";
+		doChunk("angle", cameraChunk);
 
 		examinePointer.currentTriggerCollider = null;
 		examinePointer.transform.localPosition = Vector3.zero;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnityEngine.Events;
 
@@ -163,9 +162,7 @@ public class ExaminePointer : MonoBehaviour {
     	if (hiddenObjectMode) { return; }
     	StopAllCoroutines();
     	highlightOnce();
-    	BBAnimationHelper.playAfterDelay(this, highlightTime + 0.1f, delegate() {
-    		highlightAltOnce();
-    	});
+    	BBAnimationHelper.playAfterDelay(this, highlightTime + 0.1f, highlightAltOnce);
     	BBAnimationHelper.playAfterDelay(this, highlightTime * 2f + 0.2f, delegate() {
     		highlight();
     	});

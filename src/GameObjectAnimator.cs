@@ -110,8 +110,7 @@ public class GameObjectAnimator : MonoBehaviour {
 		foreach (GameObjectAnimator anim in objectAnimationTable[obj]) {
 			bool canDoAnimation = anim.canDoAnimation(toggleON);
 			if (group == anim.groupName) {
-				bool isOppositeAnimation = anim.isOppositeAnimation(toggleON);
-				if (isOppositeAnimation) {
+				if (anim.isOppositeAnimation(toggleON)) {
 					anim.stopAnimation(doCallback);
 				}
 				anim.isToggleON = toggleON;
@@ -183,9 +182,9 @@ public class GameObjectAnimator : MonoBehaviour {
 		StopAllCoroutines();
 		time = originalTime;
 		if (doCallback && currentCallback != null) {
-			System.Action tempCC = currentCallback;
+			System.Action callback = currentCallback;
 			currentCallback = null;
-			tempCC();
+			callback();
 		}
 		else {
 			currentCallback = null;

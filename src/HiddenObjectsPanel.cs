@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 public class HiddenObjectsPanel : MercuryMouseActions {
     //State on Panel
@@ -250,29 +249,29 @@ public class HiddenObjectsPanel : MercuryMouseActions {
 
         //Game goes fullscreen to a predictable position
         //Cheap lazy zoom
-        var chunk1 = new Dictionary<string, object>();
-        chunk1["type"] = "zoom";
-        chunk1["value"] = "2";
-        chunk1["time"] = "0.5";
-        doChunk("zoom", chunk1);
+        var cameraChunk = new Dictionary<string, object>();
+        cameraChunk["type"] = "zoom";
+        cameraChunk["value"] = "2";
+        cameraChunk["time"] = "0.5";
+        doChunk("zoom", cameraChunk);
 
         //move to panel center
-        chunk1["type"] = "pan";
-        chunk1["value"] = "0.5,0.5";
-        chunk1["time"] = "0.5";
-        doChunk("pan", chunk1);
+        cameraChunk["type"] = "pan";
+        cameraChunk["value"] = "0.5,0.5";
+        cameraChunk["time"] = "0.5";
+        doChunk("pan", cameraChunk);
 
         //angle 0
-        chunk1["type"] = "angle";
-        chunk1["value"] = "0";
-        chunk1["time"] = "0.5";
-        doChunk("angle", chunk1);
+        cameraChunk["type"] = "angle";
+        cameraChunk["value"] = "0";
+        cameraChunk["time"] = "0.5";
+        doChunk("angle", cameraChunk);
 
         //change the texture to the interior
-        chunk1["type"] = "backgroundImage";
-        chunk1["value"] = background;
-        chunk1["time"] = "0.0";
-        doChunk("backgroundImage", chunk1);
+        cameraChunk["type"] = "backgroundImage";
+        cameraChunk["value"] = background;
+        cameraChunk["time"] = "0.0";
+        doChunk("backgroundImage", cameraChunk);
 
         //pause layout
         BBMasterLayout.instance.pauseLayout();
@@ -304,11 +303,11 @@ public class HiddenObjectsPanel : MercuryMouseActions {
         //done.
         handler.runAnimations("Default", false, () => {
             //original (non-collection) background image
-            var chunk1 = new Dictionary<string, object>();
-            chunk1["type"] = "backgroundImage";
-            chunk1["value"] = this.skippedBG;
-            chunk1["time"] = "0.0";
-            doChunk("backgroundImage", chunk1);
+            var backgroundChunk = new Dictionary<string, object>();
+            backgroundChunk["type"] = "backgroundImage";
+            backgroundChunk["value"] = this.skippedBG;
+            backgroundChunk["time"] = "0.0";
+            doChunk("backgroundImage", backgroundChunk);
             BBMasterLayout.instance.unpauseLayout();
 
             //make all the images and colliders inactive

@@ -78,7 +78,6 @@ public class JournalPanel : MercuryMouseActions {
 			}
 		}
 
-		string overrideProfile = BBConfigManager.instance.stringForKey("override location clue profile");
 		foreach(Button button in tabButtons){
 			string key = button.name.Substring(0, button.name.Length - 3);
 			button.gameObject.SetActive(activeKeys[key].Count > 0);
@@ -157,26 +156,25 @@ public class JournalPanel : MercuryMouseActions {
 
 		Button activeButton = null;
 		foreach(Button button in tabButtons){
-			Button thisB = button;
-			if(thisB.name.StartsWith(page)){
-				activeButton = thisB;
-				thisB.interactable = false;
+			if(button.name.StartsWith(page)){
+				activeButton = button;
+				button.interactable = false;
 
-				if(thisB.isActiveAndEnabled){
-					thisB.StopAllCoroutines();
-					float start = thisB.transform.localScale.x;
-					BBAnimationHelper.lerpMe(thisB, 0.2f, delegate(float t) {
-						thisB.transform.localScale = Vector3.one*(start+(1-start)*t);
+				if(button.isActiveAndEnabled){
+					button.StopAllCoroutines();
+					float start = button.transform.localScale.x;
+					BBAnimationHelper.lerpMe(button, 0.2f, delegate(float t) {
+						button.transform.localScale = Vector3.one*(start+(1-start)*t);
 					}, null, BBAnimationHelper.instance.easeInEaseOut);
 				}
 			} else {
-				thisB.interactable = true;
+				button.interactable = true;
 
-				if(thisB.isActiveAndEnabled){
-					thisB.StopAllCoroutines();
-					float start = thisB.transform.localScale.x;
-					BBAnimationHelper.lerpMe(thisB, 0.2f, delegate(float t) {
-						thisB.transform.localScale = Vector3.one*(start+(0.8f-start)*t);
+				if(button.isActiveAndEnabled){
+					button.StopAllCoroutines();
+					float start = button.transform.localScale.x;
+					BBAnimationHelper.lerpMe(button, 0.2f, delegate(float t) {
+						button.transform.localScale = Vector3.one*(start+(0.8f-start)*t);
 					}, null, BBAnimationHelper.instance.easeInEaseOut);
 				}
 			}
@@ -197,26 +195,25 @@ public class JournalPanel : MercuryMouseActions {
 		selectGlow.CrossFadeAlpha(0f, 0.2f, true);
 
 		foreach(PhotoButton pb in listButtons){
-			PhotoButton thisPB = pb;
-			thisPB.button.interactable = false;
+			pb.button.interactable = false;
 
-			if(thisPB.isActiveAndEnabled){
-				thisPB.StopAllCoroutines();
+			if(pb.isActiveAndEnabled){
+				pb.StopAllCoroutines();
 
 				if(currentActive == null){
-					thisPB.transform.localScale = Vector3.zero;
-					thisPB.gameObject.SetActive(false);
-					thisPB.image.sprite = null;
-					thisPB.button.interactable = true;
+					pb.transform.localScale = Vector3.zero;
+					pb.gameObject.SetActive(false);
+					pb.image.sprite = null;
+					pb.button.interactable = true;
 				} else {
-					float start = thisPB.transform.localScale.x;
-					BBAnimationHelper.playAfterDelay(thisPB, Random.Range(0f, 0.1f), delegate() {
-						BBAnimationHelper.lerpMe(thisPB, 0.2f, delegate(float t) {
-							thisPB.transform.localScale = Vector3.one*(start+(0-start)*t);
+					float start = pb.transform.localScale.x;
+					BBAnimationHelper.playAfterDelay(pb, Random.Range(0f, 0.1f), delegate() {
+						BBAnimationHelper.lerpMe(pb, 0.2f, delegate(float t) {
+							pb.transform.localScale = Vector3.one*(start+(0-start)*t);
 						}, delegate() {
-							thisPB.gameObject.SetActive(false);
-							thisPB.image.sprite = null;
-							thisPB.button.interactable = true;
+							pb.gameObject.SetActive(false);
+							pb.image.sprite = null;
+							pb.button.interactable = true;
 						}, BBAnimationHelper.instance.easeInEaseOut);
 					});
 				}
@@ -281,15 +278,14 @@ public class JournalPanel : MercuryMouseActions {
                     });
 				};
 
-				PhotoButton thisPB = pb;
-				thisPB.button.interactable = true;
-				if(thisPB.isActiveAndEnabled){
-					thisPB.StopAllCoroutines();
-					float start = thisPB.transform.localScale.x;
+				pb.button.interactable = true;
+				if(pb.isActiveAndEnabled){
+					pb.StopAllCoroutines();
+					float start = pb.transform.localScale.x;
 					float target = 0.8f;
-					BBAnimationHelper.playAfterDelay(thisPB, Random.Range(0f, 0.1f), delegate() {
-						BBAnimationHelper.lerpMe(thisPB, 0.2f, delegate(float t) {
-							thisPB.transform.localScale = Vector3.one*(start+(target-start)*t);
+					BBAnimationHelper.playAfterDelay(pb, Random.Range(0f, 0.1f), delegate() {
+						BBAnimationHelper.lerpMe(pb, 0.2f, delegate(float t) {
+							pb.transform.localScale = Vector3.one*(start+(target-start)*t);
 						}, null, BBAnimationHelper.instance.easeInEaseOut);
 					});
 				}
@@ -298,14 +294,13 @@ public class JournalPanel : MercuryMouseActions {
 
 			if(firstPB != null && firstPB.isActiveAndEnabled){
 				
-				PhotoButton thisPB = firstPB;
-				thisPB.StopAllCoroutines();
-				float start = thisPB.transform.localScale.x;
+				firstPB.StopAllCoroutines();
+				float start = firstPB.transform.localScale.x;
 				float target = 1f;
 				
-				BBAnimationHelper.playAfterDelay(thisPB, Random.Range(0f, 0.1f), delegate() {
-					BBAnimationHelper.lerpMe(thisPB, 0.2f, delegate(float t) {
-						thisPB.transform.localScale = Vector3.one*(start+(target-start)*t);
+				BBAnimationHelper.playAfterDelay(firstPB, Random.Range(0f, 0.1f), delegate() {
+					BBAnimationHelper.lerpMe(firstPB, 0.2f, delegate(float t) {
+						firstPB.transform.localScale = Vector3.one*(start+(target-start)*t);
 					}, null, BBAnimationHelper.instance.easeInEaseOut);
 					
 				});

@@ -1,7 +1,5 @@
 using UnityEngine;
-using System.Collections;
 using System.Collections.Generic;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class MenuArea : MercuryMouseActions
@@ -378,8 +376,7 @@ public class MenuArea : MercuryMouseActions
 
 	public DialogBox makeNewBox(DialogBox template)
 	{
-		var box = template.makeDialogBox(scrollContentObject.transform);
-		return box;
+		return template.makeDialogBox(scrollContentObject.transform);
 	}
 
 	public void insertTurnTo(Dictionary<string, object> chunk)

@@ -126,23 +126,22 @@ public class MenuPanel : MercuryMouseActions
 	{
 		foreach(CanvasGroup group in panels)
 		{
-			CanvasGroup theGroup = group;
-			if(!theGroup.gameObject.activeInHierarchy)
+			if(!group.gameObject.activeInHierarchy)
 				continue;
 
 			headerText.text = originalHeader;
 
-			theGroup.interactable = false;
+			group.interactable = false;
 
 			BBAnimationHelper.lerpMe(this, 0.5f, (float a) =>
 			{
-				theGroup.alpha = 1f-a;
+				group.alpha = 1f-a;
 				mainPanel.alpha = a;
-				theGroup.transform.localPosition = new Vector3(moveAmount*a, 0);
+				group.transform.localPosition = new Vector3(moveAmount*a, 0);
 				mainPanel.transform.localPosition = new Vector3(-moveAmount*(1f-a), 0);
 			},  () =>
 			{
-				theGroup.gameObject.SetActive(false);
+				group.gameObject.SetActive(false);
 				mainPanel.interactable = true;
 			}, curve);
 		}
@@ -191,9 +190,9 @@ public class MenuPanel : MercuryMouseActions
 		hidePopup();
 		if(popupYesCallback != null)
 		{
-			var temp = popupYesCallback;
+			var callback = popupYesCallback;
 			popupYesCallback = null;
-			temp();
+			callback();
 		}
 	}
 
@@ -202,9 +201,9 @@ public class MenuPanel : MercuryMouseActions
 		hidePopup();
 		if(popupNoCallback != null)
 		{
-			var temp = popupNoCallback;
+			var callback = popupNoCallback;
 			popupNoCallback = null;
-			temp();
+			callback();
 		}
 	}
 
@@ -313,7 +312,7 @@ public class MenuPanel : MercuryMouseActions
 					Text templateText;
 					if(rawValue.StartsWith("{{emph:"))
 					{
-						GameObject newTitleObject = (Instantiate(template["Text"].gameObject) as GameObject);
+						GameObject newTitleObject = Instantiate(template["Text"].gameObject);
 						newTitleObject.SetActive(true);
 						newTitleObject.GetComponent<Text>().text = string.Empty;
 						newTitleObject.transform.SetParent(creditsObject.transform);
@@ -335,7 +334,7 @@ public class MenuPanel : MercuryMouseActions
 					stringValue = stringValue.Replace("<b>", string.Empty);
 					stringValue = stringValue.Replace("</b>", string.Empty);
 
-					GameObject newTextObject = (Instantiate(templateText.gameObject) as GameObject);
+					GameObject newTextObject = Instantiate(templateText.gameObject);
 					newTextObject.SetActive(true);
 					Text newText = newTextObject.GetComponent<Text>();
 					newText.text = stringValue;

@@ -24,7 +24,7 @@ public class BBScreenTouchEffect : MonoBehaviour
     public ParticleSystem system;
     public Camera camera;
     Vector3 touchPosition = Vector3.zero;
-    Vector2 touchPosition2 = Vector3.zero;
+    Vector2 touchPoint = Vector3.zero;
 
     void Update()
     {
@@ -39,9 +39,9 @@ public class BBScreenTouchEffect : MonoBehaviour
         {
             if (Input.GetTouch(0).phase == TouchPhase.Ended)
             {
-                touchPosition2 = Input.GetTouch(0).position;
-                touchPosition.x = touchPosition2.x;
-                touchPosition.y = touchPosition2.y;
+                touchPoint = Input.GetTouch(0).position;
+                touchPosition.x = touchPoint.x;
+                touchPosition.y = touchPoint.y;
 
                 playEffect(touchPosition);
             }

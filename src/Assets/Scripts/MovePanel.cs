@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using UnityEngine.UI;
 
 public class MovePanel : MercuryMouseActions {
 
@@ -59,19 +58,19 @@ public class MovePanel : MercuryMouseActions {
                 deactivateMovePanel();
                 BBNotificationServer.instance.postNotification("HideButtons");
                 
-                Dictionary<string, object> chunk2 = new Dictionary<string, object>();
-                chunk2["type"] = "fadeOut";
-                chunk2["value"] = "1";
-                doChunk("fadeOut", chunk2);
+                Dictionary<string, object> fadeChunk = new Dictionary<string, object>();
+                fadeChunk["type"] = "fadeOut";
+                fadeChunk["value"] = "1";
+                doChunk("fadeOut", fadeChunk);
                 BBAnimationHelper.playAfterDelay(this,1,delegate()
                 {
-                    chunk2["type"] = "backgroundFadeOut";
-                    chunk2["value"] = "0";
-                    chunk2["do3D"] = "YES";
-                    doChunk("backgroundFadeOut", chunk2);
-                    chunk2["type"] = "fadeIn";
-                    chunk2["value"] = "0";
-                    doChunk("fadeIn", chunk2);
+                    fadeChunk["type"] = "backgroundFadeOut";
+                    fadeChunk["value"] = "0";
+                    fadeChunk["do3D"] = "YES";
+                    doChunk("backgroundFadeOut", fadeChunk);
+                    fadeChunk["type"] = "fadeIn";
+                    fadeChunk["value"] = "0";
+                    doChunk("fadeIn", fadeChunk);
                     BBNotificationServer.instance.postNotification("ShowButtons");
                     BBMasterLayout.instance.waitMode = BBWaitMode.NONE;
                     BBMasterLayout.instance.loadSection(sectionID);

@@ -22,9 +22,9 @@ public class LoadingPanel : MonoBehaviour {
 		float start = slider.value;
 		StopAllCoroutines();
 		BBAnimationHelper.lerpMe(this, 0.5f, delegate(float t) {
-			float tmp = start+stepSize*t;
-			if(tmp > slider.value){
-				slider.value = tmp;
+			float value = start+stepSize*t;
+			if(value > slider.value){
+				slider.value = value;
 			}
 		});
 	}

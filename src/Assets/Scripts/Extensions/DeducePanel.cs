@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -235,32 +234,30 @@ public class DeducePanel : MercuryMouseActions
 
 		foreach (PhotoButton pb in listButtons)
 		{
-			var thisPB = pb;
+			pb.image.color = Color.white;
 
-			thisPB.image.color = Color.white;
-
-			if (thisPB.isActiveAndEnabled)
+			if (pb.isActiveAndEnabled)
 			{
-				thisPB.StopAllCoroutines();
+				pb.StopAllCoroutines();
 
 				if (currentActive == null)
 				{
-					thisPB.transform.localScale = Vector3.zero;
-					thisPB.gameObject.SetActive(false);
-					thisPB.image.sprite = null;
+					pb.transform.localScale = Vector3.zero;
+					pb.gameObject.SetActive(false);
+					pb.image.sprite = null;
 				}
 				else
 				{
-					float start = thisPB.transform.localScale.x;
+					float start = pb.transform.localScale.x;
 					BBAnimationHelper.playAfterDelay(this, UnityEngine.Random.Range(0f, 0.1f), delegate ()
 					{
-						BBAnimationHelper.lerpMe(thisPB, 0.2f, delegate (float a)
+						BBAnimationHelper.lerpMe(pb, 0.2f, delegate (float a)
 						{
-							thisPB.transform.localScale = Vector3.one * (start + (0f - start) * a);
+							pb.transform.localScale = Vector3.one * (start + (0f - start) * a);
 						}, delegate ()
 						{
-							thisPB.gameObject.SetActive(false);
-							thisPB.image.sprite = null;
+							pb.gameObject.SetActive(false);
+							pb.image.sprite = null;
 						}, BBAnimationHelper.instance.easeInEaseOut);
 					});
 				}
@@ -301,21 +298,19 @@ public class DeducePanel : MercuryMouseActions
 					selectItem(pb, pbIndex);
 				};
 
-				var thisPB = pb;
+				pb.image.color = Color.white;
 
-				thisPB.image.color = Color.white;
-
-				if (thisPB.isActiveAndEnabled)
+				if (pb.isActiveAndEnabled)
 				{
-					thisPB.StopAllCoroutines();
-					float start = thisPB.transform.localScale.x;
+					pb.StopAllCoroutines();
+					float start = pb.transform.localScale.x;
 					float target = 0.8f;
-					if (thisPB == firstPB) { target = 1f; }
+					if (pb == firstPB) { target = 1f; }
 					BBAnimationHelper.playAfterDelay(this, UnityEngine.Random.Range(0f, 0.1f), delegate ()
 					{
-						BBAnimationHelper.lerpMe(thisPB, 0.2f, delegate (float a)
+						BBAnimationHelper.lerpMe(pb, 0.2f, delegate (float a)
 						{
-							thisPB.transform.localScale = Vector3.one * (start + (target - start) * a);
+							pb.transform.localScale = Vector3.one * (start + (target - start) * a);
 						}, null, BBAnimationHelper.instance.easeInEaseOut);
 					});
 				}
@@ -354,15 +349,15 @@ public class DeducePanel : MercuryMouseActions
 		currentActive.image.color = Color.white;
 		pb.image.color = pb.button.colors.disabledColor;
 
-		PhotoButton thisActive = currentActive;
+		PhotoButton previousActive = currentActive;
 		currentActive = pb;
 		currentActiveIndex = index;
 
-		thisActive.StopAllCoroutines();
-		float startCurrent = thisActive.transform.localScale.x;
-		BBAnimationHelper.lerpMe(thisActive, 0.2f, delegate (float a)
+		previousActive.StopAllCoroutines();
+		float startCurrent = previousActive.transform.localScale.x;
+		BBAnimationHelper.lerpMe(previousActive, 0.2f, delegate (float a)
 		{
-			thisActive.transform.localScale = Vector3.one * (startCurrent + (0.8f - startCurrent) * a);
+			previousActive.transform.localScale = Vector3.one * (startCurrent + (0.8f - startCurrent) * a);
 		}, null, BBAnimationHelper.instance.easeInEaseOut);
 
 		pb.StopAllCoroutines();

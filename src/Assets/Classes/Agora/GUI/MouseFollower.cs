@@ -48,6 +48,6 @@ public class MouseFollower : MonoBehaviour {
     }
 
     public Vector3 mousePosition() {
-            return camera.ScreenToWorldPoint(Input.mousePosition) - camera.transform.position;;
+            return camera.ScreenToWorldPoint(Input.mousePosition) - camera.transform.position;
     }
 }

@@ -63,9 +63,9 @@ public class ResolutionController : MonoBehaviour
 	public void adjustToNewRez()
 	{
 		Debug.Log ("adjustToNewRez: " + Screen.width + " " + Screen.height);
-		string theKey = string.Empty + Screen.width + "x" + Screen.height;
+		string resolution = Screen.width + "x" + Screen.height;
 		
-		BBConfigManager.instance.addGameConfigEntryForKey(theKey,"currentscreenresolution",true);
+		BBConfigManager.instance.addGameConfigEntryForKey(resolution,"currentscreenresolution",true);
 		
 		// Find any fonts that should scale at the new resolution and resize them as appropriate.
 		BBFontController.instance.BBAdjustToNewResolution();
