@@ -570,7 +570,7 @@ public class BBCloudDownload : MonoBehaviour
 			bookLabel = language + "_" + bookLabel;
 		}
 
-		return directory + "/" + bookLabel + BBConfigManager.instance.externalFileCode + suffix;		
+		return directory + "/" + bookLabel + BBConfigManager.instance.externalFileCode + suffix;
 	}
 	
 	

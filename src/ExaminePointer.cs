@@ -163,9 +163,7 @@ public class ExaminePointer : MonoBehaviour {
     	StopAllCoroutines();
     	highlightOnce();
     	BBAnimationHelper.playAfterDelay(this, highlightTime + 0.1f, highlightAltOnce);
-    	BBAnimationHelper.playAfterDelay(this, highlightTime * 2f + 0.2f, delegate() {
-    		highlight();
-    	});
+    	BBAnimationHelper.playAfterDelay(this, highlightTime * 2f + 0.2f, highlight);
     }
 
     public void unhighlight() {

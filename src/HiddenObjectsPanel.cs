@@ -249,29 +249,29 @@ public class HiddenObjectsPanel : MercuryMouseActions {
 
         //Game goes fullscreen to a predictable position
         //Cheap lazy zoom
-        var cameraChunk = new Dictionary<string, object>();
-        cameraChunk["type"] = "zoom";
-        cameraChunk["value"] = "2";
-        cameraChunk["time"] = "0.5";
-        doChunk("zoom", cameraChunk);
+        var viewChunk = new Dictionary<string, object>();
+        viewChunk["type"] = "zoom";
+        viewChunk["value"] = "2";
+        viewChunk["time"] = "0.5";
+        doChunk("zoom", viewChunk);
 
         //move to panel center
-        cameraChunk["type"] = "pan";
-        cameraChunk["value"] = "0.5,0.5";
-        cameraChunk["time"] = "0.5";
-        doChunk("pan", cameraChunk);
+        viewChunk["type"] = "pan";
+        viewChunk["value"] = "0.5,0.5";
+        viewChunk["time"] = "0.5";
+        doChunk("pan", viewChunk);
 
         //angle 0
-        cameraChunk["type"] = "angle";
-        cameraChunk["value"] = "0";
-        cameraChunk["time"] = "0.5";
-        doChunk("angle", cameraChunk);
+        viewChunk["type"] = "angle";
+        viewChunk["value"] = "0";
+        viewChunk["time"] = "0.5";
+        doChunk("angle", viewChunk);
 
         //change the texture to the interior
-        cameraChunk["type"] = "backgroundImage";
-        cameraChunk["value"] = background;
-        cameraChunk["time"] = "0.0";
-        doChunk("backgroundImage", cameraChunk);
+        viewChunk["type"] = "backgroundImage";
+        viewChunk["value"] = background;
+        viewChunk["time"] = "0.0";
+        doChunk("backgroundImage", viewChunk);
 
         //pause layout
         BBMasterLayout.instance.pauseLayout();
